@@ -4,8 +4,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.ServiceModel;
 
-using ReportsCommon;
-using SBshared.Reports;
+using RaltaZo.Reporting;
 using RaltaZo.Shared;
 
 

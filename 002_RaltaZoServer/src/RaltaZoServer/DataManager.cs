@@ -416,8 +416,8 @@ namespace RaltaZo.Server
                 Microsoft.SqlServer.Management.Smo.Server server = new Microsoft.SqlServer.Management.Smo.Server(
                                             new Microsoft.SqlServer.Management.Common.ServerConnection( new SqlConnection( serverInfo + connectString ) ) );
                 backupFolder = server.BackupDirectory;
-                if( !backupFolder.EndsWith( @"\" ) )
-                    backupFolder += @"\";
+                if( !backupFolder.EndsWith( Path.DirectorySeparatorChar.ToString() ) )
+                    backupFolder += Path.DirectorySeparatorChar;
             }
             catch( Exception e )
             {
@@ -541,8 +541,8 @@ namespace RaltaZo.Server
                 Microsoft.SqlServer.Management.Smo.Server server = new Microsoft.SqlServer.Management.Smo.Server(
                                             new Microsoft.SqlServer.Management.Common.ServerConnection( new SqlConnection( Globals.ServerInfo + connectString ) ) );
                 backupFolder = server.BackupDirectory;
-                if( !backupFolder.EndsWith( @"\" ) )
-                    backupFolder += @"\";
+                if( !backupFolder.EndsWith( Path.DirectorySeparatorChar.ToString() ) )
+                    backupFolder += Path.DirectorySeparatorChar;
                 backupFile = BackupFileName( backupFolder );
             }
             catch( Exception e )
@@ -825,9 +825,9 @@ namespace RaltaZo.Server
                 Microsoft.SqlServer.Management.Smo.Server server = new Microsoft.SqlServer.Management.Smo.Server(
                     new Microsoft.SqlServer.Management.Common.ServerConnection( new SqlConnection( serverInfo + connectString ) ) );
                 string backupFolder = server.BackupDirectory;
-                string dataDirectory = server.InstallDataDirectory + "\\DATA\\";
-                if( !backupFolder.EndsWith( @"\" ) )
-                    backupFolder += @"\";
+                string dataDirectory = Path.Combine( server.InstallDataDirectory, "DATA" ) + Path.DirectorySeparatorChar;
+                if( !backupFolder.EndsWith( Path.DirectorySeparatorChar.ToString() ) )
+                    backupFolder += Path.DirectorySeparatorChar;
                 string backupPath = backupFolder + @"RaltaZo.bak";
                 File.WriteAllBytes( backupPath, dbBackup );            // write the decompressed backup file
 

@@ -39,7 +39,7 @@ namespace RaltaZo.Server
         {
             bool stop = false;
 
-            string settingsFile = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\SBserver\SBserver.xml";
+            string settingsFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "SBserver", "SBserver.xml");
 
             try
             {
