@@ -45,7 +45,7 @@ namespace RaltaZo.Server
                         cmd.CommandText = "proc_DeleteChildIntake";
                         strParam = "@ChildIntakeID";
                         break;
-                    case RecordType.EmerContact:
+                    case RecordType.EmergencyContact:
                         cmd.CommandText = "proc_DeleteEmerContact";
                         strParam = "@EmerContactID";
                         break;
@@ -85,7 +85,7 @@ namespace RaltaZo.Server
                         cmd.CommandText = "proc_DeleteReferral";
                         strParam = "@ReferralID";
                         break;
-                    case RecordType.ProgramSession:
+                    case RecordType.ServiceSession:
                         cmd.CommandText = "proc_DeleteServiceSession";
                         strParam = "@SessionID";
                         break;
@@ -117,7 +117,7 @@ namespace RaltaZo.Server
                         cmd.CommandText = "proc_DeleteTrainingSession";
                         strParam = "@SessionID";
                         break;
-                    case RecordType.Volunteer:
+                    case RecordType.VolunteerActivity:
                         cmd.CommandText = "proc_DeleteVolunteerActivity";
                         strParam = "@ActivityID";
                         break;
@@ -157,7 +157,7 @@ namespace RaltaZo.Server
                         cmd.CommandText = "proc_DeleteIntervention";
                         strParam = "@InterventionID";
                         break;
-                    case RecordType.File:
+                    case RecordType.ParticipantFile:
                         cmd.CommandText = "proc_DeleteParticipantFile";
                         strParam = "@FileID";
                         break;
@@ -596,7 +596,7 @@ namespace RaltaZo.Server
                 case RecordType.Credential:
                     proc = "proc_EradicateCredential";
                     break;
-                case RecordType.EmerContact:
+                case RecordType.EmergencyContact:
                     proc = "proc_EradicateEmergencyContact";
                     break;
                 case RecordType.Grant:
@@ -638,7 +638,7 @@ namespace RaltaZo.Server
                 case RecordType.RoomBedAssignment:
                     proc = "proc_EradicateRoomBedAssignment";
                     break;
-                case RecordType.ProgramSession:
+                case RecordType.ServiceSession:
                     proc = "proc_EradicateServiceSession";
                     break;
                 case RecordType.Shelter:
@@ -653,7 +653,7 @@ namespace RaltaZo.Server
                 case RecordType.TrainingSession:
                     proc = "proc_EradicateTrainingSession";
                     break;
-                case RecordType.Volunteer:
+                case RecordType.VolunteerActivity:
                     proc = "proc_EradicateVolunteerActivity";
                     break;
                 case RecordType.Assessment:

@@ -24,7 +24,7 @@ namespace RaltaZo.Server
 				case ReportsCommon.Reports.ACJC:
 					procedureName = "rpt_ACJC";
 					break;
-				case ReportsCommon.Reports.AnnualReportIntake:
+				case ReportsCommon.Reports.Assessments:
 					procedureName = "rpt_Assessments";
 					break;
 				case ReportsCommon.Reports.BatteredImmigrantWomen:
@@ -45,7 +45,7 @@ namespace RaltaZo.Server
 				case ReportsCommon.Reports.DESoutcomes:
 					procedureName = "rpt_DESoutcomes";
 					break;
-				case ReportsCommon.Reports.DirectorsReport:
+				case ReportsCommon.Reports.Director:
 					procedureName = "rpt_DirectorsReport";
 					break;
 				case ReportsCommon.Reports.DVLAP:
@@ -55,32 +55,32 @@ namespace RaltaZo.Server
 					procedureName = "rpt_DVLAPinvoice";
 					break;
 				case ReportsCommon.Reports.DVSR:
-				case ReportsCommon.Reports.DVSR_NISV:
-				case ReportsCommon.Reports.DVSR_TA:
+				case ReportsCommon.Reports.DVSRfy18:
+				case ReportsCommon.Reports.DVSR2:
 					procedureName = "rpt_DVSR";
 					break;
-				case ReportsCommon.Reports.DVSR_HPClients:
+				case ReportsCommon.Reports.DVSRdetails:
 					procedureName = "rpt_DVSRdetails";
 					break;
-				case ReportsCommon.Reports.DVSR_HPDetails:
+				case ReportsCommon.Reports.DVSRdetailsAnon:
 					procedureName = "rpt_DVSRdetails";
 					break;
 				case ReportsCommon.Reports.ExitData:
 					procedureName = "rpt_ExitData";
 					break;
-				case ReportsCommon.Reports.HotlineCallSummary:
+				case ReportsCommon.Reports.HotlineSummary:
 					procedureName = "rpt_HotlineCallSummary";
 					break;
 				case ReportsCommon.Reports.HUD:
 					procedureName = "rpt_HUD";
 					break;
-				case ReportsCommon.Reports.InformationRelease:
+				case ReportsCommon.Reports.InfoReleases:
 					procedureName = "rpt_InformationRelease";
 					break;
 				case ReportsCommon.Reports.IntakeData:
 					procedureName = "rpt_IntakeData";
 					break;
-				case ReportsCommon.Reports.DESInterventionPerformanceMeasures:
+				case ReportsCommon.Reports.InterventionPerformanceMeasures:
 					procedureName = "rpt_DesInterventionPerformanceMeasures";
 					break;
 				case ReportsCommon.Reports.LocationsServed:
@@ -101,16 +101,16 @@ namespace RaltaZo.Server
 				case ReportsCommon.Reports.PetRoster:
 					procedureName = "rpt_PetRoster";
 					break;
-				case ReportsCommon.Reports.PhasesStatus:
+				case ReportsCommon.Reports.PhaseStatus:
 					procedureName = "rpt_PhaseStatus";
 					break;
 				case ReportsCommon.Reports.ReferralAgencies:
 					procedureName = "rpt_ReferralAgencies";
 					break;
-				case ReportsCommon.Reports.ReferralsbyType:
+				case ReportsCommon.Reports.ReferralsByType:
 					procedureName = "rpt_ReferralsByType";
 					break;
-				case ReportsCommon.Reports.ReferralSources:
+				case ReportsCommon.Reports.ReferralSource:
 					procedureName = "rpt_ReferralSources";
 					break;
 				case ReportsCommon.Reports.RepeatParticipants:
@@ -119,7 +119,7 @@ namespace RaltaZo.Server
 				case ReportsCommon.Reports.ResidentCountByDay:
 					procedureName = "rpt_ResidentCountByDay";
 					break;
-				case ReportsCommon.Reports.RHBAdashboard:
+				case ReportsCommon.Reports.RhbaParticipants:
 					procedureName = "rpt_RhbaParticipants";
 					break;
 				case ReportsCommon.Reports.RhbaServices:
@@ -131,13 +131,13 @@ namespace RaltaZo.Server
 				case ReportsCommon.Reports.RSHNspreadsheet:
 					procedureName = "rpt_RSHNspreadsheet";
 					break;
-				case ReportsCommon.Reports.FVPSArpt:
+				case ReportsCommon.Reports.SafeHomeQuarterly:
 					procedureName = "rpt_FVPSAquarterly";
 					break;
 				case ReportsCommon.Reports.FVPSA:
 					procedureName = "rpt_FVPSA";
 					break;
-				case ReportsCommon.Reports.ServiceAndFocus:
+				case ReportsCommon.Reports.ServiceFocus:
 					procedureName = "rpt_ServiceAndFocus";
 					break;
 				case ReportsCommon.Reports.ServiceFocusSummary:
@@ -146,13 +146,13 @@ namespace RaltaZo.Server
 				case ReportsCommon.Reports.ServiceLocations:
 					procedureName = "rpt_ServiceLocations";
 					break;
-				case ReportsCommon.Reports.ServicesbyClient:
+				case ReportsCommon.Reports.ServicesByClient:
 					procedureName = "rpt_ServicesByClient";
 					break;
-				case ReportsCommon.Reports.ServicesbyProgram:
+				case ReportsCommon.Reports.ServicesByProgram:
 					procedureName = "rpt_ServicesByProgram";
 					break;
-				case ReportsCommon.Reports.ServicesbyType:
+				case ReportsCommon.Reports.ServicesByType:
 					procedureName = "rpt_ServicesByType";
 					break;
 				case ReportsCommon.Reports.ServicesSummary:
@@ -167,7 +167,7 @@ namespace RaltaZo.Server
 				case ReportsCommon.Reports.StaffPresentations:
 					procedureName = "rpt_StaffPresentations";
 					break;
-				case ReportsCommon.Reports.ReferralsbyStaffMember:
+				case ReportsCommon.Reports.StaffReferrals:
 					procedureName = "rpt_ReferralsByStaff";
 					break;
 				case ReportsCommon.Reports.StaffRequirements:
@@ -176,13 +176,13 @@ namespace RaltaZo.Server
 				case ReportsCommon.Reports.StaffRoster:
 					procedureName = "rpt_StaffRoster";
 					break;
-				case ReportsCommon.Reports.ServicesbyStaffMember:
+				case ReportsCommon.Reports.StaffServices:
 					procedureName = "rpt_ServicesByStaff";
 					break;
 				case ReportsCommon.Reports.StaffServicesToClients:
 					procedureName = "rpt_StaffServicesToClients";
 					break;
-				case ReportsCommon.Reports.StaffTraining:
+				case ReportsCommon.Reports.StaffTrainingPaginated:
 					procedureName = "rpt_StaffMemberTraining";
 					break;
 				case ReportsCommon.Reports.STOP:
@@ -209,7 +209,7 @@ namespace RaltaZo.Server
 				case ReportsCommon.Reports.VOCA:
 					procedureName = "rpt_VOCA";
 					break;
-				case ReportsCommon.Reports.VOCA_NS:
+				case ReportsCommon.Reports.VOCA_new:
 					procedureName = "rpt_VOCA";
 					break;
 				case ReportsCommon.Reports.VolunteerActivities:

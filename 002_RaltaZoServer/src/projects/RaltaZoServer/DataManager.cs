@@ -810,7 +810,7 @@ namespace RaltaZo.Server
 			case RecordType.Grantor:
 				s = "proc_GetDeletedGrantors";
 				break;
-			case RecordType.InfoRelease:
+			case RecordType.InformationRelease:
 				s = "proc_GetDeletedInfoReleases";
 				break;
 			case RecordType.Intake:
@@ -838,7 +838,7 @@ namespace RaltaZo.Server
 			case RecordType.ServiceSession:
 				s = "proc_GetDeletedServiceSessions";
 				break;
-			case RecordType.Staff:
+			case RecordType.StaffMember:
 				s = "proc_GetDeletedStaff";
 				break;
 			case RecordType.Survey:
