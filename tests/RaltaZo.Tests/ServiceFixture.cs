@@ -35,10 +35,17 @@ namespace RaltaZo.Tests
             SqlPort = FreePort();
             sqlServer = StartSqlServer(DataFolder, SqlPort);
 
+            host = StartHost(out factory);
+            Client = factory.CreateChannel();
+        }
+
+        // a service host on a new port, and a client of it
+        private Host StartHost(out ChannelFactory<IDataManager> channelFactory)
+        {
             int port = FreePort();
             WriteSettings(SqlPort, port);
-            host = new Host();
-            host.Start();
+            Host started = new Host();
+            started.Start();
 
             NetTcpBinding binding = new NetTcpBinding(SecurityMode.None)
             {
@@ -46,8 +53,15 @@ namespace RaltaZo.Tests
                 ReaderQuotas = XmlDictionaryReaderQuotas.Max,
                 SendTimeout = TimeSpan.FromMinutes(2)
             };
-            factory = new ChannelFactory<IDataManager>(binding, new EndpointAddress("net.tcp://localhost:" + port + "/DataManager"));
-            Client = factory.CreateChannel();
+            channelFactory = new ChannelFactory<IDataManager>(binding, new EndpointAddress("net.tcp://localhost:" + port + "/DataManager"));
+            return started;
+        }
+
+        public Host StartAnotherHost(out IDataManager client)
+        {
+            Host started = StartHost(out ChannelFactory<IDataManager> channelFactory);
+            client = channelFactory.CreateChannel();
+            return started;
         }
 
         public static string RepositoryRoot()
