@@ -275,7 +275,7 @@ sealed class Db : IDisposable
         foreach (var p in ps) vars[p.Name] = p.Value is Tvp ? null : p.Value;
         if (name.Equals("sp_executesql", StringComparison.OrdinalIgnoreCase))
             Batch(w, ps.Count > 0 && ps[0].Value != null ? Conv.ToStr(ps[0].Value!) : "", vars, inProc: true);
-        else if (name.StartsWith("sp_", StringComparison.OrdinalIgnoreCase))
+        else if (name.StartsWith("sp_", StringComparison.OrdinalIgnoreCase) || name.Equals("proc_AlterLoginSysAdmin", StringComparison.OrdinalIgnoreCase))
             SystemProcs.Run(this, server, w, name, ps);
         else
         {

@@ -1,6 +1,7 @@
 // Stand-in for Microsoft SQL Server (TDS on loopback, data in SQLite), used to run RaltaZo Server where
-// SQL Server can't be had. This file: the system procedures RaltaZo calls (logins live in master.db; database
-// users and role members in RaltaZo.db's hidden tables sys_users / sys_rolemembers, so backups carry them).
+// SQL Server can't be had. This file: the system procedures RaltaZo calls and proc_AlterLoginSysAdmin (logins live
+// in master.db; database users and role members in RaltaZo.db's hidden tables sys_users / sys_rolemembers, so
+// backups carry them).
 namespace SqlServerStandIn;
 
 static class SystemProcs
@@ -109,6 +110,29 @@ static class SystemProcs
                     rows.AddRange(roles.Select(role => new[] { u[0], role, login?.Name, login?.DefaultDb, "dbo", u[2], u[1] }));
                 }
                 Result(["UserName", "RoleName", "LoginName", "DefDBName", "DefSchemaName", "UserID", "SID"], [S, S, S, S, S, ColType.Int, B], rows);
+                break;
+            }
+            case "proc_alterloginsysadmin":
+            {
+                // SaveUser's edit of a user: the password (when changed) and a move from @OldRole to @NewRole,
+                // "SysAdmin" being the server role (its logins have no database user)
+                var login = server.FindLogin(Arg("@UserName", 2) ?? "")
+                    ?? throw new SqlError(15151, $"Cannot alter the login '{Arg("@UserName", 2)}', because it does not exist or you do not have permission.");
+                string? oldRole = Arg("@OldRole", 3), newRole = Arg("@NewRole", 4);
+                bool admin = "SysAdmin".Equals(newRole, StringComparison.OrdinalIgnoreCase);
+                if (!admin) newRole = Role(newRole);
+                if (Arg("@PasswordChanged", 5) == "1") server.SetLogin(login.Name, "Password", Arg("@Password", 1) ?? "");
+                if (string.Equals(oldRole, newRole, StringComparison.OrdinalIgnoreCase)) break;
+                db.Atomic(() =>
+                {
+                    db.Query("DELETE FROM sys_rolemembers WHERE Member IN (SELECT Name FROM sys_users WHERE Sid = ?1) AND (?2 OR Role = ?3)", login.Sid, admin ? 1 : 0, oldRole);
+                    if (admin) { db.Query("DELETE FROM sys_users WHERE Sid = ?", login.Sid); return; }
+                    db.Query("INSERT INTO sys_users SELECT ?1, ?1, ?2, (SELECT ifnull(max(UserID), 4) + 1 FROM sys_users) " +
+                             "WHERE NOT EXISTS (SELECT 1 FROM sys_users WHERE Sid = ?2)", login.Name, login.Sid);
+                    db.Query("INSERT OR IGNORE INTO sys_rolemembers SELECT ?1, Name FROM sys_users WHERE Sid = ?2 " +
+                             "UNION SELECT 'db_backupoperator', Name FROM sys_users WHERE Sid = ?2", newRole, login.Sid);
+                });
+                server.SetLogin(login.Name, "SysAdmin", admin ? 1 : 0);
                 break;
             }
             default:

@@ -37,7 +37,7 @@ namespace RaltaZo.Server
                                 rm.ShelterName = (string)reader["ShelterName"];
                                 rm.RoomNumber = (string)reader["RoomNumber"];
                                 rm.ServiceStart = (DateTime?)reader["ServiceStart"];
-                                rm.ServiceEnd = (DateTime?)reader["ServiceEnd"];
+                                rm.ServiceEnd = reader["ServiceEnd"] as DateTime?;
                                 rm.ModifiedBy = (string)reader["ModifiedBy"];
                                 rm.ModifiedDate = (DateTime)reader["ModifiedDate"];
                                 rm.CreatedBy = (string)reader["CreatedBy"];
@@ -97,7 +97,7 @@ namespace RaltaZo.Server
                                 bd.CreatedDate = (DateTime)reader["CreatedDate"];
                                 bd.ModifiedBy = (string)reader["ModifiedBy"];
                                 bd.ModifiedDate = (DateTime)reader["ModifiedDate"];
-                                bd.ServiceEnd = (DateTime?)reader["ServiceEnd"];
+                                bd.ServiceEnd = reader["ServiceEnd"] as DateTime?;
                                 bd.ServiceStart = (DateTime?)reader["ServiceStart"];
                                 bd.ShelterID = (int)reader["ShelterID"];
                                 bd.ShelterName = (string)reader["ShelterName"];

@@ -35,9 +35,9 @@ SELECT ID, Name FROM xLocation ORDER BY Name;                            -- Loca
 SELECT ShelterID AS ID, ShelterName AS Name FROM Shelters WHERE Active = 1 ORDER BY ShelterName;   -- Shelter
 SELECT ServiceID AS ID, ServiceName AS Name FROM Services ORDER BY ServiceName;                    -- Service
 SELECT ProgramID AS ID, ProgramName AS Name FROM Programs ORDER BY ProgramName;                    -- Program
-SELECT StaffID AS ID, LastName || ', ' || FirstName AS Name FROM Staff WHERE Active = 1
+SELECT StaffID AS ID, LastName || ', ' || FirstName AS Name FROM Staff WHERE ServiceProvider = 1 AND Active = 1 AND Deleted = 0
  ORDER BY LastName, FirstName;                                                                     -- ServiceProvidersCurrent
-SELECT StaffID AS ID, LastName || ', ' || FirstName AS Name FROM Staff
+SELECT StaffID AS ID, LastName || ', ' || FirstName AS Name FROM Staff WHERE ServiceProvider = 1 AND Deleted = 0
  ORDER BY LastName, FirstName;                                                                     -- ServiceProvidersAll
 SELECT ID, Name FROM xTribe ORDER BY Name;                               -- Tribe
 SELECT ID, Name FROM xReligion ORDER BY Name;                            -- Religion

@@ -172,6 +172,27 @@ CREATE TABLE IF NOT EXISTS ReleaseTypes      (ID INTEGER PRIMARY KEY, Name NVARC
 CREATE TABLE IF NOT EXISTS InfoEntities    (ID INTEGER PRIMARY KEY, Name NVARCHAR(100) NOT NULL, Active BIT NOT NULL DEFAULT 1);
 CREATE TABLE IF NOT EXISTS MatrixDomains     (ID INTEGER PRIMARY KEY, Name NVARCHAR(100) NOT NULL, Active BIT NOT NULL DEFAULT 1);
 CREATE TABLE IF NOT EXISTS MatrixStatus     (ID INTEGER PRIMARY KEY, Name NVARCHAR(100) NOT NULL, Active BIT NOT NULL DEFAULT 1);
+-- The lists LookupAddNewEntry / LookupAddOtherEntry add to, by the key the client's dictionaries carry (Lookups.cs)
+CREATE VIEW IF NOT EXISTS vLookupNormal AS
+          SELECT 'CallType' AS ListKey, ID, Name FROM xCallType   UNION ALL SELECT 'Citizenship', ID, Name FROM xCitizenship
+UNION ALL SELECT 'ClientType', ID, Name FROM xClientType          UNION ALL SELECT 'County', ID, Name FROM xCounty
+UNION ALL SELECT 'CourtOutcome', ID, Name FROM xCourtOutcome      UNION ALL SELECT 'Employment', ID, Name FROM xEmployment
+UNION ALL SELECT 'HousingType', ID, Name FROM xHousingType        UNION ALL SELECT 'IntakeType', ID, Name FROM xIntakeType
+UNION ALL SELECT 'MaritalStatus', ID, Name FROM xMaritalStatus    UNION ALL SELECT 'RequestOutcome', ID, Name FROM xRequestOutcome
+UNION ALL SELECT 'Reservation', ID, Name FROM xReservation        UNION ALL SELECT 'SubstanceProblem', ID, Name FROM xSubstanceProblem
+UNION ALL SELECT 'ReturnStatus', ID, Name FROM xReturnStatus      UNION ALL SELECT 'Language', ID, Name FROM xLanguage
+UNION ALL SELECT 'Location', ID, Name FROM xLocation              UNION ALL SELECT 'Tribe', ID, Name FROM xTribe
+UNION ALL SELECT 'Religion', ID, Name FROM xReligion              UNION ALL SELECT 'Vehicle', ID, Name FROM Vehicles
+UNION ALL SELECT 'TripPurpose', ID, Name FROM xTripPurpose        UNION ALL SELECT 'Topic', TopicID, Topic FROM xTopic
+UNION ALL SELECT 'PetType', ID, Name FROM xPetType                UNION ALL SELECT 'CounselingResult', ID, Name FROM xCounselingResult
+UNION ALL SELECT 'ServiceLocation', ID, Name FROM xServiceLocation;
+CREATE VIEW IF NOT EXISTS vLookupOther AS
+          SELECT 'AbuserRelationship' AS ListKey, ID, Name, ParentID FROM xAbuserRelationship
+UNION ALL SELECT 'CallSubject', ID, Name, ParentID FROM xCallSubject         UNION ALL SELECT 'Ethnicity', ID, Name, ParentID FROM xEthnicity
+UNION ALL SELECT 'ExitDestination', ID, Name, ParentID FROM xExitDestination UNION ALL SELECT 'ExitHousing', ID, Name, ParentID FROM xExitHousing
+UNION ALL SELECT 'ExitReason', ID, Name, ParentID FROM xExitReason           UNION ALL SELECT 'HotlineReferral', ID, Name, ParentID FROM xHotlineReferral
+UNION ALL SELECT 'ReasonDenied', ID, Name, ParentID FROM xReasonDenied       UNION ALL SELECT 'ReferralSource', ID, Name, ParentID FROM xReferralSource
+UNION ALL SELECT 'ReferralType', ID, Name, ParentID FROM xReferralType       UNION ALL SELECT 'PriorResidence', ID, Name, ParentID FROM xPriorResidence;
 
 -- ===== Client records =====
 CREATE TABLE IF NOT EXISTS Participants (
@@ -1296,3 +1317,42 @@ INSERT INTO Shelters (ShelterID, ShelterName, CampusID, Hotline, Active) VALUES
 INSERT INTO Services (ServiceID, ServiceName) VALUES (1, 'Counseling'), (2, 'Advocacy');
 INSERT INTO Programs (ProgramID, ProgramName) VALUES (1, 'Emergency Shelter'), (2, 'Transitional Housing');
 INSERT INTO xTopic (TopicID, Topic) VALUES (1, 'Healthy relationships'), (2, 'Safety planning');
+
+-- ===== Reports =====
+-- Every client with its name (ClientTypeID 1 participant, 2 child, 3 abuser, 4 community member).
+CREATE VIEW IF NOT EXISTS ReportClients AS
+SELECT ParticipantID AS ClientID, 1 AS ClientTypeID, FirstName, LastName, Sex, DOB, EthnicityID, TribeID FROM Participants WHERE Deleted = 0
+UNION ALL SELECT ChildID, 2, FirstName, LastName, Sex, DOB, EthnicityID, TribeID FROM Children WHERE Deleted = 0
+UNION ALL SELECT AbuserID, 3, FirstName, LastName, Sex, DOB, EthnicityID, TribeID FROM Abusers WHERE Deleted = 0
+UNION ALL SELECT MemberID, 4, FirstName, LastName, Sex, DOB, EthnicityID, TribeID FROM CommunityMembers WHERE Deleted = 0;
+
+-- Participant and child intakes, keyed (IntakeID, ClientTypeID) as ClientSessions, IntakeBeds and Questionnaires key
+-- them, with the participant intake's shelter, type, county and location.
+CREATE VIEW IF NOT EXISTS ReportIntakes AS
+SELECT ParticipantID AS ClientID, 1 AS ClientTypeID, IntakeID, ParticipantID, EntryDate, ExitDate, ShelterID, IntakeTypeID, CountyID,
+       LocationID FROM Intakes WHERE Deleted = 0
+UNION ALL SELECT c.ChildID, 2, c.ChildIntakeID, i.ParticipantID, c.EntryDate, c.ExitDate, i.ShelterID, i.IntakeTypeID, i.CountyID,
+       i.LocationID FROM ChildIntakes c JOIN Intakes i ON i.IntakeID = c.IntakeID WHERE c.Deleted = 0 AND i.Deleted = 0;
+
+-- ===== Searches & audit (Records.sql) =====
+-- Live clients by every name they go by: their own (IsAlias 0) and their live aliases (participants', children's).
+CREATE VIEW IF NOT EXISTS ClientNames AS
+SELECT ParticipantID AS ClientID, 1 AS ClientTypeID, FirstName, MI, LastName, LastName || ', ' || FirstName AS ClientName, DOB,
+       0 AS IsAlias FROM Participants WHERE Deleted = 0
+UNION ALL SELECT ChildID, 2, FirstName, MI, LastName, LastName || ', ' || FirstName, DOB, 0 FROM Children WHERE Deleted = 0
+UNION ALL SELECT AbuserID, 3, FirstName, MI, LastName, LastName || ', ' || FirstName, DOB, 0 FROM Abusers WHERE Deleted = 0
+UNION ALL SELECT MemberID, 4, FirstName, MI, LastName, LastName || ', ' || FirstName, DOB, 0 FROM CommunityMembers WHERE Deleted = 0
+UNION ALL SELECT p.ParticipantID, 1, a.FirstName, a.MI, a.LastName, p.LastName || ', ' || p.FirstName, p.DOB, 1
+  FROM Aliases a JOIN Participants p ON p.ParticipantID = a.ParticipantID WHERE a.Deleted = 0 AND p.Deleted = 0
+UNION ALL SELECT c.ChildID, 2, a.FirstName, a.MI, a.LastName, c.LastName || ', ' || c.FirstName, c.DOB, 1
+  FROM ChildAliases a JOIN Children c ON c.ChildID = a.ChildID WHERE a.Deleted = 0 AND c.Deleted = 0;
+
+-- Live stays of live clients: participant intakes (1), child intakes (2; the participant intake's shelter), abuser intakes (3).
+CREATE VIEW IF NOT EXISTS ClientIntakes AS
+SELECT i.ParticipantID AS ClientID, 1 AS ClientTypeID, i.IntakeID, i.ShelterID, i.EntryDate, i.ExitDate, p.LastName, p.FirstName
+  FROM Intakes i JOIN Participants p ON p.ParticipantID = i.ParticipantID WHERE i.Deleted = 0 AND p.Deleted = 0
+UNION ALL SELECT ci.ChildID, 2, ci.ChildIntakeID, i.ShelterID, ci.EntryDate, ci.ExitDate, c.LastName, c.FirstName
+  FROM ChildIntakes ci JOIN Intakes i ON i.IntakeID = ci.IntakeID JOIN Children c ON c.ChildID = ci.ChildID
+ WHERE ci.Deleted = 0 AND i.Deleted = 0 AND c.Deleted = 0
+UNION ALL SELECT ai.AbuserID, 3, ai.AbuserIntakeID, NULL, ai.EntryDate, ai.ExitDate, a.LastName, a.FirstName
+  FROM AbuserIntakes ai JOIN Abusers a ON a.AbuserID = ai.AbuserID WHERE ai.Deleted = 0 AND a.Deleted = 0;
