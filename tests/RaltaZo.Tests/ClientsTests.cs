@@ -90,9 +90,10 @@ namespace RaltaZo.Tests
         // an open intake of the participant (and of one child), as the intake screens would leave it
         private void OpenIntake(int participantID, int childID)
         {
-            MethodResult ran = service.Client.RunSqlScript("INSERT INTO Intakes (ParticipantID, EntryDate) VALUES (" + participantID + ", '2020-01-02 00:00:00.000')\nGO\n"
-                + "INSERT INTO ChildIntakes (ChildID, IntakeID, EntryDate) SELECT " + childID + ", MAX(IntakeID), '2020-01-02 00:00:00.000' FROM Intakes WHERE ParticipantID = " + participantID, service.ConnectString);
-            Assert.True(ran.OK, ran.Message);
+            Intake intake = new Intake { ParticipantID = participantID, ShelterID = 1, IntakeTypeID = 1, EntryDate = new DateTime(2020, 1, 2) };
+            intake.ChildIntakes.Add(new ChildIntake(childID) { EntryDate = new DateTime(2020, 1, 2), IsNew = true });
+            SaveResult saved = service.Client.SaveNewIntake(intake, new List<BedAssignment>(), Arg);
+            Assert.True(saved.OK, saved.Message);
         }
 
         private static IEnumerable<int> IDs(DataTable table, string column)
