@@ -4,6 +4,7 @@ using System.Data;
 using System.Linq;
 using RaltaZo.Shared;
 using Xunit;
+using static RaltaZo.Tests.TestData;
 
 namespace RaltaZo.Tests
 {
@@ -17,11 +18,6 @@ namespace RaltaZo.Tests
             this.service = service;
         }
 
-        private SaveArg Arg()
-        {
-            return new SaveArg { UserName = "sa", ConnectString = service.ConnectString };
-        }
-
         private Abuser NewAbuser(int tribeID)
         {
             return new Abuser
@@ -33,7 +29,7 @@ namespace RaltaZo.Tests
 
         private int Save(Abuser abuser)
         {
-            SaveResult saved = service.Client.SaveAbuser(abuser, Arg());
+            SaveResult saved = service.Client.SaveAbuser(abuser, service.Arg);
             Assert.True(saved.OK, saved.Message);
             return saved.ID;
         }
@@ -50,7 +46,7 @@ namespace RaltaZo.Tests
 
         private int Save(AbuserIntake intake)
         {
-            SaveResult saved = service.Client.SaveAbuserIntake(intake, Arg());
+            SaveResult saved = service.Client.SaveAbuserIntake(intake, service.Arg);
             Assert.True(saved.OK, saved.Message);
             return saved.ID;
         }
@@ -63,12 +59,12 @@ namespace RaltaZo.Tests
                 DOB = new DateTime(1985, 2, 3), OptionalIdentifier = "", SSN = "", ReturnIssue = "", EthnicityID = 2,
                 TribeID = -1, ReturnStatusID = 3, IsNew = true
             };
-            SaveResult saved = service.Client.SaveParticipant(participant, Arg());
+            SaveResult saved = service.Client.SaveParticipant(participant, service.Arg);
             Assert.True(saved.OK, saved.Message);
             if (withOpenIntake)
             {
                 Intake intake = new Intake { ParticipantID = saved.ID, ShelterID = -1, IntakeTypeID = 1, EntryDate = DateTime.Today };
-                SaveResult intakeSaved = service.Client.SaveNewIntake(intake, new List<BedAssignment>(), Arg());
+                SaveResult intakeSaved = service.Client.SaveNewIntake(intake, new List<BedAssignment>(), service.Arg);
                 Assert.True(intakeSaved.OK, intakeSaved.Message);
             }
             return saved.ID;
@@ -88,7 +84,7 @@ namespace RaltaZo.Tests
 
         private int Save(AbuserAlert alert)
         {
-            SaveResult saved = service.Client.SaveAbuserAlert(alert, Arg());
+            SaveResult saved = service.Client.SaveAbuserAlert(alert, service.Arg);
             Assert.True(saved.OK, saved.Message);
             return saved.ID;
         }
@@ -97,11 +93,6 @@ namespace RaltaZo.Tests
         {
             Assert.Equal(new object[] { expected.FirstName, expected.MI, expected.LastName, expected.Sex, expected.DOB, expected.EthnicityID, expected.TribeID },
                          new object[] { actual.FirstName, actual.MI, actual.LastName, actual.Sex, actual.DOB, actual.EthnicityID, actual.TribeID });
-        }
-
-        private static List<int> IDs(DataTable table, string column)
-        {
-            return table.Rows.Cast<DataRow>().Select(r => (int)r[column]).ToList();
         }
 
         [Fact]
@@ -141,7 +132,7 @@ namespace RaltaZo.Tests
             abuser.LastName = "Edited";
             abuser.TribeID = 3;
             abuser.DOB = new DateTime(1975, 12, 31);
-            SaveResult edited = service.Client.SaveAbuser(abuser, Arg());
+            SaveResult edited = service.Client.SaveAbuser(abuser, service.Arg);
             Assert.True(edited.OK, edited.Message);
 
             Abuser read = service.Client.GetAbuser(abuser.AbuserID, service.ConnectString);
@@ -186,7 +177,7 @@ namespace RaltaZo.Tests
             intake.ExitDate = new DateTime(2023, 6, 30);
             intake.Income = null;
             intake.TANF = true;
-            SaveResult edited = service.Client.SaveAbuserIntake(intake, Arg());
+            SaveResult edited = service.Client.SaveAbuserIntake(intake, service.Arg);
             Assert.True(edited.OK, edited.Message);
             read = service.Client.GetAbuserIntake(intake.AbuserIntakeID, service.ConnectString);
             Assert.Equal(new DateTime(2023, 6, 30), read.ExitDate);
@@ -220,7 +211,7 @@ namespace RaltaZo.Tests
             withImage.Image = null;
             withImage.IsArmed = false;
             withImage.Marks = "None";
-            SaveResult edited = service.Client.SaveAbuserAlert(withImage, Arg());
+            SaveResult edited = service.Client.SaveAbuserAlert(withImage, service.Arg);
             Assert.True(edited.OK, edited.Message);
             Assert.Equal(withImage.AlertID, edited.ID);
             AbuserAlert changed = service.Client.GetAbuserAlert(withImage.AlertID, service.ConnectString);

@@ -4,6 +4,7 @@ using System.Data;
 using System.Linq;
 using RaltaZo.Shared;
 using Xunit;
+using static RaltaZo.Tests.TestData;
 
 namespace RaltaZo.Tests
 {
@@ -15,16 +16,6 @@ namespace RaltaZo.Tests
         public ClientsTests(ServiceFixture service)
         {
             this.service = service;
-        }
-
-        private SaveArg Arg
-        {
-            get { return new SaveArg { UserName = "sa", ConnectString = service.ConnectString }; }
-        }
-
-        private static string Unique()
-        {
-            return Guid.NewGuid().ToString("N").Substring(0, 10);
         }
 
         // a birth day between 1900 and 1998 that other tests are unlikely to use
@@ -44,7 +35,7 @@ namespace RaltaZo.Tests
 
         private int SaveParticipant(Participant participant)
         {
-            SaveResult saved = service.Client.SaveParticipant(participant, Arg);
+            SaveResult saved = service.Client.SaveParticipant(participant, service.Arg);
             Assert.True(saved.OK, saved.Message);
             return saved.ID;
         }
@@ -52,14 +43,14 @@ namespace RaltaZo.Tests
         private int SaveChild(int participantID, string firstName)
         {
             Child child = new Child(participantID) { IsNew = true, FirstName = firstName, MI = "", LastName = "Kid", Sex = "M", DOB = new DateTime(2015, 3, 4), EthnicityID = 3, TribeID = 2 };
-            SaveResult saved = service.Client.SaveChild(child, Arg);
+            SaveResult saved = service.Client.SaveChild(child, service.Arg);
             Assert.True(saved.OK, saved.Message);
             return saved.ID;
         }
 
         private int SaveAlias(int clientID, bool isChild, string lastName)
         {
-            SaveResult saved = service.Client.SaveAlias(new Alias(clientID) { IsNew = true, FirstName = "Al", MI = "X", LastName = lastName }, isChild, Arg);
+            SaveResult saved = service.Client.SaveAlias(new Alias(clientID) { IsNew = true, FirstName = "Al", MI = "X", LastName = lastName }, isChild, service.Arg);
             Assert.True(saved.OK, saved.Message);
             return saved.ID;
         }
@@ -67,14 +58,14 @@ namespace RaltaZo.Tests
         private int SaveEmerContact(int participantID, string name)
         {
             EmerContact contact = new EmerContact(participantID) { IsNew = true, ContactName = name, Relationship = "Sister", Address = "1 Main St", City = "Town", State = "AZ", Zip = "85001", Phone = "555-0100" };
-            SaveResult saved = service.Client.SaveEmerContact(contact, Arg);
+            SaveResult saved = service.Client.SaveEmerContact(contact, service.Arg);
             Assert.True(saved.OK, saved.Message);
             return saved.ID;
         }
 
         private int SaveFile(int participantID, int fileID, byte[] data, string name)
         {
-            SaveResult saved = service.Client.SaveParticipantFile(participantID, fileID, data, "1 KB", name, ".bin", Arg);
+            SaveResult saved = service.Client.SaveParticipantFile(participantID, fileID, data, "1 KB", name, ".bin", service.Arg);
             Assert.True(saved.OK, saved.Message);
             return saved.ID;
         }
@@ -82,7 +73,7 @@ namespace RaltaZo.Tests
         private int SaveMember(string lastName, bool isCurrent, DateTime? dob)
         {
             CommunityMember member = new CommunityMember { IsNew = true, IsCurrent = isCurrent, FirstName = "Cam", MI = "", LastName = lastName, DOB = dob, Sex = "F", EthnicityID = 2, TribeID = 1, OptionalIdentifier = "CM-" + lastName, VictimTypeID = 4, IsYouth = true };
-            SaveResult saved = service.Client.SaveCommunityMember(member, Arg);
+            SaveResult saved = service.Client.SaveCommunityMember(member, service.Arg);
             Assert.True(saved.OK, saved.Message);
             return saved.ID;
         }
@@ -92,22 +83,17 @@ namespace RaltaZo.Tests
         {
             Intake intake = new Intake { ParticipantID = participantID, ShelterID = 1, IntakeTypeID = 1, EntryDate = new DateTime(2020, 1, 2) };
             intake.ChildIntakes.Add(new ChildIntake(childID) { EntryDate = new DateTime(2020, 1, 2), IsNew = true });
-            SaveResult saved = service.Client.SaveNewIntake(intake, new List<BedAssignment>(), Arg);
+            SaveResult saved = service.Client.SaveNewIntake(intake, new List<BedAssignment>(), service.Arg);
             Assert.True(saved.OK, saved.Message);
-        }
-
-        private static IEnumerable<int> IDs(DataTable table, string column)
-        {
-            return table.Rows.Cast<DataRow>().Select(r => (int)r[column]);
         }
 
         [Fact]
         public void ActivityListsHoldTheClientsWithAStayInThePeriod()
         {
-            int active = SaveParticipant(NewParticipant(Unique(), new DateTime(1981, 1, 1)));
+            int active = SaveParticipant(NewParticipant(Unique(""), new DateTime(1981, 1, 1)));
             int child = SaveChild(active, "Kim");
             OpenIntake(active, child);
-            int idle = SaveParticipant(NewParticipant(Unique(), new DateTime(1982, 1, 1)));
+            int idle = SaveParticipant(NewParticipant(Unique(""), new DateTime(1982, 1, 1)));
 
             DataSet sessions = service.Client.GetServiceSessionsLists(new DateTime(2020, 1, 1), new DateTime(2020, 1, 31), false, false, false, service.ConnectString);
             Assert.Contains(active, IDs(sessions.Tables["Participants"], "ParticipantID"));
@@ -125,7 +111,7 @@ namespace RaltaZo.Tests
         [Fact]
         public void ParticipantsComeBackAsSavedAndAnEditChangesOne()
         {
-            string name = Unique();
+            string name = Unique("");
             Participant sent = NewParticipant(name, new DateTime(1980, 5, 6));
             sent.UseRHBA = true;
             sent.RhbaEligible = true;
@@ -152,7 +138,7 @@ namespace RaltaZo.Tests
             got.IsNew = false;
             got.LastName = name + "c";
             got.T19ApplicationDate = new DateTime(2021, 7, 8);
-            SaveResult edited = service.Client.SaveParticipant(got, Arg);
+            SaveResult edited = service.Client.SaveParticipant(got, service.Arg);
             Assert.True(edited.OK, edited.Message);
             Participant again = service.Client.GetParticipant(first, service.ConnectString);
             Assert.Equal(name + "c", again.LastName);
@@ -164,7 +150,7 @@ namespace RaltaZo.Tests
         [Fact]
         public void AChildComesBackWithItsParticipantAndAnEditChangesIt()
         {
-            int participantID = SaveParticipant(NewParticipant(Unique(), new DateTime(1985, 2, 3)));
+            int participantID = SaveParticipant(NewParticipant(Unique(""), new DateTime(1985, 2, 3)));
             int childID = SaveChild(participantID, "Kim");
 
             Child child = service.Client.GetChild(childID, service.ConnectString);
@@ -172,7 +158,7 @@ namespace RaltaZo.Tests
                 new object[] { child.ChildID, child.ParticipantID, child.FirstName, child.MI, child.LastName, child.Sex, child.DOB, child.EthnicityID, child.TribeID, child.CreatedBy, child.DeletedDate });
 
             child.FirstName = "Kimberly";
-            SaveResult edited = service.Client.SaveChild(child, Arg);
+            SaveResult edited = service.Client.SaveChild(child, service.Arg);
             Assert.True(edited.OK, edited.Message);
             Child again = service.Client.GetChild(childID, service.ConnectString);
             Assert.Equal("Kimberly", again.FirstName);
@@ -185,7 +171,7 @@ namespace RaltaZo.Tests
         [Fact]
         public void AliasesOfAParticipantAndOfAChildComeBackAndAnEditChangesThem()
         {
-            int participantID = SaveParticipant(NewParticipant(Unique(), new DateTime(1981, 4, 5)));
+            int participantID = SaveParticipant(NewParticipant(Unique(""), new DateTime(1981, 4, 5)));
             int childID = SaveChild(participantID, "Lee");
             int participantAlias = SaveAlias(participantID, false, "Smith");
             int childAlias = SaveAlias(childID, true, "Jones");
@@ -198,11 +184,11 @@ namespace RaltaZo.Tests
 
             alias.IsNew = false;
             alias.LastName = "Smythe";
-            SaveResult edited = service.Client.SaveAlias(alias, false, Arg);
+            SaveResult edited = service.Client.SaveAlias(alias, false, service.Arg);
             Assert.True(edited.OK, edited.Message);
             ofChild.IsNew = false;
             ofChild.LastName = "Johns";
-            Assert.True(service.Client.SaveAlias(ofChild, true, Arg).OK);
+            Assert.True(service.Client.SaveAlias(ofChild, true, service.Arg).OK);
 
             Alias again = service.Client.GetAlias(participantAlias, false, service.ConnectString);
             Assert.Equal("Smythe", again.LastName);
@@ -214,7 +200,7 @@ namespace RaltaZo.Tests
         [Fact]
         public void AnEmergencyContactComesBackAndAnEditChangesIt()
         {
-            int participantID = SaveParticipant(NewParticipant(Unique(), new DateTime(1982, 6, 7)));
+            int participantID = SaveParticipant(NewParticipant(Unique(""), new DateTime(1982, 6, 7)));
             int contactID = SaveEmerContact(participantID, "Mary Roe");
 
             EmerContact contact = service.Client.GetEmerContact(contactID, participantID, service.ConnectString);
@@ -223,7 +209,7 @@ namespace RaltaZo.Tests
 
             contact.IsNew = false;
             contact.Phone = "555-0199";
-            SaveResult edited = service.Client.SaveEmerContact(contact, Arg);
+            SaveResult edited = service.Client.SaveEmerContact(contact, service.Arg);
             Assert.True(edited.OK, edited.Message);
             EmerContact again = service.Client.GetEmerContact(contactID, participantID, service.ConnectString);
             Assert.Equal("555-0199", again.Phone);
@@ -234,7 +220,7 @@ namespace RaltaZo.Tests
         [Fact]
         public void ACommunityMemberComesBackAndAnEditChangesIt()
         {
-            string name = Unique();
+            string name = Unique("");
             int memberID = SaveMember(name, true, null);
 
             CommunityMember member = service.Client.GetCommunityMember(memberID, service.ConnectString);
@@ -245,7 +231,7 @@ namespace RaltaZo.Tests
 
             member.IsNew = false;
             member.DOB = new DateTime(2001, 9, 10);
-            SaveResult edited = service.Client.SaveCommunityMember(member, Arg);
+            SaveResult edited = service.Client.SaveCommunityMember(member, service.Arg);
             Assert.True(edited.OK, edited.Message);
             CommunityMember again = service.Client.GetCommunityMember(memberID, service.ConnectString);
             Assert.Equal(new DateTime(2001, 9, 10), again.DOB);
@@ -255,7 +241,7 @@ namespace RaltaZo.Tests
         [Fact]
         public void AFileComesBackByteForByteIsListedAndCanBeReplaced()
         {
-            int participantID = SaveParticipant(NewParticipant(Unique(), new DateTime(1983, 8, 9)));
+            int participantID = SaveParticipant(NewParticipant(Unique(""), new DateTime(1983, 8, 9)));
             byte[] data = new byte[150000];
             new Random(7).NextBytes(data);
             int fileID = SaveFile(participantID, 0, data, "scan");
@@ -273,7 +259,7 @@ namespace RaltaZo.Tests
         [Fact]
         public void TheListsHoldTheClientsAndCurrentOnesOnlyWhenAsked()
         {
-            string name = Unique();
+            string name = Unique("");
             int current = SaveParticipant(NewParticipant(name, new DateTime(1984, 1, 1)));
             int former = SaveParticipant(NewParticipant(name + "f", new DateTime(1984, 1, 1)));
             int currentChild = SaveChild(current, "Cur");
@@ -324,8 +310,8 @@ namespace RaltaZo.Tests
         [Fact]
         public void ParticipantListsShowASessionOnceWithItsStaffAndShortenLongNotes()
         {
-            string staff = Unique();
-            int participantID = SaveParticipant(NewParticipant(Unique(), new DateTime(1987, 4, 4)));
+            string staff = Unique("");
+            int participantID = SaveParticipant(NewParticipant(Unique(""), new DateTime(1987, 4, 4)));
             MethodResult ran = service.Client.RunSqlScript("INSERT INTO Staff (FirstName, LastName) VALUES ('Ann', '" + staff + "'), ('Bob', '" + staff + "');\n"
                 + "INSERT INTO Sessions (SessionDate, NumberStaff) VALUES ('2020-02-02 10:00:00.000', 2);\n"
                 + "INSERT INTO ClientSessions (SessionID, ClientID, ClientTypeID) SELECT MAX(SessionID), " + participantID + ", 1 FROM Sessions;\n"
@@ -343,7 +329,7 @@ namespace RaltaZo.Tests
         [Fact]
         public void DuplicateDOBsAreFoundAndALoneDOBIsNot()
         {
-            string name = Unique();
+            string name = Unique("");
             DateTime dob = RareDob();
             int first = SaveParticipant(NewParticipant(name + "a", dob));
             int second = SaveParticipant(NewParticipant(name + "b", dob));
@@ -366,8 +352,8 @@ namespace RaltaZo.Tests
         [Fact]
         public void MergingLeavesOneRecordWithTheOthersDependants()
         {
-            int target = SaveParticipant(NewParticipant(Unique(), new DateTime(1986, 3, 3)));
-            int source = SaveParticipant(NewParticipant(Unique(), new DateTime(1986, 3, 3)));
+            int target = SaveParticipant(NewParticipant(Unique(""), new DateTime(1986, 3, 3)));
+            int source = SaveParticipant(NewParticipant(Unique(""), new DateTime(1986, 3, 3)));
             int keptChild = SaveChild(target, "Ann");
             int movedChild = SaveChild(source, "Ann");
             SaveAlias(source, false, "Moved");
@@ -375,7 +361,7 @@ namespace RaltaZo.Tests
             int fileID = SaveFile(source, 0, new byte[] { 9 }, "moved");
             int childAlias = SaveAlias(movedChild, true, "MovedKid");
 
-            MethodResult merged = service.Client.MergeParticipants(source, target, Arg);
+            MethodResult merged = service.Client.MergeParticipants(source, target, service.Arg);
             Assert.True(merged.OK, merged.Message);
             Assert.Null(service.Client.GetParticipant(source, service.ConnectString));
             Participant kept = service.Client.GetParticipant(target, service.ConnectString);
@@ -384,7 +370,7 @@ namespace RaltaZo.Tests
             Assert.Equal("Moved Contact", kept.EmerContacts.Single().ContactName);
             Assert.Equal(fileID, (int)service.Client.GetParticipantFileInfo(target, service.ConnectString).Rows[0]["FileID"]);
 
-            MethodResult mergedChildren = service.Client.MergeChildren(movedChild, keptChild, Arg);
+            MethodResult mergedChildren = service.Client.MergeChildren(movedChild, keptChild, service.Arg);
             Assert.True(mergedChildren.OK, mergedChildren.Message);
             Assert.Equal(0, service.Client.GetChild(movedChild, service.ConnectString).ChildID);
             Assert.Equal(keptChild, service.Client.GetAlias(childAlias, true, service.ConnectString).ClientID);

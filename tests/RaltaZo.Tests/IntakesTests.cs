@@ -5,6 +5,7 @@ using System.Linq;
 using RaltaZo.Shared;
 using RaltaZo.Shared.Enums;
 using Xunit;
+using static RaltaZo.Tests.TestData;
 
 namespace RaltaZo.Tests
 {
@@ -12,23 +13,10 @@ namespace RaltaZo.Tests
     public class IntakesTests
     {
         private readonly ServiceFixture service;
-        private readonly SaveArg saveArg;
 
         public IntakesTests(ServiceFixture service)
         {
             this.service = service;
-            saveArg = new SaveArg { UserName = "sa", ConnectString = service.ConnectString };
-        }
-
-        private static string Unique(string name)
-        {
-            return name + Guid.NewGuid().ToString("N").Substring(0, 8);
-        }
-
-        private static int Saved(SaveResult result)
-        {
-            Assert.True(result.OK, result.Message);
-            return result.ID;
         }
 
         private static DataRow Row(DataTable table, string column, int value)
@@ -39,7 +27,7 @@ namespace RaltaZo.Tests
         private int NewParticipant(string lastName)
         {
             Participant participant = new Participant { FirstName = "Ida", MI = "K", LastName = lastName, Sex = "F", DOB = new DateTime(1988, 6, 7), EthnicityID = 2, TribeID = 1, OptionalIdentifier = "", SSN = "", ReturnStatusID = 3, ReturnIssue = "", IsNew = true };
-            return Saved(service.Client.SaveParticipant(participant, saveArg));
+            return Saved(service.Client.SaveParticipant(participant, service.Arg));
         }
 
         private Intake NewIntake(int participantID, int shelterID, int intakeTypeID, DateTime entryDate, params int[] childIDs)
@@ -47,7 +35,7 @@ namespace RaltaZo.Tests
             Intake intake = new Intake { ParticipantID = participantID, ShelterID = shelterID, IntakeTypeID = intakeTypeID, EntryDate = entryDate, IsNew = true };
             foreach (int childID in childIDs)
                 intake.ChildIntakes.Add(new ChildIntake(childID) { EntryDate = entryDate, IsNew = true });
-            int intakeID = Saved(service.Client.SaveNewIntake(intake, new List<BedAssignment>(), saveArg));
+            int intakeID = Saved(service.Client.SaveNewIntake(intake, new List<BedAssignment>(), service.Arg));
             return service.Client.GetIntake(intakeID, service.ConnectString).Item1;
         }
 
@@ -90,7 +78,7 @@ namespace RaltaZo.Tests
             intake.VictimTypeID.Add(3);
             intake.VictimTypeID.Add(5);
             intake.Pets.Add(new Pet { PetTypeID = 1, Name = "Rex", Breed = "Collie", IsVaccinated = true, RetainedOnExit = null });
-            SaveResult edit = service.Client.SaveIntake(intake, saveArg);
+            SaveResult edit = service.Client.SaveIntake(intake, service.Arg);
             Assert.True(edit.OK, edit.Message);
             Assert.Equal(intake.IntakeID, edit.ID);
 
@@ -124,9 +112,9 @@ namespace RaltaZo.Tests
         public void PhasesAndTasksSavedAreListedAndAttachedToTheIntake()
         {
             Phase phase = new Phase { PhaseName = Unique("Phase"), Sequence = 1, IntakeTypeID = 3, ProjectedLength = 30, IsCurrent = true, IsNew = true };
-            phase.PhaseID = Saved(service.Client.SavePhase(phase, saveArg));
+            phase.PhaseID = Saved(service.Client.SavePhase(phase, service.Arg));
             Task task = new Task { TaskName = Unique("Task"), IntakeTypeID = 3, DaysToComplete = 10, IsCurrent = true, IsNew = true };
-            task.TaskID = Saved(service.Client.SaveTask(task, saveArg));
+            task.TaskID = Saved(service.Client.SaveTask(task, service.Arg));
             Assert.Equal(phase.PhaseName, Row(service.Client.GetPhases(service.ConnectString), "PhaseID", phase.PhaseID)["PhaseName"]);
             Assert.Equal(task.TaskName, Row(service.Client.GetTasks(service.ConnectString), "TaskID", task.TaskID)["TaskName"]);
 
@@ -159,14 +147,14 @@ namespace RaltaZo.Tests
         public void AnEditedPhaseChangesAndANonCurrentOneIsNotOfferedToNewIntakes()
         {
             Phase phase = new Phase { PhaseName = Unique("Phase"), Sequence = 2, IntakeTypeID = 2, ProjectedLength = 14, IsCurrent = true, IsNew = true };
-            phase.PhaseID = Saved(service.Client.SavePhase(phase, saveArg));
+            phase.PhaseID = Saved(service.Client.SavePhase(phase, service.Arg));
             int participantID = NewParticipant(Unique("Phased"));
             Assert.Contains(NewIntake(participantID, 1, 2, new DateTime(2039, 2, 1)).IntakePhases, p => p.PhaseID == phase.PhaseID);
 
             phase.IsNew = false;
             phase.IsCurrent = false;
             phase.PhaseName = Unique("Retired");
-            SaveResult edit = service.Client.SavePhase(phase, saveArg);
+            SaveResult edit = service.Client.SavePhase(phase, service.Arg);
             Assert.True(edit.OK, edit.Message);
             DataRow row = Row(service.Client.GetPhases(service.ConnectString), "PhaseID", phase.PhaseID);
             Assert.Equal(phase.PhaseName, row["PhaseName"]);
@@ -178,7 +166,7 @@ namespace RaltaZo.Tests
         public void AnIntakeTaskCanBeMarkedNotCompletedAgain()
         {
             Task task = new Task { TaskName = Unique("Task"), IntakeTypeID = 2, DaysToComplete = 5, IsCurrent = true, IsNew = true };
-            task.TaskID = Saved(service.Client.SaveTask(task, saveArg));
+            task.TaskID = Saved(service.Client.SaveTask(task, service.Arg));
             Intake intake = NewIntake(NewParticipant(Unique("Undone")), 1, 2, new DateTime(2039, 1, 1));
             IntakeTask it = intake.IntakeTasks.Single(t => t.TaskID == task.TaskID);
             it.IntakeID = intake.IntakeID;
@@ -198,10 +186,10 @@ namespace RaltaZo.Tests
             Call first = NewCall(new DateTime(2033, 7, 9, 14, 30, 0), lastName, true);
             first.HotlineReferrals.AddRange(new[] { 2, 101 });
             first.CallServices.Add(new CallService { ProgramID = 1, ServiceID = 1, SessionHours = 0.5, NumberStaff = 1, StaffID = { 7 } });
-            first.CallID = Saved(service.Client.SaveCall(first, saveArg));
+            first.CallID = Saved(service.Client.SaveCall(first, service.Arg));
             Call second = NewCall(new DateTime(2033, 7, 8, 9, 0, 0), lastName, false);
             second.ContactType = 1;
-            second.CallID = Saved(service.Client.SaveCall(second, saveArg));
+            second.CallID = Saved(service.Client.SaveCall(second, service.Arg));
 
             Call got = service.Client.GetCall(first.CallID, service.ConnectString);
             Assert.Equal(first.CallID, got.CallID);
@@ -230,7 +218,7 @@ namespace RaltaZo.Tests
             Assert.NotNull(Row(dayOne, "CallID", second.CallID));
             Assert.Null(Row(dayOne, "CallID", first.CallID));
 
-            Assert.True(service.Client.ChangeCallToNoShow(first.CallID, saveArg).OK);
+            Assert.True(service.Client.ChangeCallToNoShow(first.CallID, service.Arg).OK);
             calls = service.Client.GetCallsAndWalkIns(new DateTime(2033, 7, 8), new DateTime(2033, 7, 9), true, service.ConnectString);
             Assert.True((bool)Row(calls, "CallID", first.CallID)["NoShow"]);
             Assert.False((bool)Row(calls, "CallID", second.CallID)["NoShow"]);
@@ -241,7 +229,7 @@ namespace RaltaZo.Tests
         {
             DateTime day = new DateTime(2034, 2, 3);
             Call call = NewCall(day.AddHours(10), Unique("Unlinked"), true);
-            call.CallID = Saved(service.Client.SaveCall(call, saveArg));
+            call.CallID = Saved(service.Client.SaveCall(call, service.Arg));
             Intake intake = NewIntake(NewParticipant(Unique("Unlinked")), 1, 1, day);
 
             Assert.NotNull(Row(service.Client.GetUnlinkedCalls(day, day, service.ConnectString), "CallID", call.CallID));
@@ -250,7 +238,7 @@ namespace RaltaZo.Tests
             Assert.NotNull(Row(both.Tables["Calls"], "CallID", call.CallID));
             Assert.NotNull(Row(both.Tables["Intakes"], "IntakeID", intake.IntakeID));
 
-            Assert.True(service.Client.LinkIntakeToCall(call.CallID, intake.IntakeID, saveArg).OK);
+            Assert.True(service.Client.LinkIntakeToCall(call.CallID, intake.IntakeID, service.Arg).OK);
             Assert.Null(Row(service.Client.GetUnlinkedCalls(day, day, service.ConnectString), "CallID", call.CallID));
             Assert.Null(Row(service.Client.GetUnlinkedIntakes(day, day, service.ConnectString), "IntakeID", intake.IntakeID));
             both = service.Client.GetUnlinkedIntakesAndCalls(day, day, day, day, service.ConnectString);
@@ -267,7 +255,7 @@ namespace RaltaZo.Tests
         public void HotlineListsHoldServicesProgramsAndFocuses()
         {
             Focus focus = new Focus { FocusName = Unique("Focus"), IsCurrent = true, IsNew = true };
-            focus.FocusID = Saved(service.Client.SaveFocus(focus, saveArg));
+            focus.FocusID = Saved(service.Client.SaveFocus(focus, service.Arg));
 
             DataSet lists = service.Client.GetHotlineLists(service.ConnectString);
             Assert.Equal(new[] { "Services", "Programs", "Focuses" }, lists.Tables.Cast<DataTable>().Select(t => t.TableName));
@@ -288,7 +276,7 @@ namespace RaltaZo.Tests
             intake.Pets.Add(new Pet { PetTypeID = 2, Name = "Tom", Breed = "" });
             intake.IsContinuation = true;
             intake.OriginIntakeID = origin.IntakeID;
-            Assert.True(service.Client.SaveIntake(intake, saveArg).OK);
+            Assert.True(service.Client.SaveIntake(intake, service.Arg).OK);
 
             Intake got = service.Client.GetIntake(intake.IntakeID, service.ConnectString).Item1;
             Assert.Equal(origin.IntakeID, got.OriginIntakeID);
@@ -299,7 +287,7 @@ namespace RaltaZo.Tests
             got.IntakeStaff.Add(8, "Case manager");
             got.Pets.Clear();
             got.IsContinuation = false;
-            Assert.True(service.Client.SaveIntake(got, saveArg).OK);
+            Assert.True(service.Client.SaveIntake(got, service.Arg).OK);
             Intake again = service.Client.GetIntake(intake.IntakeID, service.ConnectString).Item1;
             Assert.Equal(new[] { 8 }, again.IntakeStaff.Keys);
             Assert.Empty(again.Pets);
@@ -312,7 +300,7 @@ namespace RaltaZo.Tests
         {
             int participantID = NewParticipant(Unique("Mother"));
             Child child = new Child(participantID) { FirstName = "Kid", MI = "", LastName = Unique("Child"), Sex = "M", DOB = new DateTime(2015, 1, 1), EthnicityID = 2, TribeID = 1, IsNew = true };
-            child.ChildID = Saved(service.Client.SaveChild(child, saveArg));
+            child.ChildID = Saved(service.Client.SaveChild(child, service.Arg));
             DateTime entry = new DateTime(2036, 3, 4);
             Intake intake = NewIntake(participantID, 1, 1, entry, child.ChildID);
 
@@ -327,7 +315,7 @@ namespace RaltaZo.Tests
             childIntake.ExitDate = entry.AddDays(20);
             childIntake.WIC = true;
             childIntake.ChildAbsences.Add(new ChildAbsence { DateOut = entry.AddDays(5), DateReturn = entry.AddDays(7) });
-            Assert.True(service.Client.SaveIntake(intake, saveArg).OK);
+            Assert.True(service.Client.SaveIntake(intake, service.Arg).OK);
 
             ChildIntake saved = Assert.Single(service.Client.GetIntake(intake.IntakeID, service.ConnectString).Item1.ChildIntakes);
             Assert.Equal(childIntake.ChildIntakeID, saved.ChildIntakeID);
@@ -343,14 +331,14 @@ namespace RaltaZo.Tests
         {
             int participantID = NewParticipant(Unique("Bedded"));
             Child child = new Child(participantID) { FirstName = "Kid", MI = "", LastName = Unique("Child"), Sex = "F", DOB = new DateTime(2016, 1, 1), EthnicityID = 2, TribeID = 1, IsNew = true };
-            child.ChildID = Saved(service.Client.SaveChild(child, saveArg));
+            child.ChildID = Saved(service.Client.SaveChild(child, service.Arg));
             Room room = new Room { ShelterID = 1, RoomNumber = Unique("R"), ServiceStart = new DateTime(2020, 1, 1), IsNew = true };
-            room.RoomID = Saved(service.Client.SaveRoom(room, saveArg));
+            room.RoomID = Saved(service.Client.SaveRoom(room, service.Arg));
             Bed bed = new Bed { ShelterID = 1, Description = Unique("Bed"), ServiceStart = new DateTime(2020, 1, 1), IsNew = true };
-            bed.BedID = Saved(service.Client.SaveBed(bed, saveArg));
+            bed.BedID = Saved(service.Client.SaveBed(bed, service.Arg));
             Bed crib = new Bed { ShelterID = 1, Description = Unique("Crib"), IsCrib = true, ServiceStart = new DateTime(2020, 1, 1), IsNew = true };
-            crib.BedID = Saved(service.Client.SaveBed(crib, saveArg));
-            Saved(service.Client.SaveRoomBedAssignments(null, new RoomBedAssignment { RoomID = room.RoomID, BedID = bed.BedID, DateAssigned = new DateTime(2020, 1, 1), IsNew = true }, saveArg));
+            crib.BedID = Saved(service.Client.SaveBed(crib, service.Arg));
+            Saved(service.Client.SaveRoomBedAssignments(null, new RoomBedAssignment { RoomID = room.RoomID, BedID = bed.BedID, DateAssigned = new DateTime(2020, 1, 1), IsNew = true }, service.Arg));
 
             Intake intake = new Intake { ParticipantID = participantID, ShelterID = 1, IntakeTypeID = 1, EntryDate = new DateTime(2040, 1, 2), IsNew = true };
             intake.ChildIntakes.Add(new ChildIntake(child.ChildID) { IsNew = true });
@@ -359,7 +347,7 @@ namespace RaltaZo.Tests
                 new BedAssignment { ClientID = participantID, ClientTypeID = 1, BedID = bed.BedID },
                 new BedAssignment { ClientID = child.ChildID, ClientTypeID = 2, BedID = crib.BedID }
             };
-            int intakeID = Saved(service.Client.SaveNewIntake(intake, beds, saveArg));
+            int intakeID = Saved(service.Client.SaveNewIntake(intake, beds, service.Arg));
 
             Intake got = service.Client.GetIntake(intakeID, service.ConnectString).Item1;
             Assert.Equal(bed.Description, got.Bed);
@@ -375,14 +363,14 @@ namespace RaltaZo.Tests
             Call call = NewCall(new DateTime(2037, 1, 1, 8, 0, 0), Unique("Edited"), true);
             call.HotlineReferrals.Add(2);
             call.CallServices.Add(new CallService { ProgramID = 1, ServiceID = 1, FocusID = 4, SessionHours = 1, NumberStaff = 1, StaffID = { 7 } });
-            call.CallID = Saved(service.Client.SaveCall(call, saveArg));
+            call.CallID = Saved(service.Client.SaveCall(call, service.Arg));
 
             call.IsNew = false;
             call.ShelterRequested = false;
             call.HotlineReferrals = new List<int> { 3 };
             call.CallServices = new List<CallService> { new CallService { ProgramID = 2, ServiceID = 2, SessionHours = 2, NumberStaff = 2, StaffID = { 8, 9 } } };
             call.NumberChildren = -1;
-            Assert.Equal(call.CallID, Saved(service.Client.SaveCall(call, saveArg)));
+            Assert.Equal(call.CallID, Saved(service.Client.SaveCall(call, service.Arg)));
 
             Call got = service.Client.GetCall(call.CallID, service.ConnectString);
             Assert.False(got.ShelterRequested);
@@ -411,12 +399,12 @@ namespace RaltaZo.Tests
             DateTime day = new DateTime(2038, 5, 6);
             Call turnedAway = NewCall(day.AddHours(9), Unique("Away"), true);
             turnedAway.TurnAway = true;
-            turnedAway.CallID = Saved(service.Client.SaveCall(turnedAway, saveArg));
+            turnedAway.CallID = Saved(service.Client.SaveCall(turnedAway, service.Arg));
             Call noShow = NewCall(day.AddHours(10), Unique("NoShow"), true);
-            noShow.CallID = Saved(service.Client.SaveCall(noShow, saveArg));
+            noShow.CallID = Saved(service.Client.SaveCall(noShow, service.Arg));
             Call earlier = NewCall(day.AddHours(11), Unique("Earlier"), true);
-            earlier.CallID = Saved(service.Client.SaveCall(earlier, saveArg));
-            Assert.True(service.Client.ChangeCallToNoShow(noShow.CallID, saveArg).OK);
+            earlier.CallID = Saved(service.Client.SaveCall(earlier, service.Arg));
+            Assert.True(service.Client.ChangeCallToNoShow(noShow.CallID, service.Arg).OK);
 
             DataTable unlinked = service.Client.GetUnlinkedCalls(day, day, service.ConnectString);
             Assert.Null(Row(unlinked, "CallID", turnedAway.CallID));
@@ -424,8 +412,8 @@ namespace RaltaZo.Tests
             Assert.NotNull(Row(unlinked, "CallID", earlier.CallID));
 
             Intake intake = NewIntake(NewParticipant(Unique("Relinked")), 1, 1, day);
-            Assert.True(service.Client.LinkIntakeToCall(earlier.CallID, intake.IntakeID, saveArg).OK);
-            Assert.True(service.Client.LinkIntakeToCall(noShow.CallID, intake.IntakeID, saveArg).OK);
+            Assert.True(service.Client.LinkIntakeToCall(earlier.CallID, intake.IntakeID, service.Arg).OK);
+            Assert.True(service.Client.LinkIntakeToCall(noShow.CallID, intake.IntakeID, service.Arg).OK);
             Assert.NotNull(Row(service.Client.GetUnlinkedCalls(day, day, service.ConnectString), "CallID", earlier.CallID));
             Assert.Equal(noShow.CallID, service.Client.GetIntake(intake.IntakeID, service.ConnectString).Item1.IntakeCall.CallID);
         }

@@ -5,6 +5,7 @@ using System.Linq;
 using RaltaZo.Shared;
 using RaltaZo.Shared.Enums;
 using Xunit;
+using static RaltaZo.Tests.TestData;
 
 namespace RaltaZo.Tests
 {
@@ -12,40 +13,21 @@ namespace RaltaZo.Tests
     public class RecordsTests
     {
         private readonly ServiceFixture service;
-        private readonly SaveArg saveArg;
 
         public RecordsTests(ServiceFixture service)
         {
             this.service = service;
-            saveArg = new SaveArg { UserName = "sa", ConnectString = service.ConnectString };
-        }
-
-        private static string Unique(string name)
-        {
-            return name + Guid.NewGuid().ToString("N").Substring(0, 8);
-        }
-
-        private static int Saved(SaveResult result)
-        {
-            Assert.True(result.OK, result.Message);
-            return result.ID;
-        }
-
-        private static List<int> IDs(DataTable table, string column)
-        {
-            Assert.NotNull(table);
-            return table.Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r[column])).ToList();
         }
 
         private int NewParticipant(string lastName, DateTime dob, string optionalID = "", string ssn = "")
         {
             Participant participant = new Participant { IsNew = true, FirstName = "Ada", MI = "R", LastName = lastName, Sex = "F", DOB = dob, EthnicityID = 2, TribeID = 1, OptionalIdentifier = optionalID, SSN = ssn, ReturnStatusID = 1, ReturnIssue = "" };
-            return Saved(service.Client.SaveParticipant(participant, saveArg));
+            return Saved(service.Client.SaveParticipant(participant, service.Arg));
         }
 
         private int NewChild(int participantID, string lastName)
         {
-            return Saved(service.Client.SaveChild(new Child(participantID) { IsNew = true, FirstName = "Kit", MI = "", LastName = lastName, Sex = "M", DOB = new DateTime(2016, 2, 3), EthnicityID = 2, TribeID = 1 }, saveArg));
+            return Saved(service.Client.SaveChild(new Child(participantID) { IsNew = true, FirstName = "Kit", MI = "", LastName = lastName, Sex = "M", DOB = new DateTime(2016, 2, 3), EthnicityID = 2, TribeID = 1 }, service.Arg));
         }
 
         private int NewIntake(int participantID, int shelterID, DateTime entryDate, params int[] childIDs)
@@ -53,7 +35,7 @@ namespace RaltaZo.Tests
             Intake intake = new Intake { ParticipantID = participantID, ShelterID = shelterID, IntakeTypeID = 1, EntryDate = entryDate, IsNew = true };
             foreach (int childID in childIDs)
                 intake.ChildIntakes.Add(new ChildIntake(childID) { EntryDate = entryDate, IsNew = true });
-            return Saved(service.Client.SaveNewIntake(intake, new List<BedAssignment>(), saveArg));
+            return Saved(service.Client.SaveNewIntake(intake, new List<BedAssignment>(), service.Arg));
         }
 
         // the intake as saved, with its exit date and entry data changed
@@ -65,7 +47,7 @@ namespace RaltaZo.Tests
             intake.AbuserRelationshipID = abuserRelationshipID;
             intake.SubstanceAbuseID = substanceAbuseID;
             intake.VictimTypeID.AddRange(victimTypes);
-            Saved(service.Client.SaveIntake(intake, saveArg));
+            Saved(service.Client.SaveIntake(intake, service.Arg));
         }
 
         private int NewCall(DateTime callDate, int shelterID, string lastName, params int[] hotlineReferrals)
@@ -76,7 +58,7 @@ namespace RaltaZo.Tests
                 ReferralSourceID = 2, LocationID = 1, NumberChildren = 1, Note = "", Initials = "SA", RequestOutcomeID = -1, ReasonDeniedID = -1,
                 HotlineReferrals = hotlineReferrals.ToList()
             };
-            return Saved(service.Client.SaveCall(call, saveArg));
+            return Saved(service.Client.SaveCall(call, service.Arg));
         }
 
         private List<int> Deleted(RecordType recordType, string key)
@@ -90,17 +72,17 @@ namespace RaltaZo.Tests
             string tag = Unique("Gone");
             int participantID = NewParticipant(tag, new DateTime(1981, 4, 5));
             int childID = NewChild(participantID, tag);
-            Saved(service.Client.SaveAlias(new Alias(participantID) { IsNew = true, FirstName = "Al", MI = "", LastName = Unique("Alias") }, false, saveArg));
+            Saved(service.Client.SaveAlias(new Alias(participantID) { IsNew = true, FirstName = "Al", MI = "", LastName = Unique("Alias") }, false, service.Arg));
             int intakeID = NewIntake(participantID, 1, new DateTime(2065, 1, 5));
-            int noteID = Saved(service.Client.SaveNote(new Note(participantID, ClientType.Participant) { IsNew = true, NoteDate = new DateTime(2065, 1, 6), Subject = "Visit", NoteText = "text" }, saveArg));
+            int noteID = Saved(service.Client.SaveNote(new Note(participantID, ClientType.Participant) { IsNew = true, NoteDate = new DateTime(2065, 1, 6), Subject = "Visit", NoteText = "text" }, service.Arg));
             DateTime callDate = new DateTime(2065, 1, 4, 9, 30, 0);
             int callID = NewCall(callDate, 1, tag);
-            int staffID = Saved(service.Client.SaveStaffMember(new StaffMember { IsNew = true, FirstName = "Sam", MI = "", LastName = tag, Title = "Advocate", ServiceProvider = true }, saveArg).Item1);
+            int staffID = Saved(service.Client.SaveStaffMember(new StaffMember { IsNew = true, FirstName = "Sam", MI = "", LastName = tag, Title = "Advocate", ServiceProvider = true }, service.Arg).Item1);
 
             foreach (var deletion in new[] { Tuple.Create(RecordType.Intake, intakeID), Tuple.Create(RecordType.Note, noteID), Tuple.Create(RecordType.Call, callID),
                                               Tuple.Create(RecordType.StaffMember, staffID), Tuple.Create(RecordType.Participant, participantID) })
             {
-                MethodResult deleted = service.Client.DeleteRecord(deletion.Item1, deletion.Item2, saveArg);
+                MethodResult deleted = service.Client.DeleteRecord(deletion.Item1, deletion.Item2, service.Arg);
                 Assert.True(deleted.OK, deleted.Message);
             }
             Assert.DoesNotContain(participantID, IDs(service.Client.GetParticipants(true, service.ConnectString), "ParticipantID"));
@@ -120,7 +102,7 @@ namespace RaltaZo.Tests
             foreach (RecordType recordType in new[] { RecordType.Participant, RecordType.Call, RecordType.StaffMember })
             {
                 int id = recordType == RecordType.Participant ? participantID : recordType == RecordType.Call ? callID : staffID;
-                MethodResult restored = service.Client.RestoreRecords(recordType, true, new List<int> { id }, saveArg);
+                MethodResult restored = service.Client.RestoreRecords(recordType, true, new List<int> { id }, service.Arg);
                 Assert.True(restored.OK, restored.Message);
             }
             Assert.Contains(participantID, IDs(service.Client.GetParticipants(true, service.ConnectString), "ParticipantID"));
@@ -149,15 +131,15 @@ namespace RaltaZo.Tests
             int participantID = NewParticipant(tag, new DateTime(1982, 5, 6));
             int childID = NewChild(participantID, tag);
             int intakeID = NewIntake(participantID, 1, new DateTime(2066, 2, 2), childID);
-            Assert.True(service.Client.DeleteRecord(RecordType.Participant, participantID, saveArg).OK);
-            Assert.True(service.Client.RestoreRecords(RecordType.Participant, false, new List<int> { participantID }, saveArg).OK);
+            Assert.True(service.Client.DeleteRecord(RecordType.Participant, participantID, service.Arg).OK);
+            Assert.True(service.Client.RestoreRecords(RecordType.Participant, false, new List<int> { participantID }, service.Arg).OK);
 
             Assert.Contains(participantID, IDs(service.Client.GetParticipants(true, service.ConnectString), "ParticipantID"));
             Assert.Contains(childID, Deleted(RecordType.Child, "ChildID"));
             Assert.Contains(intakeID, Deleted(RecordType.Intake, "IntakeID"));
             Assert.Contains(childID, Deleted(RecordType.ChildIntake, "ChildID"));
 
-            Assert.True(service.Client.DeleteRecord(RecordType.Participant, participantID, saveArg).OK);
+            Assert.True(service.Client.DeleteRecord(RecordType.Participant, participantID, service.Arg).OK);
             Assert.True(service.Client.EradicateRecords(RecordType.Participant, new List<int> { participantID }, service.ConnectString).OK);
             Assert.DoesNotContain(participantID, Deleted(RecordType.Participant, "ParticipantID"));
             Assert.DoesNotContain(childID, Deleted(RecordType.Child, "ChildID"));
@@ -176,8 +158,8 @@ namespace RaltaZo.Tests
                 IsNew = true, ServiceID = 1, ProgramID = 1, FocusID = -1, SessionDate = new DateTime(2067, 3, 3, 10, 0, 0), SessionHours = 1, NumberStaff = 0, LocationID = 1,
                 ClientSessions = { new ClientSession(first, 0, ClientType.Participant), new ClientSession(second, 0, ClientType.Participant) }
             };
-            int sessionID = Saved(service.Client.SaveServiceSession(session, saveArg));
-            MethodResult removed = service.Client.DeleteClientSession(sessionID, first, ClientType.Participant, saveArg);
+            int sessionID = Saved(service.Client.SaveServiceSession(session, service.Arg));
+            MethodResult removed = service.Client.DeleteClientSession(sessionID, first, ClientType.Participant, service.Arg);
             Assert.True(removed.OK, removed.Message);
             Assert.DoesNotContain(sessionID, IDs(service.Client.GetClientServiceSessions(first, ClientType.Participant, service.ConnectString), "SessionID"));
             Assert.Contains(sessionID, IDs(service.Client.GetClientServiceSessions(second, ClientType.Participant, service.ConnectString), "SessionID"));
@@ -186,16 +168,16 @@ namespace RaltaZo.Tests
             DateTime entry = new DateTime(2067, 3, 5);
             int intakeID = NewIntake(first, 1, entry);
             int callID = NewCall(entry.AddDays(-1), 1, tag);
-            Assert.True(service.Client.LinkIntakeToCall(callID, intakeID, saveArg).OK);
+            Assert.True(service.Client.LinkIntakeToCall(callID, intakeID, service.Arg).OK);
             Assert.Equal(intakeID, service.Client.GetCall(callID, service.ConnectString).IntakeID);
             Assert.True(service.Client.DeleteIntakeCall(intakeID, callID, service.ConnectString).OK);
             Call call = service.Client.GetCall(callID, service.ConnectString);
             Assert.Equal(callID, call.CallID);
             Assert.Equal(0, call.IntakeID);
 
-            int bedID = Saved(service.Client.SaveBed(new Bed { ShelterID = 1, Description = Unique("Bed"), ServiceStart = new DateTime(2060, 1, 1), IsNew = true }, saveArg));
+            int bedID = Saved(service.Client.SaveBed(new Bed { ShelterID = 1, Description = Unique("Bed"), ServiceStart = new DateTime(2060, 1, 1), IsNew = true }, service.Arg));
             BedAssignment assignment = new BedAssignment { IntakeID = intakeID, ClientTypeID = 1, BedID = bedID, DateIn = entry, IsNew = true };
-            Assert.True(service.Client.SaveBedAssignments(new List<BedAssignment> { assignment }, saveArg).OK);
+            Assert.True(service.Client.SaveBedAssignments(new List<BedAssignment> { assignment }, service.Arg).OK);
             Assert.Contains(intakeID, IDs(service.Client.GetBedAssignmentData(false, entry.AddDays(1), service.ConnectString).Tables["Assignments"], "IntakeID"));
             MethodResult eradicated = service.Client.EradicateBedAssignment(intakeID, 1, entry, service.ConnectString);
             Assert.True(eradicated.OK, eradicated.Message);
@@ -210,7 +192,7 @@ namespace RaltaZo.Tests
             int participantID = NewParticipant(tag, new DateTime(1984, 1, 1));
             int childID = NewChild(participantID, tag);
             int otherID = NewParticipant(Unique("Other"), new DateTime(1984, 1, 1));
-            Saved(service.Client.SaveAlias(new Alias(otherID) { IsNew = true, FirstName = "Ali", MI = "", LastName = aliasName }, false, saveArg));
+            Saved(service.Client.SaveAlias(new Alias(otherID) { IsNew = true, FirstName = "Ali", MI = "", LastName = aliasName }, false, service.Arg));
 
             DataTable exact = service.Client.SearchNames("", "", tag.ToUpper(), false, ClientType.None, true, service.ConnectString);
             Assert.Contains(participantID, IDs(exact, "ClientID"));

@@ -6,6 +6,7 @@ using RaltaZo.Reporting;
 using RaltaZo.Shared;
 using RaltaZo.Shared.Enums;
 using Xunit;
+using static RaltaZo.Tests.TestData;
 
 namespace RaltaZo.Tests
 {
@@ -18,28 +19,10 @@ namespace RaltaZo.Tests
         private static readonly DateTime Outside = new DateTime(2003, 5, 15, 10, 0, 0);
 
         private readonly ServiceFixture service;
-        private readonly SaveArg saveArg;
 
         public ReportsTests(ServiceFixture service)
         {
             this.service = service;
-            saveArg = new SaveArg { UserName = "sa", ConnectString = service.ConnectString };
-        }
-
-        private static string Unique(string name)
-        {
-            return name + Guid.NewGuid().ToString("N").Substring(0, 8);
-        }
-
-        private static int Saved(SaveResult result)
-        {
-            Assert.True(result.OK, result.Message);
-            return result.ID;
-        }
-
-        private static List<int> Ids(DataTable table, string column)
-        {
-            return table.Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r[column])).ToList();
         }
 
         private DataSet Report(ReportsCommon.Reports report, params string[] tables)
@@ -51,9 +34,9 @@ namespace RaltaZo.Tests
         private Tuple<int, int> NewIntake(DateTime entryDate, int shelterID = 1)
         {
             Participant participant = new Participant { FirstName = "Rita", MI = "", LastName = Unique("Report"), Sex = "F", DOB = new DateTime(1985, 4, 5), EthnicityID = 2, TribeID = 1, OptionalIdentifier = "", SSN = "", ReturnIssue = "", IsNew = true };
-            int participantID = Saved(service.Client.SaveParticipant(participant, saveArg));
+            int participantID = Saved(service.Client.SaveParticipant(participant, service.Arg));
             Intake intake = new Intake { ParticipantID = participantID, ShelterID = shelterID, IntakeTypeID = 1, EntryDate = entryDate };
-            return Tuple.Create(participantID, Saved(service.Client.SaveNewIntake(intake, new List<BedAssignment>(), saveArg)));
+            return Tuple.Create(participantID, Saved(service.Client.SaveNewIntake(intake, new List<BedAssignment>(), service.Arg)));
         }
 
         private static int CallTotal(DataSet summary)
@@ -64,7 +47,7 @@ namespace RaltaZo.Tests
         private int NewStaffMember(DateTime? dateLeft = null)
         {
             StaffMember staff = new StaffMember { FirstName = "Sue", MI = "", LastName = Unique("Staff"), Title = "Advocate", ServiceProvider = true, DateLeft = dateLeft, IsNew = true };
-            return Saved(service.Client.SaveStaffMember(staff, saveArg).Item1);
+            return Saved(service.Client.SaveStaffMember(staff, service.Arg).Item1);
         }
 
         private int NewSession(DateTime date, Tuple<int, int> client, int programID = 1, int serviceID = 1, int staffID = 0)
@@ -73,14 +56,14 @@ namespace RaltaZo.Tests
             session.ClientSessions.Add(new ClientSession(client.Item1, client.Item2, ClientType.Participant));
             if (staffID > 0)
                 session.StaffID.Add(staffID);
-            return Saved(service.Client.SaveServiceSession(session, saveArg));
+            return Saved(service.Client.SaveServiceSession(session, service.Arg));
         }
 
         private int NewQuestionnaire(int surveyID, int questionID, int intakeID, DateTime completed, int response)
         {
             Questionnaire q = new Questionnaire { SurveyID = surveyID, IntakeID = intakeID, ClientType = ClientType.Participant, CompletedDate = completed, ControlNumber = "", IsNew = true };
             q.QuestionResponses.Add(questionID, response);
-            return Saved(service.Client.SaveQuestionnaire(q, saveArg));
+            return Saved(service.Client.SaveQuestionnaire(q, service.Arg));
         }
 
         [Fact]
@@ -90,8 +73,8 @@ namespace RaltaZo.Tests
             Tuple<int, int> after = NewIntake(Outside);
 
             DataTable roster = Report(ReportsCommon.Reports.ParticipantRoster, "Roster").Tables["Roster"];
-            Assert.Contains(inside.Item2, Ids(roster, "IntakeID"));
-            Assert.DoesNotContain(after.Item2, Ids(roster, "IntakeID"));
+            Assert.Contains(inside.Item2, IDs(roster, "IntakeID"));
+            Assert.DoesNotContain(after.Item2, IDs(roster, "IntakeID"));
             Assert.Equal(1, roster.Rows.Cast<DataRow>().First(r => (int)r["IntakeID"] == inside.Item2)["ShelterID"]);
         }
 
@@ -103,21 +86,21 @@ namespace RaltaZo.Tests
             int leftAfter = NewStaffMember(new DateTime(2003, 4, 1));
 
             DataTable roster = service.Client.GetReportData(Inside.Date, Inside.Date, new[] { "Staff" }, "Report", ReportsCommon.Reports.StaffRoster, service.ConnectString).Tables["Staff"];
-            Assert.Contains(present, Ids(roster, "StaffID"));
-            Assert.Contains(leftAfter, Ids(roster, "StaffID"));
-            Assert.DoesNotContain(leftBefore, Ids(roster, "StaffID"));
+            Assert.Contains(present, IDs(roster, "StaffID"));
+            Assert.Contains(leftAfter, IDs(roster, "StaffID"));
+            Assert.DoesNotContain(leftBefore, IDs(roster, "StaffID"));
         }
 
         [Fact]
         public void HotlineSummaryHoldsTheCallsOfThePeriodAndTheirTotals()
         {
             int before = CallTotal(Report(ReportsCommon.Reports.HotlineSummary, "Calls", "Totals"));
-            int inside = Saved(service.Client.SaveCall(new Call(Inside, 1, false) { CallTypeID = 1, CallSubjectID = 3, ReferralSourceID = -1, LocationID = -1, Sex = "F", FirstName = "", MI = "", LastName = Unique("Caller"), Note = "", Initials = "", RequestOutcomeID = -1, ReasonDeniedID = -1, IsNew = true }, saveArg));
-            int outside = Saved(service.Client.SaveCall(new Call(Outside, 1, false) { CallTypeID = 1, CallSubjectID = 3, ReferralSourceID = -1, LocationID = -1, Sex = "F", FirstName = "", MI = "", LastName = Unique("Caller"), Note = "", Initials = "", RequestOutcomeID = -1, ReasonDeniedID = -1, IsNew = true }, saveArg));
+            int inside = Saved(service.Client.SaveCall(new Call(Inside, 1, false) { CallTypeID = 1, CallSubjectID = 3, ReferralSourceID = -1, LocationID = -1, Sex = "F", FirstName = "", MI = "", LastName = Unique("Caller"), Note = "", Initials = "", RequestOutcomeID = -1, ReasonDeniedID = -1, IsNew = true }, service.Arg));
+            int outside = Saved(service.Client.SaveCall(new Call(Outside, 1, false) { CallTypeID = 1, CallSubjectID = 3, ReferralSourceID = -1, LocationID = -1, Sex = "F", FirstName = "", MI = "", LastName = Unique("Caller"), Note = "", Initials = "", RequestOutcomeID = -1, ReasonDeniedID = -1, IsNew = true }, service.Arg));
 
             DataSet summary = Report(ReportsCommon.Reports.HotlineSummary, "Calls", "Totals");
-            Assert.Contains(inside, Ids(summary.Tables["Calls"], "CallID"));
-            Assert.DoesNotContain(outside, Ids(summary.Tables["Calls"], "CallID"));
+            Assert.Contains(inside, IDs(summary.Tables["Calls"], "CallID"));
+            Assert.DoesNotContain(outside, IDs(summary.Tables["Calls"], "CallID"));
             Assert.Equal(before + 1, CallTotal(summary));
         }
 
@@ -129,8 +112,8 @@ namespace RaltaZo.Tests
             int outside = NewSession(Outside, client);
 
             DataSet services = Report(ReportsCommon.Reports.ServicesSummary, "Services", "Totals");
-            Assert.Contains(inside, Ids(services.Tables["Services"], "SessionID"));
-            Assert.DoesNotContain(outside, Ids(services.Tables["Services"], "SessionID"));
+            Assert.Contains(inside, IDs(services.Tables["Services"], "SessionID"));
+            Assert.DoesNotContain(outside, IDs(services.Tables["Services"], "SessionID"));
             Assert.Contains(services.Tables["Totals"].Rows.Cast<DataRow>(), r => (int)r["ProgramID"] == 1 && (int)r["ServiceID"] == 1);
         }
 
@@ -138,12 +121,12 @@ namespace RaltaZo.Tests
         public void TrainingSessionsHoldsTheSessionsOfThePeriod()
         {
             int staffID = NewStaffMember();
-            int inside = Saved(service.Client.SaveTrainingSession(new TrainingSession { SubjectID = 1, SessionDate = Inside, SessionHours = 2, SessionNote = "", Facilitators = "", StaffID = new List<int> { staffID }, IsNew = true }, new List<int>(), saveArg));
-            int outside = Saved(service.Client.SaveTrainingSession(new TrainingSession { SubjectID = 1, SessionDate = Outside, SessionHours = 2, SessionNote = "", Facilitators = "", IsNew = true }, new List<int>(), saveArg));
+            int inside = Saved(service.Client.SaveTrainingSession(new TrainingSession { SubjectID = 1, SessionDate = Inside, SessionHours = 2, SessionNote = "", Facilitators = "", StaffID = new List<int> { staffID }, IsNew = true }, new List<int>(), service.Arg));
+            int outside = Saved(service.Client.SaveTrainingSession(new TrainingSession { SubjectID = 1, SessionDate = Outside, SessionHours = 2, SessionNote = "", Facilitators = "", IsNew = true }, new List<int>(), service.Arg));
 
             DataTable sessions = Report(ReportsCommon.Reports.TrainingSessions, "Sessions").Tables["Sessions"];
-            Assert.Contains(inside, Ids(sessions, "SessionID"));
-            Assert.DoesNotContain(outside, Ids(sessions, "SessionID"));
+            Assert.Contains(inside, IDs(sessions, "SessionID"));
+            Assert.DoesNotContain(outside, IDs(sessions, "SessionID"));
             Assert.Equal(1, sessions.Rows.Cast<DataRow>().First(r => (int)r["SessionID"] == inside)["Attendees"]);
         }
 
@@ -168,22 +151,22 @@ namespace RaltaZo.Tests
         [Fact]
         public void SurveyReportsFilterBySurveyAndPeriod()
         {
-            int questionID = Saved(service.Client.SaveQuestion(new Question { QuestionText = Unique("Safe? "), Outcome = "", GoalID = -1, MaxRating = 5, IsCurrent = true, IsNew = true }, saveArg));
+            int questionID = Saved(service.Client.SaveQuestion(new Question { QuestionText = Unique("Safe? "), Outcome = "", GoalID = -1, MaxRating = 5, IsCurrent = true, IsNew = true }, service.Arg));
             Question asked = new Question { QuestionID = questionID, QuestionNumber = 1 };
-            int first = Saved(service.Client.SaveSurvey(new Survey { SurveyName = Unique("Entry"), IsCurrent = true, SurveyQuestions = new List<Question> { asked }, IsNew = true }, saveArg));
-            int second = Saved(service.Client.SaveSurvey(new Survey { SurveyName = Unique("Exit"), IsCurrent = true, SurveyQuestions = new List<Question> { asked }, IsNew = true }, saveArg));
+            int first = Saved(service.Client.SaveSurvey(new Survey { SurveyName = Unique("Entry"), IsCurrent = true, SurveyQuestions = new List<Question> { asked }, IsNew = true }, service.Arg));
+            int second = Saved(service.Client.SaveSurvey(new Survey { SurveyName = Unique("Exit"), IsCurrent = true, SurveyQuestions = new List<Question> { asked }, IsNew = true }, service.Arg));
             int intakeID = NewIntake(new DateTime(2003, 3, 2)).Item2;
             int firstInside = NewQuestionnaire(first, questionID, intakeID, Inside.Date, 2);
             int firstOutside = NewQuestionnaire(first, questionID, intakeID, Outside.Date, 3);
             int secondInside = NewQuestionnaire(second, questionID, intakeID, Inside.Date, 4);
 
             DataTable answers = service.Client.GetSurveyReportData(Start, End, new[] { "Responses", "Narratives" }, "Surveys", 1, new List<int> { first }, service.ConnectString).Tables["Responses"];
-            Assert.Equal(new List<int> { firstInside }, Ids(answers, "QuestionnaireID"));
+            Assert.Equal(new List<int> { firstInside }, IDs(answers, "QuestionnaireID"));
             Assert.Equal(2, answers.Rows[0]["Response"]);
 
             DataTable compared = service.Client.CompareSurveys(Start, End, second, service.ConnectString);
-            Assert.Equal(new List<int> { secondInside }, Ids(compared, "QuestionnaireID"));
-            Assert.DoesNotContain(firstOutside, Ids(compared, "QuestionnaireID"));
+            Assert.Equal(new List<int> { secondInside }, IDs(compared, "QuestionnaireID"));
+            Assert.DoesNotContain(firstOutside, IDs(compared, "QuestionnaireID"));
         }
 
         [Fact]
@@ -196,7 +179,7 @@ namespace RaltaZo.Tests
             int outside = NewSession(Outside, NewIntake(new DateTime(2003, 3, 2), 1), 1, 1, firstStaff);
             List<int> none = new List<int>();
             Func<List<int>, List<int>, List<int>, List<int>, List<int>> sessions = (shelters, programs, services, staff) =>
-                Ids(service.Client.GetGenericReportData(Start, End, new[] { "Generic" }, "Generic", shelters, programs, services, staff, service.ConnectString).Tables["Generic"], "SessionID");
+                IDs(service.Client.GetGenericReportData(Start, End, new[] { "Generic" }, "Generic", shelters, programs, services, staff, service.ConnectString).Tables["Generic"], "SessionID");
 
             List<int> all = sessions(none, none, none, none);
             Assert.Contains(first, all);
@@ -219,13 +202,13 @@ namespace RaltaZo.Tests
         [Fact]
         public void ReportListsHoldTheSurveysAndStaff()
         {
-            int surveyID = Saved(service.Client.SaveSurvey(new Survey { SurveyName = Unique("Listed"), IsCurrent = true, IsNew = true }, saveArg));
+            int surveyID = Saved(service.Client.SaveSurvey(new Survey { SurveyName = Unique("Listed"), IsCurrent = true, IsNew = true }, service.Arg));
             int staffID = NewStaffMember();
 
             DataSet lists = service.Client.GetReportLists(service.ConnectString);
             Assert.Contains("Organization", lists.Tables["Organization"].Rows.Cast<DataRow>().Select(r => (string)r["Item"]));
-            Assert.Contains(surveyID, Ids(lists.Tables["Surveys"], "SurveyID"));
-            Assert.Contains(staffID, Ids(lists.Tables["Staff"], "StaffID"));
+            Assert.Contains(surveyID, IDs(lists.Tables["Surveys"], "SurveyID"));
+            Assert.Contains(staffID, IDs(lists.Tables["Staff"], "StaffID"));
             Assert.NotNull(lists.Tables["Grants"]);
         }
     }

@@ -21,6 +21,7 @@ namespace RaltaZo.Tests
         public static readonly string SettingsFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "SBserver", "SBserver.xml");
 
         public string ConnectString { get { return "User ID=" + Login + ";Password=" + Password + ";"; } }
+        public SaveArg Arg { get { return new SaveArg { UserName = Login, ConnectString = ConnectString }; } }
         public string DataFolder { get; private set; }
         public int SqlPort { get; private set; }
         public IDataManager Client { get; private set; }

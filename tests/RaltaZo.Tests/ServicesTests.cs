@@ -5,6 +5,7 @@ using System.Linq;
 using RaltaZo.Shared;
 using RaltaZo.Shared.Enums;
 using Xunit;
+using static RaltaZo.Tests.TestData;
 
 namespace RaltaZo.Tests
 {
@@ -16,16 +17,6 @@ namespace RaltaZo.Tests
         public ServicesTests(ServiceFixture service)
         {
             this.service = service;
-        }
-
-        private SaveArg Arg
-        {
-            get { return new SaveArg { UserName = "sa", ConnectString = service.ConnectString }; }
-        }
-
-        private static string Unique(string name)
-        {
-            return name + " " + Guid.NewGuid().ToString("N").Substring(0, 8);
         }
 
         private static DataRow[] Rows(DataTable table, string column, object value)
@@ -40,7 +31,7 @@ namespace RaltaZo.Tests
                 IsNew = true, FirstName = "Ann", MI = "", LastName = lastName, Sex = "F", DOB = new DateTime(1980, 1, 2),
                 OptionalIdentifier = "", SSN = "", ReturnIssue = "", EthnicityID = 2, TribeID = 1, ReturnStatusID = 1
             };
-            SaveResult saved = service.Client.SaveParticipant(p, Arg);
+            SaveResult saved = service.Client.SaveParticipant(p, service.Arg);
             Assert.True(saved.OK, saved.Message);
             return saved.ID;
         }
@@ -48,7 +39,7 @@ namespace RaltaZo.Tests
         private int NewStaff(string lastName)
         {
             StaffMember s = new StaffMember { IsNew = true, FirstName = "Sam", MI = "", LastName = lastName, Title = "Advocate", ServiceProvider = true };
-            SaveResult saved = service.Client.SaveStaffMember(s, Arg).Item1;
+            SaveResult saved = service.Client.SaveStaffMember(s, service.Arg).Item1;
             Assert.True(saved.OK, saved.Message);
             return saved.ID;
         }
@@ -56,14 +47,14 @@ namespace RaltaZo.Tests
         private int NewIntake(int participantID, DateTime entryDate)
         {
             Intake intake = new Intake { ParticipantID = participantID, ShelterID = 1, IntakeTypeID = 1, EntryDate = entryDate };
-            SaveResult saved = service.Client.SaveNewIntake(intake, new List<BedAssignment>(), Arg);
+            SaveResult saved = service.Client.SaveNewIntake(intake, new List<BedAssignment>(), service.Arg);
             Assert.True(saved.OK, saved.Message);
             return saved.ID;
         }
 
         private int NewService(string name)
         {
-            Tuple<SaveResult, Dictionary<string, int>> saved = service.Client.SaveService(new Service { IsNew = true, ServiceName = name, InPerson = true }, Arg);
+            Tuple<SaveResult, Dictionary<string, int>> saved = service.Client.SaveService(new Service { IsNew = true, ServiceName = name, InPerson = true }, service.Arg);
             Assert.True(saved.Item1.OK, saved.Item1.Message);
             return saved.Item1.ID;
         }
@@ -71,7 +62,7 @@ namespace RaltaZo.Tests
         private int NewProgram(string name, params int[] serviceIDs)
         {
             Program program = new Program { IsNew = true, ProgramName = name, IsCurrent = true, ProgramServices = serviceIDs.ToList() };
-            Tuple<SaveResult, Dictionary<string, int>> saved = service.Client.SaveProgram(program, Arg);
+            Tuple<SaveResult, Dictionary<string, int>> saved = service.Client.SaveProgram(program, service.Arg);
             Assert.True(saved.Item1.OK, saved.Item1.Message);
             return saved.Item1.ID;
         }
@@ -83,7 +74,7 @@ namespace RaltaZo.Tests
                 IsNew = true, ServiceID = serviceID, ProgramID = programID, FocusID = -1, SessionDate = date, SessionHours = 1.5,
                 NumberStaff = staffIDs.Length, LocationID = 1, StaffID = staffIDs.ToList(), ClientSessions = clients.ToList()
             };
-            SaveResult saved = service.Client.SaveServiceSession(session, Arg);
+            SaveResult saved = service.Client.SaveServiceSession(session, service.Arg);
             Assert.True(saved.OK, saved.Message);
             session.SessionID = saved.ID;
             session.IsNew = false;
@@ -94,22 +85,22 @@ namespace RaltaZo.Tests
         public void ProgramFocusAndServiceAreSavedThenMappedAndUnmapped()
         {
             string serviceName = Unique("Counseling");
-            Tuple<SaveResult, Dictionary<string, int>> savedService = service.Client.SaveService(new Service { IsNew = true, ServiceName = serviceName, IsGroup = true }, Arg);
+            Tuple<SaveResult, Dictionary<string, int>> savedService = service.Client.SaveService(new Service { IsNew = true, ServiceName = serviceName, IsGroup = true }, service.Arg);
             Assert.True(savedService.Item1.OK, savedService.Item1.Message);
             int serviceID = savedService.Item1.ID;
             Assert.Equal(serviceID, savedService.Item2[serviceName]);
 
             string programName = Unique("Outreach");
-            Tuple<SaveResult, Dictionary<string, int>> savedProgram = service.Client.SaveProgram(new Program { IsNew = true, ProgramName = programName, IsCurrent = true, ProgramServices = { serviceID } }, Arg);
+            Tuple<SaveResult, Dictionary<string, int>> savedProgram = service.Client.SaveProgram(new Program { IsNew = true, ProgramName = programName, IsCurrent = true, ProgramServices = { serviceID } }, service.Arg);
             Assert.True(savedProgram.Item1.OK, savedProgram.Item1.Message);
             Assert.Equal(savedProgram.Item1.ID, savedProgram.Item2[programName]);
 
             Focus focus = new Focus { IsNew = true, FocusName = Unique("Youth"), IsCurrent = true, ServiceFocus = { serviceID } };
-            SaveResult savedFocus = service.Client.SaveFocus(focus, Arg);
+            SaveResult savedFocus = service.Client.SaveFocus(focus, service.Arg);
             Assert.True(savedFocus.OK, savedFocus.Message);
 
             Grantor grantor = new Grantor { IsNew = true, GrantorName = Unique("State"), GrantorServices = { new GrantorService { GrantorServiceID = -1, GrantorServiceName = "Counseling", IsCurrent = true, IsNew = true } } };
-            Tuple<SaveResult, Grantor> savedGrantor = service.Client.SaveGrantor(grantor, Arg);
+            Tuple<SaveResult, Grantor> savedGrantor = service.Client.SaveGrantor(grantor, service.Arg);
             Assert.True(savedGrantor.Item1.OK, savedGrantor.Item1.Message);
             int grantorID = savedGrantor.Item1.ID;
             int grantorServiceID = savedGrantor.Item2.GrantorServices[0].GrantorServiceID;
@@ -120,8 +111,8 @@ namespace RaltaZo.Tests
             Assert.Equal(serviceName, shelterService["ServiceName"]);
             int serviceFocusID = (int)shelterService["ServiceFocusID"];
 
-            Assert.True(service.Client.SaveServiceMap(serviceFocusID, grantorServiceID, grantorID, Arg).OK);
-            SaveResult again = service.Client.SaveServiceMap(serviceFocusID, grantorServiceID, grantorID, Arg);
+            Assert.True(service.Client.SaveServiceMap(serviceFocusID, grantorServiceID, grantorID, service.Arg).OK);
+            SaveResult again = service.Client.SaveServiceMap(serviceFocusID, grantorServiceID, grantorID, service.Arg);
             Assert.False(again.OK);
             Assert.Equal("This shelter service is already mapped to a grantor service.", again.Message);
             DataRow map = Assert.Single(Rows(service.Client.GetServicesLists(service.ConnectString).Tables["MappedServices"], "ServiceFocusID", serviceFocusID));
@@ -131,12 +122,12 @@ namespace RaltaZo.Tests
             focus.FocusID = savedFocus.ID;
             focus.IsNew = false;
             focus.ServiceFocus.Clear();
-            Assert.True(service.Client.SaveFocus(focus, Arg).OK);
+            Assert.True(service.Client.SaveFocus(focus, service.Arg).OK);
             Assert.Single(Rows(service.Client.GetServicesLists(service.ConnectString).Tables["ServiceFocus"], "ServiceFocusID", serviceFocusID));
 
             Assert.True(service.Client.SaveServiceUnmap(serviceFocusID, grantorID, service.ConnectString).OK);
             Assert.Empty(Rows(service.Client.GetServicesLists(service.ConnectString).Tables["MappedServices"], "ServiceFocusID", serviceFocusID));
-            Assert.True(service.Client.SaveServiceMap(serviceFocusID, grantorServiceID, grantorID, Arg).OK);
+            Assert.True(service.Client.SaveServiceMap(serviceFocusID, grantorServiceID, grantorID, service.Arg).OK);
         }
 
         [Fact]
@@ -144,7 +135,7 @@ namespace RaltaZo.Tests
         {
             int serviceID = NewService(Unique("Legal"));
             string renamed = Unique("Legal advocacy");
-            Tuple<SaveResult, Dictionary<string, int>> edited = service.Client.SaveService(new Service { ServiceID = serviceID, ServiceName = renamed, DiscontinuedDate = new DateTime(2030, 1, 1) }, Arg);
+            Tuple<SaveResult, Dictionary<string, int>> edited = service.Client.SaveService(new Service { ServiceID = serviceID, ServiceName = renamed, DiscontinuedDate = new DateTime(2030, 1, 1) }, service.Arg);
             Assert.True(edited.Item1.OK, edited.Item1.Message);
             Assert.Equal(serviceID, edited.Item2[renamed]);
             DataRow row = Assert.Single(Rows(service.Client.GetServicesLists(service.ConnectString).Tables["Services"], "ServiceID", serviceID));
@@ -152,7 +143,7 @@ namespace RaltaZo.Tests
 
             int otherServiceID = NewService(Unique("Housing"));
             int programID = NewProgram(Unique("Transitional"), serviceID);
-            Tuple<SaveResult, Dictionary<string, int>> program = service.Client.SaveProgram(new Program { ProgramID = programID, ProgramName = "Renamed " + programID, IsCurrent = false, ProgramServices = { otherServiceID } }, Arg);
+            Tuple<SaveResult, Dictionary<string, int>> program = service.Client.SaveProgram(new Program { ProgramID = programID, ProgramName = "Renamed " + programID, IsCurrent = false, ProgramServices = { otherServiceID } }, service.Arg);
             Assert.True(program.Item1.OK, program.Item1.Message);
             Assert.Equal(programID, program.Item2["Renamed " + programID]);
             DataSet lists = service.Client.GetServicesLists(service.ConnectString);
@@ -166,7 +157,7 @@ namespace RaltaZo.Tests
             string tag = Unique("Session");
             int first = NewParticipant("Able " + tag), second = NewParticipant("Baker " + tag);
             int staffA = NewStaff("Adams " + tag), staffB = NewStaff("Brown " + tag);
-            SaveResult good = service.Client.SaveTangibleGoodType(true, 0, Unique("Blanket"), true, Arg);
+            SaveResult good = service.Client.SaveTangibleGoodType(true, 0, Unique("Blanket"), true, service.Arg);
             Assert.True(good.OK, good.Message);
             int serviceID = NewService(Unique("Support group")), programID = NewProgram(Unique("Shelter"), serviceID);
             DateTime date = new DateTime(2031, 5, 17, 15, 30, 0);
@@ -179,7 +170,7 @@ namespace RaltaZo.Tests
                 HasGoods = true, TangibleGoods = { new TangibleGood("", good.ID, 3) },
                 HasNote = true, SessionNote = new SessionNote(0) { Note = "Went well", StartTime = "10:00", EndTime = "12:30" }
             };
-            SaveResult saved = service.Client.SaveServiceSession(session, Arg);
+            SaveResult saved = service.Client.SaveServiceSession(session, service.Arg);
             Assert.True(saved.OK, saved.Message);
 
             ServiceSession loaded = service.Client.GetServiceSession(saved.ID, service.ConnectString);
@@ -223,7 +214,7 @@ namespace RaltaZo.Tests
             session.ClientSessions = new List<ClientSession> { new ClientSession(second, 0, ClientType.Participant) };
             session.IsTrip = true;
             session.Trip = new Trip(session.SessionID) { PurposeID = 1, Destination = "Court house", OneWay = true, MilesOneWay = 12.5, DestinationCountyID = 2 };
-            Assert.True(service.Client.SaveServiceSession(session, Arg).OK);
+            Assert.True(service.Client.SaveServiceSession(session, service.Arg).OK);
 
             ServiceSession loaded = service.Client.GetServiceSession(session.SessionID, service.ConnectString);
             Assert.Equal(new[] { staffB }, loaded.StaffID);
@@ -250,7 +241,7 @@ namespace RaltaZo.Tests
                 IsNew = true, ClientID = client, ClientTypeID = ClientType.Participant, IntakeID = 0, ReferralTypeID = 2,
                 ReferralDate = date, NumberReferrals = 2, Agency = "Legal aid " + tag, StaffID = { staffA, staffB }
             };
-            SaveResult saved = service.Client.SaveReferral(referral, Arg);
+            SaveResult saved = service.Client.SaveReferral(referral, service.Arg);
             Assert.True(saved.OK, saved.Message);
 
             Referral loaded = service.Client.GetReferral(saved.ID, service.ConnectString);
@@ -268,7 +259,7 @@ namespace RaltaZo.Tests
 
             loaded.Agency = "Food bank";
             loaded.StaffID = new List<int>();
-            Assert.True(service.Client.SaveReferral(loaded, Arg).OK);
+            Assert.True(service.Client.SaveReferral(loaded, service.Arg).OK);
             Referral edited = service.Client.GetReferral(saved.ID, service.ConnectString);
             Assert.Equal("Food bank", edited.Agency);
             Assert.Empty(edited.StaffID);
@@ -282,8 +273,8 @@ namespace RaltaZo.Tests
             int client = NewParticipant(Unique("Jones"));
             DateTime firstDate = new DateTime(2031, 8, 10, 11, 0, 0), secondDate = new DateTime(2031, 8, 12, 9, 0, 0);
             string longText = new string('x', 80);
-            SaveResult first = service.Client.SaveNote(new Note(client, ClientType.Participant) { IsNew = true, NoteDate = firstDate, Subject = "Intake call", NoteText = longText }, Arg);
-            SaveResult second = service.Client.SaveNote(new Note(client, ClientType.Participant) { IsNew = true, NoteDate = secondDate, Subject = "Follow-up", NoteText = "Short" }, Arg);
+            SaveResult first = service.Client.SaveNote(new Note(client, ClientType.Participant) { IsNew = true, NoteDate = firstDate, Subject = "Intake call", NoteText = longText }, service.Arg);
+            SaveResult second = service.Client.SaveNote(new Note(client, ClientType.Participant) { IsNew = true, NoteDate = secondDate, Subject = "Follow-up", NoteText = "Short" }, service.Arg);
             Assert.True(first.OK && second.OK, first.Message + second.Message);
 
             Note loaded = service.Client.GetNote(first.ID, service.ConnectString);
@@ -304,7 +295,7 @@ namespace RaltaZo.Tests
             Assert.Equal(new object[] { "Intake call", "Follow-up" }, individual.Rows.Cast<DataRow>().Select(r => r["Subject"]));
 
             loaded.Subject = "Edited";
-            Assert.True(service.Client.SaveNote(loaded, Arg).OK);
+            Assert.True(service.Client.SaveNote(loaded, service.Arg).OK);
             Assert.Equal("Edited", service.Client.GetNote(first.ID, service.ConnectString).Subject);
             Assert.Null(service.Client.GetNote(int.MaxValue, service.ConnectString));
         }
@@ -318,7 +309,7 @@ namespace RaltaZo.Tests
                 IsNew = true, ParticipantID = participant, ReleaseTypeID = 1, FromDate = new DateTime(2031, 9, 1),
                 ToDate = new DateTime(2031, 12, 31), ReleaseEntities = { 1, 2 }
             };
-            SaveResult saved = service.Client.SaveInfoRelease(release, Arg);
+            SaveResult saved = service.Client.SaveInfoRelease(release, service.Arg);
             Assert.True(saved.OK, saved.Message);
 
             InfoRelease loaded = service.Client.GetInfoRelease(saved.ID, service.ConnectString);
@@ -334,7 +325,7 @@ namespace RaltaZo.Tests
             Assert.Empty(Rows(service.Client.GetInfoReleaseLists(new DateTime(2032, 1, 1), DateTime.MinValue, false, true, false, service.ConnectString).Tables["InfoReleases"], "ReleaseID", saved.ID));
 
             loaded.ReleaseEntities = new List<int> { 3 };
-            Assert.True(service.Client.SaveInfoRelease(loaded, Arg).OK);
+            Assert.True(service.Client.SaveInfoRelease(loaded, service.Arg).OK);
             Assert.Equal(new[] { 3 }, service.Client.GetInfoRelease(saved.ID, service.ConnectString).ReleaseEntities);
         }
 
@@ -344,7 +335,7 @@ namespace RaltaZo.Tests
             int intake = NewIntake(NewParticipant(Unique("Lane")), new DateTime(2031, 1, 5));
             DateTime date = new DateTime(2031, 10, 20);
             Assessment assessment = new Assessment { IsNew = true, IntakeID = intake, AssessmentDate = date, AssessmentItems = { { 1, 3 }, { 2, 4 } } };
-            SaveResult saved = service.Client.SaveAssessment(assessment, Arg);
+            SaveResult saved = service.Client.SaveAssessment(assessment, service.Arg);
             Assert.True(saved.OK, saved.Message);
 
             Assessment loaded = service.Client.GetAssessment(saved.ID, service.ConnectString);
@@ -359,7 +350,7 @@ namespace RaltaZo.Tests
             Assert.Empty(Rows(service.Client.GetAssessmentLists(date.AddDays(1), DateTime.MinValue, false, true, false, service.ConnectString).Tables["Assessments"], "AssessmentID", saved.ID));
 
             loaded.AssessmentItems = new Dictionary<int, int> { { 2, 5 } };
-            Assert.True(service.Client.SaveAssessment(loaded, Arg).OK);
+            Assert.True(service.Client.SaveAssessment(loaded, service.Arg).OK);
             Assert.Equal(new Dictionary<int, int> { { 2, 5 } }, service.Client.GetAssessment(saved.ID, service.ConnectString).AssessmentItems);
             Assert.Null(service.Client.GetAssessment(int.MaxValue, service.ConnectString));
         }
@@ -381,7 +372,7 @@ namespace RaltaZo.Tests
                 Zip = "85001", Phone = "555-0100", CountyID = 1, LocationID = 2, ReservationID = 1, Advocacy = "Safety plan",
                 Session = new ServiceSession { ServiceID = serviceID, ProgramID = programID, SessionDate = date, SessionHours = 1.25, NumberStaff = 2, StaffID = { staffA, staffB } }
             };
-            Tuple<SaveResult, int> saved = service.Client.SaveIntervention(intervention, Arg);
+            Tuple<SaveResult, int> saved = service.Client.SaveIntervention(intervention, service.Arg);
             Assert.True(saved.Item1.OK, saved.Item1.Message);
 
             Intervention loaded = service.Client.GetIntervention(saved.Item1.ID, service.ConnectString);
@@ -404,7 +395,7 @@ namespace RaltaZo.Tests
 
             loaded.Advocacy = "Court escort";
             loaded.Session.StaffID = new List<int> { staffB };
-            Assert.True(service.Client.SaveIntervention(loaded, Arg).Item1.OK);
+            Assert.True(service.Client.SaveIntervention(loaded, service.Arg).Item1.OK);
             Intervention edited = service.Client.GetIntervention(saved.Item1.ID, service.ConnectString);
             Assert.Equal("Court escort", edited.Advocacy);
             Assert.Equal(new[] { staffB }, edited.Session.StaffID);
@@ -413,12 +404,12 @@ namespace RaltaZo.Tests
 
         private Survey NewSurvey(string name, out int[] questionIDs)
         {
-            SaveResult goal = service.Client.SaveGoal(Unique("Safety"), Arg);
+            SaveResult goal = service.Client.SaveGoal(Unique("Safety"), service.Arg);
             Assert.True(goal.OK, goal.Message);
             questionIDs = new int[2];
             for (int i = 0; i < 2; i++)
             {
-                SaveResult question = service.Client.SaveQuestion(new Question { IsNew = true, QuestionText = "Question " + i + " " + name, Outcome = "Safer", GoalID = goal.ID, MaxRating = 5, IsCurrent = true, IsSafety = true }, Arg);
+                SaveResult question = service.Client.SaveQuestion(new Question { IsNew = true, QuestionText = "Question " + i + " " + name, Outcome = "Safer", GoalID = goal.ID, MaxRating = 5, IsCurrent = true, IsSafety = true }, service.Arg);
                 Assert.True(question.OK, question.Message);
                 questionIDs[i] = question.ID;
             }
@@ -428,7 +419,7 @@ namespace RaltaZo.Tests
                 SurveyQuestions = { new Question { QuestionID = questionIDs[0], QuestionNumber = 1 }, new Question { QuestionID = questionIDs[1], QuestionNumber = 2 } },
                 SurveyNarratives = { { "Comments", 0 } }
             };
-            SaveResult saved = service.Client.SaveSurvey(survey, Arg);
+            SaveResult saved = service.Client.SaveSurvey(survey, service.Arg);
             Assert.True(saved.OK, saved.Message);
             survey.SurveyID = saved.ID;
             return service.Client.GetSurvey(saved.ID, service.ConnectString);
@@ -453,18 +444,18 @@ namespace RaltaZo.Tests
             int goalID = (int)Assert.Single(Rows(lists.Tables["Questions"], "QuestionID", questionIDs[0]))["GoalID"];
             Assert.Single(Rows(lists.Tables["Goals"], "GoalID", goalID));
 
-            SaveResult duplicate = service.Client.SaveSurvey(new Survey { IsNew = true, SurveyName = name, IsCurrent = true }, Arg);
+            SaveResult duplicate = service.Client.SaveSurvey(new Survey { IsNew = true, SurveyName = name, IsCurrent = true }, service.Arg);
             Assert.False(duplicate.OK);
             Assert.Equal("Another survey is already named '" + name + "'.", duplicate.Message);
 
             int[] otherIDs;
             Survey other = NewSurvey(Unique("Intake survey"), out otherIDs);
             other.SurveyName = name;
-            Assert.False(service.Client.SaveSurvey(other, Arg).OK);
+            Assert.False(service.Client.SaveSurvey(other, service.Arg).OK);
 
             survey.SurveyQuestions.RemoveAt(1);
             survey.IsCurrent = false;
-            Assert.True(service.Client.SaveSurvey(survey, Arg).OK);
+            Assert.True(service.Client.SaveSurvey(survey, service.Arg).OK);
             Survey edited = service.Client.GetSurvey(survey.SurveyID, service.ConnectString);
             Assert.False(edited.IsCurrent);
             Assert.Equal(new[] { questionIDs[0] }, edited.SurveyQuestions.Select(q => q.QuestionID));
@@ -486,7 +477,7 @@ namespace RaltaZo.Tests
                 ControlNumber = "C-17", QuestionResponses = { { questionIDs[0], 4 }, { questionIDs[1], 2 } },
                 NarrativeResponses = { { narrativeID, "Helpful staff" } }
             };
-            SaveResult saved = service.Client.SaveQuestionnaire(questionnaire, Arg);
+            SaveResult saved = service.Client.SaveQuestionnaire(questionnaire, service.Arg);
             Assert.True(saved.OK, saved.Message);
 
             Questionnaire loaded = service.Client.GetQuestionnaire(saved.ID, service.ConnectString);
@@ -509,7 +500,7 @@ namespace RaltaZo.Tests
 
             loaded.QuestionResponses = new Dictionary<int, int> { { questionIDs[0], 1 } };
             loaded.NarrativeResponses = new Dictionary<int, string>();
-            Assert.True(service.Client.SaveQuestionnaire(loaded, Arg).OK);
+            Assert.True(service.Client.SaveQuestionnaire(loaded, service.Arg).OK);
             Questionnaire edited = service.Client.GetQuestionnaire(saved.ID, service.ConnectString);
             Assert.Equal(new Dictionary<int, int> { { questionIDs[0], 1 } }, edited.QuestionResponses);
             Assert.Empty(edited.NarrativeResponses);
@@ -527,7 +518,7 @@ namespace RaltaZo.Tests
             int serviceID = NewService(Unique("Parenting"));
             ServiceSession session = NewSession(new DateTime(2031, 4, 2, 10, 0, 0), serviceID, -1, new[] { staffA, staffB }, new ClientSession(participant, intake, ClientType.Participant));
             ServiceSession elsewhere = NewSession(new DateTime(2030, 4, 2, 10, 0, 0), serviceID, -1, new[] { staffA }, new ClientSession(participant, otherIntake, ClientType.Participant));
-            SaveResult referral = service.Client.SaveReferral(new Referral { IsNew = true, ClientID = participant, ClientTypeID = ClientType.Participant, IntakeID = intake, ReferralTypeID = 3, ReferralDate = new DateTime(2031, 4, 3), NumberReferrals = 1, Agency = "Clinic", StaffID = { staffA, staffB } }, Arg);
+            SaveResult referral = service.Client.SaveReferral(new Referral { IsNew = true, ClientID = participant, ClientTypeID = ClientType.Participant, IntakeID = intake, ReferralTypeID = 3, ReferralDate = new DateTime(2031, 4, 3), NumberReferrals = 1, Agency = "Clinic", StaffID = { staffA, staffB } }, service.Arg);
             Assert.True(referral.OK, referral.Message);
 
             DataSet data = service.Client.GetIntakeServicesAndReferrals(ClientType.Participant, intake, service.ConnectString);

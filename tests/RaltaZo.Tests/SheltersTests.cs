@@ -4,6 +4,7 @@ using System.Data;
 using System.Linq;
 using RaltaZo.Shared;
 using Xunit;
+using static RaltaZo.Tests.TestData;
 
 namespace RaltaZo.Tests
 {
@@ -11,58 +12,45 @@ namespace RaltaZo.Tests
     public class SheltersTests
     {
         private readonly ServiceFixture service;
-        private readonly SaveArg saveArg;
 
         public SheltersTests(ServiceFixture service)
         {
             this.service = service;
-            saveArg = new SaveArg { UserName = "sa", ConnectString = service.ConnectString };
-        }
-
-        private static string Unique(string name)
-        {
-            return name + " " + Guid.NewGuid().ToString("N").Substring(0, 8);
-        }
-
-        private int Saved(SaveResult result)
-        {
-            Assert.True(result.OK, result.Message);
-            return result.ID;
         }
 
         private Shelter NewShelter(int campusID)
         {
             Shelter shelter = new Shelter { CampusID = campusID, ShelterName = Unique("Shelter"), HousingTypeID = 1, ShelterTypeID = 2, Residential = true, IsCurrent = true, IsNew = true };
-            shelter.ShelterID = Saved(service.Client.SaveShelter(shelter, saveArg));
+            shelter.ShelterID = Saved(service.Client.SaveShelter(shelter, service.Arg));
             return shelter;
         }
 
         private Room NewRoom(int shelterID)
         {
             Room room = new Room { ShelterID = shelterID, RoomNumber = Unique("R"), ServiceStart = new DateTime(2020, 1, 1), IsNew = true };
-            room.RoomID = Saved(service.Client.SaveRoom(room, saveArg));
+            room.RoomID = Saved(service.Client.SaveRoom(room, service.Arg));
             return room;
         }
 
         private Bed NewBed(int shelterID)
         {
             Bed bed = new Bed { ShelterID = shelterID, Description = Unique("Bed"), ServiceStart = new DateTime(2020, 1, 1), IsNew = true };
-            bed.BedID = Saved(service.Client.SaveBed(bed, saveArg));
+            bed.BedID = Saved(service.Client.SaveBed(bed, service.Arg));
             return bed;
         }
 
         private int NewRoomBedAssignment(int roomID, int bedID, DateTime dateAssigned)
         {
             RoomBedAssignment assignment = new RoomBedAssignment { RoomID = roomID, BedID = bedID, DateAssigned = dateAssigned, IsNew = true };
-            return Saved(service.Client.SaveRoomBedAssignments(null, assignment, saveArg));
+            return Saved(service.Client.SaveRoomBedAssignments(null, assignment, service.Arg));
         }
 
         private int NewIntake(int shelterID, DateTime entryDate, string lastName)
         {
             Participant participant = new Participant { FirstName = "Bea", MI = "", LastName = lastName, Sex = "F", DOB = new DateTime(1990, 2, 3), EthnicityID = 2, TribeID = 1, OptionalIdentifier = "", SSN = "", ReturnStatusID = 3, ReturnIssue = "", IsNew = true };
-            int participantID = Saved(service.Client.SaveParticipant(participant, saveArg));
+            int participantID = Saved(service.Client.SaveParticipant(participant, service.Arg));
             Intake intake = new Intake { ParticipantID = participantID, ShelterID = shelterID, IntakeTypeID = 1, EntryDate = entryDate };
-            return Saved(service.Client.SaveNewIntake(intake, new List<BedAssignment>(), saveArg));
+            return Saved(service.Client.SaveNewIntake(intake, new List<BedAssignment>(), service.Arg));
         }
 
         private static bool HasBed(IEnumerable<Bed> beds, Bed bed)
@@ -79,7 +67,7 @@ namespace RaltaZo.Tests
         public void CampusSheltersRoomsAndBedsComeBackFromTheirGetsAndTheCollections()
         {
             Campus campus = new Campus { CampusName = Unique("Campus"), IsCurrent = true, IsNew = true };
-            campus.CampusID = Saved(service.Client.SaveCampus(campus, saveArg));
+            campus.CampusID = Saved(service.Client.SaveCampus(campus, service.Arg));
             Shelter first = NewShelter(campus.CampusID);
             Shelter second = NewShelter(-1);
             Room room = NewRoom(first.ShelterID);
@@ -126,7 +114,7 @@ namespace RaltaZo.Tests
             current.RoomBedAssignmentID = firstID;
             current.DateMoved = new DateTime(2021, 6, 1);
             RoomBedAssignment moved = new RoomBedAssignment { RoomID = second.RoomID, BedID = bed.BedID, DateAssigned = new DateTime(2021, 6, 1), IsNew = true };
-            int secondID = Saved(service.Client.SaveRoomBedAssignments(current, moved, saveArg));
+            int secondID = Saved(service.Client.SaveRoomBedAssignments(current, moved, service.Arg));
 
             Assert.Equal(new DateTime(2021, 6, 1), service.Client.GetRoomBedAssignment(firstID, service.ConnectString).DateMoved);
             Assert.Equal(second.RoomID, service.Client.GetRoomBedAssignment(secondID, service.ConnectString).RoomID);
@@ -145,7 +133,7 @@ namespace RaltaZo.Tests
             room.RoomNumber = Unique("Edited");
             room.ShelterID = other.ShelterID;
             room.ServiceEnd = new DateTime(2022, 12, 31);
-            Assert.True(service.Client.SaveRoom(room, saveArg).OK);
+            Assert.True(service.Client.SaveRoom(room, service.Arg).OK);
             Room edited = service.Client.GetRoom(room.RoomID, service.ConnectString);
             Assert.Equal(room.RoomNumber, edited.RoomNumber);
             Assert.Equal(other.ShelterName, edited.ShelterName);
@@ -154,7 +142,7 @@ namespace RaltaZo.Tests
             shelter.IsNew = false;
             shelter.ShelterName = Unique("Renamed");
             shelter.IsCurrent = false;
-            Assert.True(service.Client.SaveShelter(shelter, saveArg).OK);
+            Assert.True(service.Client.SaveShelter(shelter, service.Arg).OK);
             Shelter renamed = service.Client.GetShelter(shelter.ShelterID, service.ConnectString);
             Assert.Equal(shelter.ShelterName, renamed.ShelterName);
             Assert.False(renamed.IsCurrent);
@@ -174,7 +162,7 @@ namespace RaltaZo.Tests
             string lastName = Unique("Sleeper");
             int intakeID = NewIntake(shelter.ShelterID, new DateTime(2023, 5, 10), lastName);
             BedAssignment assignment = new BedAssignment { IntakeID = intakeID, ClientTypeID = 1, BedID = bed.BedID, DateIn = new DateTime(2023, 5, 10), IsNew = true };
-            Assert.True(service.Client.SaveBedAssignments(new List<BedAssignment> { assignment }, saveArg).OK);
+            Assert.True(service.Client.SaveBedAssignments(new List<BedAssignment> { assignment }, service.Arg).OK);
 
             var onTheDay = service.Client.GetShelterBeds(new DateTime(2023, 5, 10), shelter.ShelterID, service.ConnectString);
             Assert.Contains(onTheDay.Item1, b => b.BedID == bed.BedID && b.RoomID == room.RoomID);
@@ -201,10 +189,10 @@ namespace RaltaZo.Tests
             NewRoomBedAssignment(room.RoomID, bed.BedID, new DateTime(2020, 1, 1));
             int intakeID = NewIntake(shelter.ShelterID, new DateTime(2023, 7, 1), Unique("Leaver"));
             BedAssignment assignment = new BedAssignment { IntakeID = intakeID, ClientTypeID = 1, BedID = bed.BedID, DateIn = new DateTime(2023, 7, 1), IsNew = true };
-            Assert.True(service.Client.SaveBedAssignments(new List<BedAssignment> { assignment }, saveArg).OK);
+            Assert.True(service.Client.SaveBedAssignments(new List<BedAssignment> { assignment }, service.Arg).OK);
             assignment.IsNew = false;
             assignment.DateOut = new DateTime(2023, 7, 5);
-            Assert.True(service.Client.SaveBedAssignments(new List<BedAssignment> { assignment }, saveArg).OK);
+            Assert.True(service.Client.SaveBedAssignments(new List<BedAssignment> { assignment }, service.Arg).OK);
 
             Assert.True(HasBed(service.Client.GetShelterBeds(new DateTime(2023, 7, 4), shelter.ShelterID, service.ConnectString).Item1, bed));
             Assert.True(HasBed(service.Client.GetShelterBeds(new DateTime(2023, 7, 5), shelter.ShelterID, service.ConnectString).Item2, bed));
@@ -212,12 +200,12 @@ namespace RaltaZo.Tests
 
             bed.IsNew = false;
             bed.ShelterID = other.ShelterID;
-            SaveResult movedBed = service.Client.SaveBed(bed, saveArg);
+            SaveResult movedBed = service.Client.SaveBed(bed, service.Arg);
             Assert.False(movedBed.OK);
             Assert.Equal(-1, movedBed.ID);
             room.IsNew = false;
             room.ShelterID = other.ShelterID;
-            SaveResult movedRoom = service.Client.SaveRoom(room, saveArg);
+            SaveResult movedRoom = service.Client.SaveRoom(room, service.Arg);
             Assert.False(movedRoom.OK);
             Assert.StartsWith("This room has been previously used by clients", movedRoom.Message);
             Assert.Equal(shelter.ShelterID, service.Client.GetBed(bed.BedID, service.ConnectString).ShelterID);

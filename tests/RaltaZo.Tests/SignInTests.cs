@@ -43,7 +43,7 @@ namespace RaltaZo.Tests
             KeyValuePair<string, int> serverInfo = service.Client.GetServerInfo(service.ConnectString);
             Assert.Equal(288, serverInfo.Value);
 
-            var startup = service.Client.GetStartupInfo(new SaveArg { UserName = "sa", ConnectString = service.ConnectString });
+            var startup = service.Client.GetStartupInfo(service.Arg);
             Assert.Equal(serverInfo, startup.Item1);
             Assert.Equal(41, startup.Item2.Count);
             foreach (KeyValuePair<string, int> victim in startup.Item2["VictimType"])
@@ -60,7 +60,7 @@ namespace RaltaZo.Tests
             Assert.True(service.Client.SaveUser(hotline, service.ConnectString).OK);
 
             Assert.Equal(UserRole.Hotline, service.Client.UserRole(new SaveArg { UserName = "hotline1", ConnectString = "User ID=hotline1;Password=Hot#line1;" }));
-            Assert.Equal(UserRole.AdminUser, service.Client.UserRole(new SaveArg { UserName = "sa", ConnectString = service.ConnectString }));
+            Assert.Equal(UserRole.AdminUser, service.Client.UserRole(service.Arg));
         }
 
         [Fact]

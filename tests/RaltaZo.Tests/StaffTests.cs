@@ -4,6 +4,7 @@ using System.Data;
 using System.Linq;
 using RaltaZo.Shared;
 using Xunit;
+using static RaltaZo.Tests.TestData;
 
 namespace RaltaZo.Tests
 {
@@ -17,12 +18,6 @@ namespace RaltaZo.Tests
             this.service = service;
         }
 
-        private SaveArg Arg { get { return new SaveArg { UserName = "sa", ConnectString = service.ConnectString }; } }
-
-        private static string Unique(string name)
-        {
-            return name + " " + Guid.NewGuid().ToString("N").Substring(0, 8);
-        }
 
         private static StaffMember NewStaff(string lastName, params StaffRequirement[] requirements)
         {
@@ -32,7 +27,7 @@ namespace RaltaZo.Tests
 
         private int SaveStaff(StaffMember staff)
         {
-            SaveResult saved = service.Client.SaveStaffMember(staff, Arg).Item1;
+            SaveResult saved = service.Client.SaveStaffMember(staff, service.Arg).Item1;
             Assert.True(saved.OK, saved.Message);
             return saved.ID;
         }
@@ -41,14 +36,9 @@ namespace RaltaZo.Tests
         {
             Credential credential = new Credential { CredentialName = name, Frequency = frequency, IsRequirement = frequency > -2, IsSubject = isSubject,
                 IsCurrent = true, StaffIDs = staffIDs.ToList(), IsNew = true };
-            SaveResult saved = service.Client.SaveCredential(credential, Arg);
+            SaveResult saved = service.Client.SaveCredential(credential, service.Arg);
             Assert.True(saved.OK, saved.Message);
             return saved.ID;
-        }
-
-        private static IEnumerable<int> IDs(DataTable table, string column)
-        {
-            return table.Rows.Cast<DataRow>().Select(r => (int)r[column]);
         }
 
         [Fact]
@@ -57,7 +47,7 @@ namespace RaltaZo.Tests
             string requirement = Unique("CPR");
             int credentialID = SaveCredential(requirement, 12, true);
             StaffMember first = NewStaff(Unique("Alvarez"), new StaffRequirement { RequirementID = credentialID, DueDate = new DateTime(2025, 3, 1) });
-            var saved = service.Client.SaveStaffMember(first, Arg);
+            var saved = service.Client.SaveStaffMember(first, service.Arg);
             Assert.True(saved.Item1.OK, saved.Item1.Message);
             int firstID = saved.Item1.ID;
             Assert.Equal(firstID, saved.Item2[first.LastName + ", Pat"]);
@@ -100,7 +90,7 @@ namespace RaltaZo.Tests
             staff.Title = "Director";
             staff.DateLeft = new DateTime(2024, 6, 30);
             staff.StaffRequirements.Clear();
-            var edited = service.Client.SaveStaffMember(staff, Arg);
+            var edited = service.Client.SaveStaffMember(staff, service.Arg);
             Assert.True(edited.Item1.OK, edited.Item1.Message);
             Assert.False(edited.Item2.ContainsKey(name));
             Assert.Equal(staff.StaffID, edited.Item3[name]);
@@ -122,7 +112,7 @@ namespace RaltaZo.Tests
             StaffMemberExt ext = new StaffMemberExt { Address = "12 Elm St", City = "Flagstaff", State = "AZ", Zip = "86001", WorkPhone = "555-0100",
                 Ext = "12", MobilePhone = "", HomePhone = "", Email = "dorsey@example.org", DOB = new DateTime(1980, 2, 3), Rehire = false,
                 RehireComment = "Left early", IsNew = true };
-            var saved = service.Client.SaveStaffMemberExt(staff, ext, Arg);
+            var saved = service.Client.SaveStaffMemberExt(staff, ext, service.Arg);
             Assert.True(saved.Item1.OK, saved.Item1.Message);
             Assert.True(saved.Item2.OK, saved.Item2.Message);
 
@@ -151,7 +141,7 @@ namespace RaltaZo.Tests
             got.IsNew = false;
             got.IsCurrent = false;
             got.Frequency = -2;
-            Assert.True(service.Client.SaveCredential(got, Arg).OK);
+            Assert.True(service.Client.SaveCredential(got, service.Arg).OK);
             Assert.False(service.Client.GetCredential(credentialID, service.ConnectString).IsRequirement);
             Assert.Contains(credentialID, IDs(service.Client.GetCredentials(false, service.ConnectString).Tables["Credentials"], "CredentialID"));
             Assert.DoesNotContain(credentialID, IDs(service.Client.GetCredentials(true, service.ConnectString).Tables["Credentials"], "CredentialID"));
@@ -162,7 +152,7 @@ namespace RaltaZo.Tests
         public void TrainingSessionForTwoStaffWithAFacilitatorComesBack()
         {
             string facilitatorName = Unique("Dr. Rivera");
-            SaveResult facilitator = service.Client.SaveFacilitator(new Facilitator { FacilitatorName = facilitatorName, IsCurrent = true, IsNew = true }, Arg);
+            SaveResult facilitator = service.Client.SaveFacilitator(new Facilitator { FacilitatorName = facilitatorName, IsCurrent = true, IsNew = true }, service.Arg);
             Assert.True(facilitator.OK, facilitator.Message);
             int subjectID = SaveCredential(Unique("Trauma care"), -2, true);
             int first = SaveStaff(NewStaff(Unique("Foster")));
@@ -170,7 +160,7 @@ namespace RaltaZo.Tests
             DateTime day = new DateTime(2023, 2, 14);
             TrainingSession session = new TrainingSession { SubjectID = subjectID, SessionDate = day.AddHours(9), SessionHours = 2.5, PrepHours = -1,
                 OnSite = true, SessionNote = "Module 1", Facilitators = facilitatorName, StaffID = { first, second }, IsNew = true };
-            SaveResult saved = service.Client.SaveTrainingSession(session, new List<int>(), Arg);
+            SaveResult saved = service.Client.SaveTrainingSession(session, new List<int>(), service.Arg);
             Assert.True(saved.OK, saved.Message);
 
             TrainingSession got = service.Client.GetTrainingSession(saved.ID, service.ConnectString);
@@ -191,7 +181,7 @@ namespace RaltaZo.Tests
             got.IsNew = false;
             got.PrepHours = 1;
             got.StaffID = new List<int> { second };
-            Assert.True(service.Client.SaveTrainingSession(got, new List<int>(), Arg).OK);
+            Assert.True(service.Client.SaveTrainingSession(got, new List<int>(), service.Arg).OK);
             TrainingSession edited = service.Client.GetTrainingSession(saved.ID, service.ConnectString);
             Assert.Equal(1, edited.PrepHours);
             Assert.Equal(new[] { second }, edited.StaffID);
@@ -202,18 +192,18 @@ namespace RaltaZo.Tests
         public void DuplicateFacilitatorsAndTopicsAreRefused()
         {
             string facilitatorName = Unique("Ms. Ortiz");
-            SaveResult facilitator = service.Client.SaveFacilitator(new Facilitator { FacilitatorName = facilitatorName, IsCurrent = true, IsNew = true }, Arg);
+            SaveResult facilitator = service.Client.SaveFacilitator(new Facilitator { FacilitatorName = facilitatorName, IsCurrent = true, IsNew = true }, service.Arg);
             Assert.True(facilitator.OK, facilitator.Message);
-            SaveResult twice = service.Client.SaveFacilitator(new Facilitator { FacilitatorName = facilitatorName.ToUpper(), IsCurrent = true, IsNew = true }, Arg);
+            SaveResult twice = service.Client.SaveFacilitator(new Facilitator { FacilitatorName = facilitatorName.ToUpper(), IsCurrent = true, IsNew = true }, service.Arg);
             Assert.False(twice.OK);
             Assert.Equal(-1, twice.ID);
             Assert.Contains("is already in list", twice.Message);
-            Assert.True(service.Client.SaveFacilitator(new Facilitator { FacilitatorID = facilitator.ID, FacilitatorName = facilitatorName + " Jr.", IsCurrent = false }, Arg).OK);
+            Assert.True(service.Client.SaveFacilitator(new Facilitator { FacilitatorID = facilitator.ID, FacilitatorName = facilitatorName + " Jr.", IsCurrent = false }, service.Arg).OK);
 
             string topicName = Unique("Teen dating");
-            SaveResult topic = service.Client.SaveTopic(new Topic { TopicName = topicName, IsCurrent = true, IsNew = true }, Arg);
+            SaveResult topic = service.Client.SaveTopic(new Topic { TopicName = topicName, IsCurrent = true, IsNew = true }, service.Arg);
             Assert.True(topic.OK, topic.Message);
-            SaveResult again = service.Client.SaveTopic(new Topic { TopicName = topicName, IsCurrent = true, IsNew = true }, Arg);
+            SaveResult again = service.Client.SaveTopic(new Topic { TopicName = topicName, IsCurrent = true, IsNew = true }, service.Arg);
             Assert.False(again.OK);
             Assert.Equal(-1, again.ID);
             Assert.Contains("is already in list", again.Message);
@@ -232,7 +222,7 @@ namespace RaltaZo.Tests
 
             TrainingSession session = new TrainingSession { SubjectID = subjectID, SessionDate = sessionDate, SessionHours = 1, PrepHours = -1,
                 SessionNote = "", Facilitators = "", StaffID = { due }, IsNew = true };
-            Assert.True(service.Client.SaveTrainingSession(session, new List<int> { due }, Arg).OK);
+            Assert.True(service.Client.SaveTrainingSession(session, new List<int> { due }, service.Arg).OK);
             Assert.Equal(sessionDate, Assert.Single(service.Client.GetStaffMember(due, service.ConnectString).StaffRequirements).CompletedDate);
             Assert.Empty(service.Client.GetStaffTrainingRequirements(sessionDate, subjectID, service.ConnectString).Rows);
             Assert.Equal(new[] { due, done }, IDs(service.Client.GetStaffTrainingRequirements(new DateTime(2023, 5, 1), subjectID, service.ConnectString), "StaffID"));
@@ -241,13 +231,13 @@ namespace RaltaZo.Tests
         [Fact]
         public void PresentationWithTopicsComesBack()
         {
-            SaveResult topic = service.Client.SaveTopic(new Topic { TopicName = Unique("Stalking"), IsCurrent = true, IsNew = true }, Arg);
+            SaveResult topic = service.Client.SaveTopic(new Topic { TopicName = Unique("Stalking"), IsCurrent = true, IsNew = true }, service.Arg);
             Assert.True(topic.OK, topic.Message);
             int staffID = SaveStaff(NewStaff(Unique("Jensen")));
             DateTime day = new DateTime(2023, 3, 8);
             Presentation presentation = new Presentation { PresentationDate = day.AddHours(10), PresentationHours = 1.5, NumberAttended = 40, Location = "High school",
                 YouthTargeted = true, Note = "Assembly", IsPresentation = true, StaffID = { staffID }, TopicID = { 1, topic.ID }, IsNew = true };
-            SaveResult saved = service.Client.SavePresentation(presentation, Arg);
+            SaveResult saved = service.Client.SavePresentation(presentation, service.Arg);
             Assert.True(saved.OK, saved.Message);
 
             Presentation got = service.Client.GetPresentation(saved.ID, service.ConnectString);
@@ -268,7 +258,7 @@ namespace RaltaZo.Tests
             got.IsNew = false;
             got.TopicID = new List<int> { topic.ID };
             got.StaffID.Clear();
-            Assert.True(service.Client.SavePresentation(got, Arg).OK);
+            Assert.True(service.Client.SavePresentation(got, service.Arg).OK);
             Presentation edited = service.Client.GetPresentation(saved.ID, service.ConnectString);
             Assert.Equal(new[] { topic.ID }, edited.TopicID);
             Assert.Empty(edited.StaffID);
@@ -283,7 +273,7 @@ namespace RaltaZo.Tests
             DateTime day = new DateTime(2023, 4, 22);
             VolunteerActivity activity = new VolunteerActivity { Activity = Unique("Donation sorting"), ActivityDate = day, OneTimeVolunteers = 3, OneTimeHours = 7.5,
                 StaffHours = { Tuple.Create(first, 2.0), Tuple.Create(second, 3.5) }, IsNew = true };
-            SaveResult saved = service.Client.SaveVolunteerActivity(activity, Arg);
+            SaveResult saved = service.Client.SaveVolunteerActivity(activity, service.Arg);
             Assert.True(saved.OK, saved.Message);
 
             VolunteerActivity got = service.Client.GetVolunteeryActivity(saved.ID, service.ConnectString);
@@ -299,7 +289,7 @@ namespace RaltaZo.Tests
 
             got.IsNew = false;
             got.StaffHours = new List<Tuple<int, double>> { Tuple.Create(second, 4.0) };
-            Assert.True(service.Client.SaveVolunteerActivity(got, Arg).OK);
+            Assert.True(service.Client.SaveVolunteerActivity(got, service.Arg).OK);
             Assert.Equal(new[] { Tuple.Create(second, 4.0) }, service.Client.GetVolunteeryActivity(saved.ID, service.ConnectString).StaffHours);
         }
 
@@ -309,7 +299,7 @@ namespace RaltaZo.Tests
             Grantor grantor = new Grantor { GrantorName = Unique("DES"), IsNew = true, GrantorServices = {
                 new GrantorService { GrantorServiceID = -1, GrantorServiceName = "Shelter nights", IsCurrent = true, IsNew = true },
                 new GrantorService { GrantorServiceID = -2, GrantorServiceName = "Counseling hours", IsCurrent = true, IsNew = true } } };
-            var savedGrantor = service.Client.SaveGrantor(grantor, Arg);
+            var savedGrantor = service.Client.SaveGrantor(grantor, service.Arg);
             Assert.True(savedGrantor.Item1.OK, savedGrantor.Item1.Message);
             grantor = savedGrantor.Item2;
             Assert.All(grantor.GrantorServices, gs => Assert.True(gs.GrantorServiceID > 0));
@@ -317,7 +307,7 @@ namespace RaltaZo.Tests
 
             Grant grant = new Grant { GrantorID = grantor.GrantorID, ContractNumber = Unique("C"), GrantStart = new DateTime(2023, 7, 1), GrantEnd = new DateTime(2024, 6, 30),
                 Prorate = 0.75, Shelters = { 1 }, Programs = { 2 }, Staff = { staffID }, IsNew = true };
-            SaveResult saved = service.Client.SaveGrant(grant, Arg);
+            SaveResult saved = service.Client.SaveGrant(grant, service.Arg);
             Assert.True(saved.OK, saved.Message);
 
             Grant got = service.Client.GetGrant(saved.ID, service.ConnectString);
@@ -335,13 +325,13 @@ namespace RaltaZo.Tests
 
             got.IsNew = false;
             got.Shelters.Clear();
-            Assert.True(service.Client.SaveGrant(got, Arg).OK);
+            Assert.True(service.Client.SaveGrant(got, service.Arg).OK);
             Assert.Empty(service.Client.GetGrant(saved.ID, service.ConnectString).Shelters);
             Assert.Null(service.Client.GetGrant(-5, service.ConnectString));
 
             grantor.GrantorServices[0].DeletedDate = DateTime.Now;
             grantor.GrantorServices[1].GrantorServiceName = "Counseling sessions";
-            var edited = service.Client.SaveGrantor(grantor, Arg);
+            var edited = service.Client.SaveGrantor(grantor, service.Arg);
             Assert.True(edited.Item1.OK, edited.Item1.Message);
             Assert.Single(edited.Item2.GrantorServices);
             DataRow service1 = service.Client.GetGrantorLists(service.ConnectString).Tables["GrantorServices"].Rows.Cast<DataRow>()
@@ -354,7 +344,7 @@ namespace RaltaZo.Tests
         {
             DateTime reportDate = new DateTime(2023, 9, 30);
             NarrativeItem narrative = new NarrativeItem { ReportNumber = 12, Item = Unique("Outcomes"), ReportDate = reportDate, Narrative = "Served more families.", IsNew = true };
-            SaveResult saved = service.Client.SaveReportNarrative(narrative, Arg);
+            SaveResult saved = service.Client.SaveReportNarrative(narrative, service.Arg);
             Assert.True(saved.OK, saved.Message);
 
             NarrativeItem got = service.Client.GetReportNarrative(saved.ID, service.ConnectString);
@@ -368,7 +358,7 @@ namespace RaltaZo.Tests
 
             got.NarrativeID = saved.ID;
             got.Narrative = "Served even more families.";
-            Assert.True(service.Client.SaveReportNarrative(got, Arg).OK);
+            Assert.True(service.Client.SaveReportNarrative(got, service.Arg).OK);
             Assert.Equal("Served even more families.", service.Client.GetReportNarrative(saved.ID, service.ConnectString).Narrative);
             Assert.Null(service.Client.GetReportNarrative(-5, service.ConnectString));
         }
@@ -378,54 +368,48 @@ namespace RaltaZo.Tests
         {
             Organization org = new Organization { OrgName = Unique("Safe Haven"), Address1 = "1 Main St", Address2 = null, City = "Tucson", State = "AZ", Zip = "85701",
                 Phone = "555-0101", Fax = "555-0102", County = "Pima", Director = "J. Doe", Email = "info@example.org" };
-            Assert.True(service.Client.SaveOrganizationData(org, Arg).OK);
+            Assert.True(service.Client.SaveOrganizationData(org, service.Arg).OK);
             Organization got = service.Client.GetOrganizationData(service.ConnectString);
             Assert.Equal(org.OrgName, got.OrgName);
             Assert.Equal("", got.Address2);
             Assert.Equal("Pima", got.County);
 
-            Assert.True(service.Client.SaveTanfValues(1200, 400, 185, Arg).OK);
+            Assert.True(service.Client.SaveTanfValues(1200, 400, 185, service.Arg).OK);
             DataRow tanf = Assert.Single(service.Client.GetTanfValues(service.ConnectString).Rows.Cast<DataRow>());
             Assert.Equal(new object[] { 1200, 400, 185 }, new[] { tanf["BaseLevel"], tanf["Increment"], tanf["PercentFPL"] });
             Assert.Equal(400, service.Client.GetTANFvalues(service.ConnectString).Rows[0]["Increment"]);
 
             var settings = new Dictionary<string, int> { { "MaxDaysToComplete", 14 }, { "MaxDaysInactive", 60 }, { "MaxDaysSinceCall", 5 } };
-            Assert.True(service.Client.SaveDelinquentSettings(settings, Arg).OK);
+            Assert.True(service.Client.SaveDelinquentSettings(settings, service.Arg).OK);
             Assert.Equal(settings, service.Client.GetDelinquentSettings(service.ConnectString));
-        }
-
-        private int SavedID(SaveResult saved)
-        {
-            Assert.True(saved.OK, saved.Message);
-            return saved.ID;
         }
 
         private int NewIntake(int participantID, DateTime entryDate)
         {
             Intake intake = new Intake { ParticipantID = participantID, ShelterID = 1, IntakeTypeID = 2, EntryDate = entryDate, IsNew = true };
-            return SavedID(service.Client.SaveNewIntake(intake, new List<BedAssignment>(), Arg));
+            return Saved(service.Client.SaveNewIntake(intake, new List<BedAssignment>(), service.Arg));
         }
 
         private int NewCall(DateTime callDate)
         {
             Call call = new Call(callDate, 1, false) { IsNew = true, Sex = "F", FirstName = "Cora", MI = "", LastName = Unique("Caller"), CallTypeID = 1,
                 CallSubjectID = 3, ReferralSourceID = 2, LocationID = 1, Note = "", Initials = "SA", ShelterRequested = true, RequestOutcomeID = 1, ReasonDeniedID = -1 };
-            return SavedID(service.Client.SaveCall(call, Arg));
+            return Saved(service.Client.SaveCall(call, service.Arg));
         }
 
         [Fact]
         public void DelinquentDataFollowsTheSettingsAndWhatWasSaved()
         {
             var settings = new Dictionary<string, int> { { "MaxDaysToComplete", 14 }, { "MaxDaysInactive", 60 }, { "MaxDaysSinceCall", 5 } };
-            Assert.True(service.Client.SaveDelinquentSettings(settings, Arg).OK);
+            Assert.True(service.Client.SaveDelinquentSettings(settings, service.Arg).OK);
             DateTime today = DateTime.Today;
             Participant participant = new Participant { FirstName = "Ida", MI = "", LastName = Unique("Late"), Sex = "F", DOB = new DateTime(1985, 1, 2), EthnicityID = 2,
                 TribeID = 1, OptionalIdentifier = "", SSN = "", ReturnStatusID = 3, ReturnIssue = "", IsNew = true };
-            int participantID = SavedID(service.Client.SaveParticipant(participant, Arg));
+            int participantID = Saved(service.Client.SaveParticipant(participant, service.Arg));
             int stale = NewIntake(participantID, today.AddDays(-100));
             int recent = NewIntake(participantID, today.AddDays(-3));
             Phase phase = new Phase { PhaseName = Unique("Crisis"), Sequence = 1, IntakeTypeID = 2, ProjectedLength = 30, IsCurrent = true, IsNew = true };
-            int phaseID = SavedID(service.Client.SavePhase(phase, Arg));
+            int phaseID = Saved(service.Client.SavePhase(phase, service.Arg));
             Assert.True(service.Client.SaveIntakePhase(new IntakePhase { IntakeID = stale, PhaseID = phaseID, BeginDate = today.AddDays(-100),
                 ProjectedEnd = today.AddDays(-70), IsNew = true }, service.ConnectString).OK);
             Assert.True(service.Client.SaveIntakePhase(new IntakePhase { IntakeID = recent, PhaseID = phaseID, BeginDate = today.AddDays(-3),
@@ -433,7 +417,7 @@ namespace RaltaZo.Tests
             int unlinked = NewCall(today.AddDays(-10));
             int linked = NewCall(today.AddDays(-10));
             int fresh = NewCall(today.AddDays(-1));
-            Assert.True(service.Client.LinkIntakeToCall(linked, recent, Arg).OK);
+            Assert.True(service.Client.LinkIntakeToCall(linked, recent, service.Arg).OK);
 
             DataSet data = service.Client.GetDelinquentData(service.ConnectString);
             foreach (string table in new[] { "IntakeData", "ExtendedCrisis", "InactiveNonResidents" })
@@ -446,7 +430,7 @@ namespace RaltaZo.Tests
             Assert.DoesNotContain(fresh, IDs(data.Tables["UnlinkedCalls"], "CallID"));
 
             settings["MaxDaysInactive"] = 120;
-            Assert.True(service.Client.SaveDelinquentSettings(settings, Arg).OK);
+            Assert.True(service.Client.SaveDelinquentSettings(settings, service.Arg).OK);
             Assert.DoesNotContain(stale, IDs(service.Client.GetDelinquentData(service.ConnectString).Tables["InactiveNonResidents"], "IntakeID"));
         }
     }

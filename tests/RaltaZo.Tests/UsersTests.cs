@@ -5,6 +5,7 @@ using System.Linq;
 using RaltaZo.Shared;
 using RaltaZo.Shared.Enums;
 using Xunit;
+using static RaltaZo.Tests.TestData;
 
 namespace RaltaZo.Tests
 {
@@ -20,12 +21,7 @@ namespace RaltaZo.Tests
 
         private SaveArg Sa
         {
-            get { return new SaveArg { UserName = "sa", ConnectString = service.ConnectString }; }
-        }
-
-        private static string Unique(string prefix)
-        {
-            return prefix + Guid.NewGuid().ToString("N").Substring(0, 10);
+            get { return service.Arg; }
         }
 
         // a new user saved through SaveUser
