@@ -275,17 +275,14 @@ sealed class Db : IDisposable
         foreach (var p in ps) vars[p.Name] = p.Value is Tvp ? null : p.Value;
         if (name.Equals("sp_executesql", StringComparison.OrdinalIgnoreCase))
             Batch(w, ps.Count > 0 && ps[0].Value != null ? Conv.ToStr(ps[0].Value!) : "", vars, inProc: true);
-        else if (name.StartsWith("sp_", StringComparison.OrdinalIgnoreCase) || name.Equals("proc_AlterLoginSysAdmin", StringComparison.OrdinalIgnoreCase))
-            SystemProcs.Run(this, server, w, name, ps);
-        else
-        {
-            if (!server.Procs.TryGetValue(name, out var body)) throw new SqlError(2812, $"Could not find stored procedure '{name}'.");
+        else if (server.Procs.TryGetValue(name, out var body))
             Atomic(() =>
             {
                 foreach (var p in ps) if (p.Value is Tvp t) LoadTvp(p.Name, t);
                 Batch(w, body, vars, inProc: true);
             }, writes: Writes.IsMatch(body));
-        }
+        else
+            SystemProcs.Run(this, server, w, name, ps);   // the procedures written in C#; others: error 2812
         if (nested) return;
         w.ReturnStatus(vars.GetValueOrDefault("@RETURN_VALUE") is { } rv ? (int)(Conv.ToLong(rv) ?? 0) : 0);
         for (int i = 0; i < ps.Count; i++)
