@@ -64,6 +64,19 @@ namespace RaltaZo.Tests
             DataTable left = service.Client.DeleteBackupFiles(new[] { second }, service.ConnectString);
             Assert.Equal(before.Length + 1, left.Rows.Count);
             Assert.False(File.Exists(second));
+
+            string elsewhere = Path.Combine(service.DataFolder, "Elsewhere.bak");
+            File.Copy(first, elsewhere);
+            service.Client.DeleteBackupFiles(new[] { elsewhere }, service.ConnectString);
+            Assert.True(File.Exists(elsewhere));
+        }
+
+        [Fact]
+        public void RestoreWithAFailedLoginAnswersItsError()
+        {
+            MethodResult restored = service.Client.RestoreDB("RaltaZo.bak", "", "User ID=sa;Password=wrong;");
+            Assert.False(restored.OK);
+            Assert.StartsWith("RaltaZo restore operation failed.", restored.Message);
         }
 
         [Fact]

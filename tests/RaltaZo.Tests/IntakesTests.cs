@@ -383,6 +383,14 @@ namespace RaltaZo.Tests
         }
 
         [Fact]
+        public void CallWithAFailedLoginAnswersItsError()
+        {
+            SaveResult call = service.Client.SaveCall(NewCall(new DateTime(2037, 2, 2, 8, 0, 0), Unique("Failed"), false), new SaveArg { UserName = "sa", ConnectString = "User ID=sa;Password=wrong;" });
+            Assert.False(call.OK);
+            Assert.StartsWith("Error saving call record.", call.Message);
+        }
+
+        [Fact]
         public void UnknownIDsAnswerEmptyRecordsOrNull()
         {
             Call call = service.Client.GetCall(987654, service.ConnectString);

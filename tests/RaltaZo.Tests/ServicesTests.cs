@@ -330,6 +330,24 @@ namespace RaltaZo.Tests
         }
 
         [Fact]
+        public void InfoReleaseWithoutDatesIsSavedWithNone()
+        {
+            InfoRelease release = new InfoRelease { IsNew = true, ParticipantID = NewParticipant(Unique("Nash")), ReleaseTypeID = 1, ReleaseEntities = { 1 } };
+            SaveResult saved = service.Client.SaveInfoRelease(release, service.Arg);
+            Assert.True(saved.OK, saved.Message);
+            Assert.Null(service.Client.GetInfoRelease(saved.ID, service.ConnectString).ToDate);
+        }
+
+        [Fact]
+        public void ReferralWithAFailedLoginAnswersItsError()
+        {
+            SaveArg wrongPassword = new SaveArg { UserName = "sa", ConnectString = "User ID=sa;Password=wrong;" };
+            SaveResult referral = service.Client.SaveReferral(new Referral { IsNew = true, ClientID = 1, ClientTypeID = ClientType.Participant, Agency = "Clinic" }, wrongPassword);
+            Assert.False(referral.OK);
+            Assert.StartsWith("Unable to save referral data.", referral.Message);
+        }
+
+        [Fact]
         public void AssessmentComesBackAndIsListedByItsDate()
         {
             int intake = NewIntake(NewParticipant(Unique("Lane")), new DateTime(2031, 1, 5));

@@ -121,6 +121,12 @@ namespace RaltaZo.Tests
             List<RoomBedAssignment> assignments = service.Client.GetShelterCollections(service.ConnectString).Item5;
             Assert.Contains(assignments, a => a.RoomBedAssignmentID == secondID && a.RoomNumber == second.RoomNumber && a.ShelterID == shelter.ShelterID);
             Assert.Null(service.Client.GetRoomBedAssignment(-5, service.ConnectString));
+
+            RoomBedAssignment ended = service.Client.GetRoomBedAssignment(secondID, service.ConnectString);
+            ended.RoomBedAssignmentID = secondID;
+            ended.DateMoved = new DateTime(2021, 9, 1);
+            Saved(service.Client.SaveRoomBedAssignments(ended, null, service.Arg));
+            Assert.Equal(new DateTime(2021, 9, 1), service.Client.GetRoomBedAssignment(secondID, service.ConnectString).DateMoved);
         }
 
         [Fact]

@@ -31,10 +31,14 @@ namespace RaltaZo.Tests
             Assert.False(wrongPassword.OK);
             Assert.StartsWith("Login failed for user.", wrongPassword.Message);
 
-            MethodResult unknownDatabase = service.Client.DBlogin("Database=Nowhere;" + service.ConnectString, "sa");
-            Assert.False(unknownDatabase.OK);
-            Assert.StartsWith("RaltaZo is not installed on '127.0.0.1,", unknownDatabase.Message);
             Assert.Contains("Unsuccessful login by sa.", service.Client.GetLog());
+        }
+
+        [Fact]
+        public void ServerAndDatabaseInTheCallersConnectStringGiveWayToTheSettings()
+        {
+            MethodResult login = service.Client.DBlogin("Server=127.0.0.1,1;Database=Nowhere;" + service.ConnectString, "sa");
+            Assert.True(login.OK, login.Message);
         }
 
         [Fact]
@@ -75,6 +79,13 @@ namespace RaltaZo.Tests
             Assert.False(failed.OK);
             Assert.StartsWith("Script execution failed.", failed.Message);
             Assert.Contains("NoSuchTable", failed.Message);
+
+            MethodResult printed = service.Client.RunSqlScript("PRINT 'starting'\nGO\nUPDATE zsSettings SET TempPath = 'printed'", service.ConnectString);
+            Assert.True(printed.OK, printed.Message);
+            MethodResult twoFailed = service.Client.RunSqlScript("PRINT 'starting'\nGO\nUPDATE NoSuchTable SET X = 1\nGO\nUPDATE OtherTable SET X = 1", service.ConnectString);
+            Assert.Contains("NoSuchTable", twoFailed.Message);
+            Assert.Contains("OtherTable", twoFailed.Message);
+            Assert.DoesNotContain("starting", twoFailed.Message);
         }
     }
 }

@@ -398,6 +398,19 @@ namespace RaltaZo.Tests
         }
 
         [Fact]
+        public void SavesWithAFailedLoginAnswerTheirErrors()
+        {
+            SaveArg wrongPassword = new SaveArg { UserName = "sa", ConnectString = "User ID=sa;Password=wrong;" };
+            SaveResult credential = service.Client.SaveCredential(new Credential { CredentialName = Unique("CPR"), IsNew = true }, wrongPassword);
+            Assert.StartsWith("Unable to save credential.", credential.Message);
+            SaveResult training = service.Client.SaveTrainingSession(new TrainingSession { SubjectID = 1, SessionDate = new DateTime(2031, 1, 1), IsNew = true }, new List<int>(), wrongPassword);
+            Assert.StartsWith("Unable to save training session data.", training.Message);
+            SaveResult presentation = service.Client.SavePresentation(new Presentation { PresentationDate = new DateTime(2031, 1, 1), IsNew = true }, wrongPassword);
+            Assert.StartsWith("Unable to save presentation data.", presentation.Message);
+            Assert.False(credential.OK || training.OK || presentation.OK);
+        }
+
+        [Fact]
         public void DelinquentDataFollowsTheSettingsAndWhatWasSaved()
         {
             var settings = new Dictionary<string, int> { { "MaxDaysToComplete", 14 }, { "MaxDaysInactive", 60 }, { "MaxDaysSinceCall", 5 } };

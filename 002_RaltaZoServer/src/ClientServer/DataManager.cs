@@ -10,7 +10,7 @@ namespace RaltaZo.Server {
         // client sessions
         public DataTable GetClientServiceSessions(int clientID, ClientType clientType, string connectString) {
             var svcList = new DataTable("Services");
-            using (var conn = new SqlConnection(serverInfo + connectString)) {
+            using (var conn = new SqlConnection(serverInfo + Credentials(connectString))) {
                 using (var cmd = conn.CreateCommand()) {
                     cmd.CommandType = CommandType.StoredProcedure;
                     cmd.CommandText = "proc_GetClientServiceSessions";
@@ -32,6 +32,9 @@ namespace RaltaZo.Server {
                             if ((int)row["SessionID"] == key) {
                                 if (name.Length > 0) {
                                     row["StaffName"] = svcList.Rows[iRow + 1]["StaffName"] + "; " + name;
+                                }
+                                else {
+                                    row["StaffName"] = svcList.Rows[iRow + 1]["StaffName"];
                                 }
                                 svcList.Rows.Remove(svcList.Rows[iRow + 1]);
                             }
@@ -64,7 +67,7 @@ namespace RaltaZo.Server {
         // client notes
         public DataTable GetNotes(int clientID, ClientType clientTypeID, bool truncateNote, string connectString) {
             var notes = new DataTable("Notes");
-            using (var conn = new SqlConnection(serverInfo + connectString)) {
+            using (var conn = new SqlConnection(serverInfo + Credentials(connectString))) {
                 using (var cmd = conn.CreateCommand()) {
                     cmd.CommandType = CommandType.StoredProcedure;
                     cmd.CommandText = "proc_GetNotes";
@@ -101,7 +104,7 @@ namespace RaltaZo.Server {
         // client referrals
         public DataTable GetClientReferrals(int clientID, ClientType clientTypeID, string connectString) {
             var rfrsList = new DataTable("Referrals");
-            using (var conn = new SqlConnection(serverInfo + connectString)) {
+            using (var conn = new SqlConnection(serverInfo + Credentials(connectString))) {
                 using (var cmd = conn.CreateCommand()) {
                     cmd.CommandType = CommandType.StoredProcedure;
                     cmd.CommandText = "proc_GetClientReferrals";
@@ -122,6 +125,9 @@ namespace RaltaZo.Server {
                             if ((int)row["ReferralID"] == key) {
                                 if (row["StaffName"] != DBNull.Value) {
                                     row["StaffName"] = rfrsList.Rows[iRow + 1]["StaffName"] + "; " + row["StaffName"];
+                                }
+                                else {
+                                    row["StaffName"] = rfrsList.Rows[iRow + 1]["StaffName"];
                                 }
                                 rfrsList.Rows.Remove(rfrsList.Rows[iRow + 1]);
                             }
@@ -149,7 +155,7 @@ namespace RaltaZo.Server {
         public DataTable GetCallsAndWalkIns(DateTime fromDate, DateTime toDate, bool byCallDate, string connectString) {
             AdjustSelectionDates(ref fromDate, ref toDate);
             var calls = new DataTable("Calls");
-            using (var conn = new SqlConnection(serverInfo + connectString)) {
+            using (var conn = new SqlConnection(serverInfo + Credentials(connectString))) {
                 using (var cmd = conn.CreateCommand()) {
                     cmd.CommandType = CommandType.StoredProcedure;
                     cmd.CommandText = "proc_GetCallsAndWalkIns";
@@ -177,7 +183,7 @@ namespace RaltaZo.Server {
         public DataSet GetCredentials(bool currentOnly, string connectString) {
             var tables = new string[] { "Credentials", "Staff"};
             var results = new DataSet("CredentialsLists");
-            using (var conn = new SqlConnection(serverInfo + connectString)) {
+            using (var conn = new SqlConnection(serverInfo + Credentials(connectString))) {
                 using (var cmd = conn.CreateCommand()) {
                     cmd.CommandType = CommandType.StoredProcedure;
                     cmd.CommandText = "proc_GetCredentials";
@@ -212,7 +218,7 @@ namespace RaltaZo.Server {
         public DataTable GetTrainingSessions(DateTime fromDate, DateTime toDate, bool bySessionDate, string connectString) {
             var results = new DataTable("TrainingSessions");
             AdjustSelectionDates(ref fromDate, ref toDate);
-            using (var conn = new SqlConnection(serverInfo + connectString)) {
+            using (var conn = new SqlConnection(serverInfo + Credentials(connectString))) {
                 using (var cmd = conn.CreateCommand()) {
                     cmd.CommandType = CommandType.StoredProcedure;
                     cmd.CommandText = "proc_GetTrainingSessions";
@@ -243,7 +249,7 @@ namespace RaltaZo.Server {
         // for TrainingRequirementsReport
         public DataTable GetStaffTrainingRequirements(DateTime sessionDate, int subjectID, string connectString) {
             var results = new DataTable("STR");
-            using (var conn = new SqlConnection(serverInfo + connectString)) {
+            using (var conn = new SqlConnection(serverInfo + Credentials(connectString))) {
                 using (var cmd = conn.CreateCommand()) {
                     cmd.CommandType = CommandType.StoredProcedure;
                     cmd.CommandText = "proc_GetStaffTrainingRequirements";
@@ -270,7 +276,7 @@ namespace RaltaZo.Server {
         public DataSet GetPresentationLists(string connectString) {
             var tables = new string[] { "Staff", "Topics" };
             var results = new DataSet("Outreach");
-            using (var conn = new SqlConnection(Globals.ServerInfo + connectString)) {
+            using (var conn = new SqlConnection(Globals.ServerInfo + Credentials(connectString))) {
                 using (var cmd = conn.CreateCommand()) {
                     cmd.CommandText = "proc_GetPresentationLists";
                     cmd.CommandType = CommandType.StoredProcedure;
@@ -299,7 +305,7 @@ namespace RaltaZo.Server {
         public DataTable GetPresentations(DateTime fromDate, DateTime toDate, bool byPresentationDate, string connectString) {
             var results = new DataTable("Presentations");
             AdjustSelectionDates(ref fromDate, ref toDate);
-            using (var conn = new SqlConnection(serverInfo + connectString)) {
+            using (var conn = new SqlConnection(serverInfo + Credentials(connectString))) {
                 using (var cmd = conn.CreateCommand()) {
                     cmd.CommandType = CommandType.StoredProcedure;
                     cmd.CommandText = "proc_GetPresentations";
@@ -330,7 +336,7 @@ namespace RaltaZo.Server {
         // for Volunteers list
         public DataTable GetVolunteers(string connectString) {
             var volunts = new DataTable("Volunteers");
-            using (var conn = new SqlConnection(serverInfo + connectString)) {
+            using (var conn = new SqlConnection(serverInfo + Credentials(connectString))) {
                 using (var cmd = conn.CreateCommand()) {
                     cmd.CommandType = CommandType.StoredProcedure;
                     cmd.CommandText = "proc_GetVolunteers";
@@ -359,7 +365,7 @@ namespace RaltaZo.Server {
         public DataTable GetVolunteerActivities(DateTime fromDate, DateTime toDate, bool byActivityDate, string connectString) {
             var results = new DataTable("VolunteerActivities");
             AdjustSelectionDates(ref fromDate, ref toDate);
-            using (var conn = new SqlConnection(serverInfo + connectString)) {
+            using (var conn = new SqlConnection(serverInfo + Credentials(connectString))) {
                 using (var cmd = conn.CreateCommand()) {
                     cmd.CommandType = CommandType.StoredProcedure;
                     cmd.CommandText = "proc_GetVolunteerActivities";
@@ -390,7 +396,7 @@ namespace RaltaZo.Server {
         // for Staff list
         public DataTable GetStaffMembers(string connectString) {
             var volunts = new DataTable("Staff");
-            using (var conn = new SqlConnection(serverInfo + connectString)) {
+            using (var conn = new SqlConnection(serverInfo + Credentials(connectString))) {
                 using (var cmd = conn.CreateCommand()) {
                     cmd.CommandType = CommandType.StoredProcedure;
                     cmd.CommandText = "proc_GetStaffMembers";
@@ -418,7 +424,7 @@ namespace RaltaZo.Server {
         public DataSet GetStaffMembersExt(string connectString) {
             var tables = new string[] { "Staff", "Requirements" };
             var results = new DataSet("StaffExt");
-            using (var conn = new SqlConnection(serverInfo + connectString)) {
+            using (var conn = new SqlConnection(serverInfo + Credentials(connectString))) {
                 using (var cmd = conn.CreateCommand()) {
                     cmd.CommandType = CommandType.StoredProcedure;
                     cmd.CommandText = "proc_GetStaffMembersExt";
@@ -456,7 +462,7 @@ namespace RaltaZo.Server {
         }
         public DataTable GetReportNarratives(DateTime startDate, DateTime endDate, bool byReportDate, string connectString) {
             var results = new DataTable("Narratives");
-            using (var conn = new SqlConnection(serverInfo + connectString)) {
+            using (var conn = new SqlConnection(serverInfo + Credentials(connectString))) {
                 using (var cmd = conn.CreateCommand()) {
                     cmd.CommandType = CommandType.StoredProcedure;
                     cmd.CommandText = "proc_GetReportNarratives";
@@ -487,7 +493,7 @@ namespace RaltaZo.Server {
             var tables = new string[] { "Participants", "CommunityMembers", "LawAgencies", "Services", "Programs", "Interventions", "IntakeData" };
             var results = new DataSet("InterventionLists");
             AdjustSelectionDates(ref fromDate, ref toDate);
-            using (var conn = new SqlConnection(serverInfo + connectString)) {
+            using (var conn = new SqlConnection(serverInfo + Credentials(connectString))) {
                 using (var cmd = conn.CreateCommand()) {
                     cmd.CommandType = CommandType.StoredProcedure;
                     cmd.CommandText = "proc_GetInterventionLists";
@@ -516,7 +522,7 @@ namespace RaltaZo.Server {
         public DataTable GetInterventions(DateTime fromDate, DateTime toDate, bool byActivityDate, string connectString) {
             var results = new DataTable("Interventions");
             AdjustSelectionDates(ref fromDate, ref toDate);
-            using (var conn = new SqlConnection(serverInfo + connectString)) {
+            using (var conn = new SqlConnection(serverInfo + Credentials(connectString))) {
                 using (var cmd = conn.CreateCommand()) {
                     cmd.CommandType = CommandType.StoredProcedure;
                     cmd.CommandText = "proc_GetInterventions";
@@ -546,7 +552,7 @@ namespace RaltaZo.Server {
         public DataSet GetServiceSessionsLists(DateTime fromDate, DateTime toDate, bool startUp, bool haveAllClients, bool byEditDate, string connectString) {
             var results = new DataSet("ServiceSessionLists");
             AdjustSelectionDates(ref fromDate, ref toDate);
-            using (var conn = new SqlConnection(serverInfo + connectString)) {
+            using (var conn = new SqlConnection(serverInfo + Credentials(connectString))) {
                 using (var cmd = conn.CreateCommand()) {
                     cmd.CommandType = CommandType.StoredProcedure;
                     cmd.Parameters.AddWithValue("@FromDate", fromDate);
@@ -608,7 +614,7 @@ namespace RaltaZo.Server {
         public DataSet GetQuestionnaireLists(DateTime fromDate, DateTime toDate, bool startUp, bool haveAllClients, bool byEditDate, string connectString) {
             var results = new DataSet("QuestionnaireLists");
             AdjustSelectionDates(ref fromDate, ref toDate);
-            using (var conn = new SqlConnection(serverInfo + connectString)) {
+            using (var conn = new SqlConnection(serverInfo + Credentials(connectString))) {
                 using (var cmd = conn.CreateCommand()) {
                     cmd.CommandType = CommandType.StoredProcedure;
                     cmd.Parameters.AddWithValue("@FromDate", fromDate);

@@ -13,7 +13,7 @@ namespace RaltaZo.Server
         {
             Room rm = new Room { RoomID = roomID };
 
-            using (SqlConnection conn = new SqlConnection(serverInfo + connectString))
+            using (SqlConnection conn = new SqlConnection(serverInfo + Credentials(connectString)))
             {
                 using (SqlCommand cmd = conn.CreateCommand())
                 {
@@ -73,7 +73,7 @@ namespace RaltaZo.Server
         {
             Bed bd = new Bed { BedID = bedID };
 
-            using (SqlConnection conn = new SqlConnection(serverInfo + connectString))
+            using (SqlConnection conn = new SqlConnection(serverInfo + Credentials(connectString)))
             {
                 using (SqlCommand cmd = conn.CreateCommand())
                 {
@@ -133,7 +133,7 @@ namespace RaltaZo.Server
         {
             RoomBedAssignment rba = new RoomBedAssignment { RoomBedAssignmentID = roomBedAssignmentID };
 
-            using (SqlConnection conn = new SqlConnection(serverInfo + connectString))
+            using (SqlConnection conn = new SqlConnection(serverInfo + Credentials(connectString)))
             {
                 using (SqlCommand cmd = conn.CreateCommand())
                 {
@@ -204,7 +204,7 @@ namespace RaltaZo.Server
 
             DataSet dsIntake = new DataSet("IntakeData");
 
-            using (SqlConnection conn = new SqlConnection(serverInfo + connectString))
+            using (SqlConnection conn = new SqlConnection(serverInfo + Credentials(connectString)))
             {
                 using (SqlCommand cmd = conn.CreateCommand())
                 {

@@ -20,7 +20,7 @@ namespace RaltaZo.Server
         {
             SaveResult saveResult = new SaveResult(true);
 
-            using (SqlConnection cnn = new SqlConnection(serverInfo + saveArg.ConnectString))
+            using (SqlConnection cnn = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString)))
             {
                 using (SqlCommand cmd = cnn.CreateCommand())
                 {
@@ -109,7 +109,7 @@ namespace RaltaZo.Server
         {
             SaveResult saveResult = new SaveResult(true);
 
-            using (SqlConnection cnn = new SqlConnection(serverInfo + saveArg.ConnectString))
+            using (SqlConnection cnn = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString)))
             {
                 using (SqlCommand cmd = cnn.CreateCommand())
                 {
@@ -161,7 +161,7 @@ namespace RaltaZo.Server
         public SaveResult SaveQuestion(Question q, SaveArg saveArg)
         {
             SaveResult saveResult = new SaveResult(true);
-            using (SqlConnection cnn = new SqlConnection(serverInfo + saveArg.ConnectString))
+            using (SqlConnection cnn = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString)))
             {
                 using (SqlCommand cmd = cnn.CreateCommand())
                 {
@@ -226,7 +226,7 @@ namespace RaltaZo.Server
         {
             SaveResult saveResult = new SaveResult(true);
             bool isNew = s.IsNew;
-            using (SqlConnection cnn = new SqlConnection(serverInfo + saveArg.ConnectString))
+            using (SqlConnection cnn = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString)))
             {
                 using (SqlCommand cmd = cnn.CreateCommand())
                 {
@@ -378,7 +378,7 @@ namespace RaltaZo.Server
             SaveResult saveResult = new SaveResult(true);
             bool isNew = a.IsNew;
 
-            using (SqlConnection cnn = new SqlConnection(serverInfo + saveArg.ConnectString))
+            using (SqlConnection cnn = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString)))
             {
                 using (SqlCommand cmd = cnn.CreateCommand())
                 {
@@ -444,7 +444,7 @@ namespace RaltaZo.Server
         public SaveResult SaveAbuserIntake(AbuserIntake ai, SaveArg saveArg)
         {
             SaveResult saveResult = new SaveResult(true);
-            using (SqlConnection cnn = new SqlConnection(serverInfo + saveArg.ConnectString))
+            using (SqlConnection cnn = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString)))
             {
                 using (SqlCommand cmd = cnn.CreateCommand())
                 {
@@ -536,7 +536,7 @@ namespace RaltaZo.Server
         {
             SaveResult saveResult = new SaveResult(true);
 
-            using (SqlConnection cnn = new SqlConnection(serverInfo + saveArg.ConnectString))
+            using (SqlConnection cnn = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString)))
             {
                 using (SqlCommand cmd = cnn.CreateCommand())
                 {
@@ -547,8 +547,8 @@ namespace RaltaZo.Server
                     cmd.Parameters.AddWithValue("@UserName", saveArg.UserName);
                     cmd.Parameters.AddWithValue("@ParticipantID", i.ParticipantID);
                     cmd.Parameters.AddWithValue("@ReleaseTypeID", i.ReleaseTypeID);
-                    cmd.Parameters.AddWithValue("@FromDate", i.FromDate.GetValueOrDefault());
-                    cmd.Parameters.AddWithValue("@ToDate", i.ToDate.GetValueOrDefault());
+                    cmd.Parameters.AddWithValue("@FromDate", (object)i.FromDate ?? DBNull.Value);
+                    cmd.Parameters.AddWithValue("@ToDate", (object)i.ToDate ?? DBNull.Value);
                     if (i.IsNew)
                     {
                         par.Direction = ParameterDirection.InputOutput;
@@ -627,7 +627,7 @@ namespace RaltaZo.Server
             {
                 recordID = 0;   //  recordID is OUTPUT value
             }
-            using (SqlConnection cnn = new SqlConnection(serverInfo + saveArg.ConnectString))
+            using (SqlConnection cnn = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString)))
             {
                 using (SqlCommand cmd = cnn.CreateCommand())
                 {
@@ -681,7 +681,7 @@ namespace RaltaZo.Server
         {
             SaveResult saveResult = new SaveResult(true);
 
-            using (SqlConnection cnn = new SqlConnection(serverInfo + saveArg.ConnectString))
+            using (SqlConnection cnn = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString)))
             {
                 using (SqlCommand cmd = cnn.CreateCommand())
                 {
@@ -767,7 +767,7 @@ namespace RaltaZo.Server
         {
             SaveResult saveResult = new SaveResult(true);
 
-            using (SqlConnection cnn = new SqlConnection(serverInfo + saveArg.ConnectString))
+            using (SqlConnection cnn = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString)))
             {
                 using (SqlCommand cmd = cnn.CreateCommand())
                 {
@@ -824,7 +824,7 @@ namespace RaltaZo.Server
         {
             SaveResult saveResult = new SaveResult(true);
 
-            using (SqlConnection cnn = new SqlConnection(serverInfo + connectString))
+            using (SqlConnection cnn = new SqlConnection(serverInfo + Credentials(connectString)))
             {
                 using (SqlCommand cmd = cnn.CreateCommand())
                 {

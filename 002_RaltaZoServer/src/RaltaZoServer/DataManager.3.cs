@@ -13,7 +13,7 @@ namespace RaltaZo.Server
     {
       SaveResult result = new SaveResult(true);
 
-      using (SqlConnection conn = new SqlConnection(serverInfo + connectString))
+      using (SqlConnection conn = new SqlConnection(serverInfo + Credentials(connectString)))
       {
         using (SqlCommand cmd = conn.CreateCommand())
         {
@@ -75,7 +75,7 @@ namespace RaltaZo.Server
       bool isNew = i.IsNew;
       int sessionID = i.Session.SessionID;
 
-      using (SqlConnection conn = new SqlConnection(serverInfo + saveArg.ConnectString))
+      using (SqlConnection conn = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString)))
       {
         using (SqlCommand cmd = conn.CreateCommand())
         {
@@ -195,7 +195,7 @@ namespace RaltaZo.Server
     {
       DataTable dt = new DataTable("ParticipantFiles");
 
-      using (SqlConnection conn = new SqlConnection(serverInfo + connectString))
+      using (SqlConnection conn = new SqlConnection(serverInfo + Credentials(connectString)))
       {
         using (SqlCommand cmd = conn.CreateCommand())
         {
@@ -236,7 +236,7 @@ namespace RaltaZo.Server
     {
       byte[] bytes = null;
 
-      using (SqlConnection conn = new SqlConnection(serverInfo + connectString))
+      using (SqlConnection conn = new SqlConnection(serverInfo + Credentials(connectString)))
       {
         using (SqlCommand cmd = conn.CreateCommand())
         {
@@ -275,7 +275,7 @@ namespace RaltaZo.Server
     {
       Credential credential = new Credential();
 
-      using (SqlConnection conn = new SqlConnection(serverInfo + connectString))
+      using (SqlConnection conn = new SqlConnection(serverInfo + Credentials(connectString)))
       {
         using (SqlCommand cmd = conn.CreateCommand())
         {
@@ -352,7 +352,7 @@ namespace RaltaZo.Server
       string[] tables = { "Member", "Services", "Referrals", "Notes" };
       DataSet data = new DataSet("MemberData");
 
-      using (SqlConnection conn = new SqlConnection(serverInfo + connectString))
+      using (SqlConnection conn = new SqlConnection(serverInfo + Credentials(connectString)))
       {
         using (SqlCommand cmd = conn.CreateCommand())
         {
@@ -443,7 +443,7 @@ namespace RaltaZo.Server
     {
       Participant participant = new Participant() { ParticipantID = participantID };
 
-      using (SqlConnection conn = new SqlConnection(serverInfo + connectString))
+      using (SqlConnection conn = new SqlConnection(serverInfo + Credentials(connectString)))
       {
         using (SqlCommand cmd = conn.CreateCommand())
         {
@@ -587,11 +587,11 @@ namespace RaltaZo.Server
                   ec.IsNew = false;
                   participant.EmerContacts.Add(ec);
                 }
+                participant.IsChanged = false;
+                participant.IsNew = false;
               }
 
               rdr.Close();
-              participant.IsChanged = false;
-              participant.IsNew = false;
             }
           }
           catch (SqlException ex)
@@ -619,7 +619,7 @@ namespace RaltaZo.Server
       DataSet data = new DataSet("ParticipantLists");
       string[] tables = { "Intakes", "Notes", "ServiceSessions", "Referrals", "Files" };
 
-      using (SqlConnection conn = new SqlConnection(serverInfo + connectString))
+      using (SqlConnection conn = new SqlConnection(serverInfo + Credentials(connectString)))
       {
         using (SqlCommand cmd = conn.CreateCommand())
         {
@@ -750,7 +750,7 @@ namespace RaltaZo.Server
       DataSet ds = new DataSet("ChildLists");
       string[] tables = { "Child", "Aliases", "ChildIntakes", "ServiceSessions", "Referrals", "Notes" };
 
-      using (SqlConnection conn = new SqlConnection(serverInfo + connectString))
+      using (SqlConnection conn = new SqlConnection(serverInfo + Credentials(connectString)))
       {
         using (SqlCommand cmd = conn.CreateCommand())
         {

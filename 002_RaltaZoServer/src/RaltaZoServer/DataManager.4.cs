@@ -22,7 +22,7 @@ namespace RaltaZo.Server
 
             string[] tableNames = new string[] { "Abuser", "AbuserIntakes", "ServiceSessions", "Referrals", "Notes" };
 
-            using (SqlConnection con = new SqlConnection(serverInfo + connectString))
+            using (SqlConnection con = new SqlConnection(serverInfo + Credentials(connectString)))
             {
                 using (SqlCommand comm = con.CreateCommand())
                 {
@@ -87,7 +87,7 @@ namespace RaltaZo.Server
         public Child GetChild(int childID, string connectString)
         {
             Child child = new Child();
-            using (SqlConnection con = new SqlConnection(serverInfo + connectString))
+            using (SqlConnection con = new SqlConnection(serverInfo + Credentials(connectString)))
             {
                 using (SqlCommand comm = con.CreateCommand())
                 {
@@ -162,7 +162,7 @@ namespace RaltaZo.Server
         public EmerContact GetEmerContact(int emerContactID, int participantID, string connectString)
         {
             EmerContact contact = new EmerContact(participantID);
-            using (SqlConnection con = new SqlConnection(serverInfo + connectString))
+            using (SqlConnection con = new SqlConnection(serverInfo + Credentials(connectString)))
             {
                 using (SqlCommand comm = con.CreateCommand())
                 {
@@ -223,7 +223,7 @@ namespace RaltaZo.Server
         public Alias GetAlias(int aliasID, bool isChild, string connectString)
         {
             Alias alias = new Alias(0);
-            using (SqlConnection con = new SqlConnection(serverInfo + connectString))
+            using (SqlConnection con = new SqlConnection(serverInfo + Credentials(connectString)))
             {
                 using (SqlCommand comm = con.CreateCommand())
                 {
@@ -292,7 +292,7 @@ namespace RaltaZo.Server
         public Abuser GetAbuser(int abuserID, string connectString)
         {
             Abuser abuser = new Abuser() { AbuserID = abuserID };
-            using (SqlConnection con = new SqlConnection(serverInfo + connectString))
+            using (SqlConnection con = new SqlConnection(serverInfo + Credentials(connectString)))
             {
                 using (SqlCommand comm = con.CreateCommand())
                 {
@@ -369,7 +369,7 @@ namespace RaltaZo.Server
         public Call GetCall(int callID, string connectString)
         {
             Call call = new Call(DateTime.MinValue, -1, false);
-            using (SqlConnection con = new SqlConnection(serverInfo + connectString))
+            using (SqlConnection con = new SqlConnection(serverInfo + Credentials(connectString)))
             {
                 using (SqlCommand comm = con.CreateCommand())
                 {
@@ -487,7 +487,7 @@ namespace RaltaZo.Server
         public Referral GetReferral(int referralID, string connectString)
         {
             Referral referral = new Referral() { ReferralID = referralID };
-            using (SqlConnection con = new SqlConnection(serverInfo + connectString))
+            using (SqlConnection con = new SqlConnection(serverInfo + Credentials(connectString)))
             {
                 using (SqlCommand comm = con.CreateCommand())
                 {
@@ -579,7 +579,7 @@ namespace RaltaZo.Server
 
             Note note = null;
 
-            using (SqlConnection con = new SqlConnection(serverInfo + connectString))
+            using (SqlConnection con = new SqlConnection(serverInfo + Credentials(connectString)))
             {
                 using (SqlCommand comm = con.CreateCommand())
                 {
@@ -615,9 +615,10 @@ namespace RaltaZo.Server
                             dReader.Close();
                         }
                     }
-                    catch
+                    catch (Exception ex)
                     {
                         note = null;
+                        AppendLog("Error retrieving note: " + ex.Message);
                     }
                     finally
                     {
@@ -636,7 +637,7 @@ namespace RaltaZo.Server
         public TrainingSession GetTrainingSession(int sessionID, string connectString)
         {
             TrainingSession session = new TrainingSession();
-            using (SqlConnection con = new SqlConnection(serverInfo + connectString))
+            using (SqlConnection con = new SqlConnection(serverInfo + Credentials(connectString)))
             {
                 using (SqlCommand comm = con.CreateCommand())
                 {
@@ -715,7 +716,7 @@ namespace RaltaZo.Server
         public Presentation GetPresentation(int presentationID, string connectString)
         {
             Presentation presentation = new Presentation();
-            using (SqlConnection con = new SqlConnection(serverInfo + connectString))
+            using (SqlConnection con = new SqlConnection(serverInfo + Credentials(connectString)))
             {
                 using (SqlCommand comm = con.CreateCommand())
                 {
@@ -797,7 +798,7 @@ namespace RaltaZo.Server
         public VolunteerActivity GetVolunteeryActivity(int activityID, string connectString)
         {
             VolunteerActivity va = new VolunteerActivity() { ActivityID = activityID };
-            using (SqlConnection con = new SqlConnection(serverInfo + connectString))
+            using (SqlConnection con = new SqlConnection(serverInfo + Credentials(connectString)))
             {
                 using (SqlCommand comm = con.CreateCommand())
                 {

@@ -16,7 +16,7 @@ namespace RaltaZo.Server
         {
             MethodResult retVal = new MethodResult(true);
             SqlCommand cmd;
-            SqlConnection con = new SqlConnection(serverInfo + saveArg.ConnectString);
+            SqlConnection con = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString));
 
             using (cmd = con.CreateCommand())
             {
@@ -193,7 +193,7 @@ namespace RaltaZo.Server
         public MethodResult DeleteClientSession(int sessionID, int clientID, ClientType clientType, SaveArg saveArg)
         {
             MethodResult retVal = new MethodResult(true);
-            SqlConnection con = new SqlConnection(serverInfo + saveArg.ConnectString);
+            SqlConnection con = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString));
             SqlTransaction trans = null;
 
             using (SqlCommand cmd = con.CreateCommand())
@@ -240,7 +240,7 @@ namespace RaltaZo.Server
         {
 
             MethodResult retVal = new MethodResult(true);
-            SqlConnection con = new SqlConnection(serverInfo + connectString);
+            SqlConnection con = new SqlConnection(serverInfo + Credentials(connectString));
 
             try
             {
@@ -285,7 +285,7 @@ namespace RaltaZo.Server
             Dictionary<string, int> focuses = new Dictionary<string, int>();
             Dictionary<string, int> goodTypes = new Dictionary<string, int>();
             Dictionary<string, int> lawAgencies = new Dictionary<string, int>();
-            SqlConnection con = new SqlConnection(serverInfo + connectString);
+            SqlConnection con = new SqlConnection(serverInfo + Credentials(connectString));
 
             using (SqlCommand cmd = con.CreateCommand())
             {
@@ -426,7 +426,7 @@ namespace RaltaZo.Server
                     return retval;
             }
 
-            SqlConnection con = new SqlConnection(serverInfo + connectString);
+            SqlConnection con = new SqlConnection(serverInfo + Credentials(connectString));
             SqlTransaction trans = null;
 
             using (SqlCommand cmd = con.CreateCommand())
@@ -468,7 +468,7 @@ namespace RaltaZo.Server
         public MethodResult MergeChildren(int sourceChildID, int targetChildID, SaveArg saveArg)
         {
             MethodResult retVal = new MethodResult(true);
-            SqlConnection con = new SqlConnection(serverInfo + saveArg.ConnectString);
+            SqlConnection con = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString));
             SqlTransaction trans = null;
 
             using (SqlCommand cmd = con.CreateCommand())
@@ -513,7 +513,7 @@ namespace RaltaZo.Server
         public MethodResult MergeParticipants(int sourceParticipantID, int targetParticipantID, SaveArg saveArg)
         {
             MethodResult retVal = new MethodResult(true);
-            SqlConnection con = new SqlConnection(serverInfo + saveArg.ConnectString);
+            SqlConnection con = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString));
             SqlTransaction trans = null;
 
             using (SqlCommand cmd = con.CreateCommand())
@@ -671,7 +671,7 @@ namespace RaltaZo.Server
                     return retVal;
             }
 
-            SqlConnection con = new SqlConnection(serverInfo + connectString);
+            SqlConnection con = new SqlConnection(serverInfo + Credentials(connectString));
             using (SqlCommand cmd = con.CreateCommand())
             {
                 SqlTransaction trans = null;
@@ -716,7 +716,7 @@ namespace RaltaZo.Server
         public MethodResult EradicateBedAssignment(int intakeID, int clientTypeID, DateTime dateIn, string connectString)
         {
             MethodResult retVal = new MethodResult(true);
-            SqlConnection con = new SqlConnection(serverInfo + connectString);
+            SqlConnection con = new SqlConnection(serverInfo + Credentials(connectString));
             
             using (SqlCommand cmd = con.CreateCommand())
             {
@@ -753,7 +753,7 @@ namespace RaltaZo.Server
         {
             MethodResult result = new MethodResult(true);
             string proc = "proc_Restore" + recordType.ToString();
-            SqlConnection con = new SqlConnection(serverInfo + saveArg.ConnectString);
+            SqlConnection con = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString));
 
             using (SqlCommand cmd = con.CreateCommand())
             {

@@ -60,7 +60,7 @@ namespace RaltaZo.Server
         private DataTable GetDataTable(string connectString, string tableName, string storedProcedure, string errorMsg)
         {
             DataTable dt = new DataTable(tableName);
-            using (SqlConnection conn = new SqlConnection(serverInfo + connectString))
+            using (SqlConnection conn = new SqlConnection(serverInfo + Credentials(connectString)))
             using (SqlCommand cmd = conn.CreateCommand())
             {
                 cmd.CommandType = CommandType.StoredProcedure;
@@ -94,7 +94,7 @@ namespace RaltaZo.Server
         private DataSet GetDataSet(string connectString, string[] tables, string dataSetName, string storedProcedure, string errorMsg)
         {
             DataSet ds = new DataSet(dataSetName);
-            using (SqlConnection conn = new SqlConnection(serverInfo + connectString))
+            using (SqlConnection conn = new SqlConnection(serverInfo + Credentials(connectString)))
             using (SqlCommand cmd = conn.CreateCommand())
             {
                 cmd.CommandType = CommandType.StoredProcedure;

@@ -15,7 +15,8 @@ namespace RaltaZo.Server
     [ServiceBehavior( InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple )]
     partial class DataManager : IDataManager
     {
-        private static string infoMessage;
+        [ThreadStatic]
+        private static string infoMessage;      // each calling thread its own: calls run side by side
 
         private void AppendLog( string msg )
         {
@@ -120,7 +121,7 @@ namespace RaltaZo.Server
             Dictionary<string, Dictionary<string, int>> lookupLists;
             Enums.UserRole userRole = Enums.UserRole.UnknownUser;
             int revisionNumber = 0;
-            using( SqlConnection conn = new SqlConnection( Globals.ServerInfo + saveArg.ConnectString ) )
+            using( SqlConnection conn = new SqlConnection( Globals.ServerInfo + Credentials( saveArg.ConnectString ) ) )
             {
                 using( SqlCommand cmd = conn.CreateCommand() )
                 {
@@ -169,7 +170,7 @@ namespace RaltaZo.Server
         {
             int revision = 0;
 
-            using( SqlConnection conn = new SqlConnection( Globals.ServerInfo + connectString ) )
+            using( SqlConnection conn = new SqlConnection( Globals.ServerInfo + Credentials( connectString ) ) )
             {
                 using( SqlCommand cmd = conn.CreateCommand() )
                 {
@@ -202,7 +203,7 @@ namespace RaltaZo.Server
         {
             MethodResult mr = new MethodResult( false, "" );
 
-            SqlConnection myConnection = new SqlConnection( Globals.ServerInfo + connectString );
+            SqlConnection myConnection = new SqlConnection( Globals.ServerInfo + Credentials( connectString ) );
             try
             {
                 myConnection.Open();
@@ -291,7 +292,7 @@ namespace RaltaZo.Server
         {
             MethodResult mr = new MethodResult( true );
 
-            using( SqlConnection conn = new SqlConnection( serverInfo + connectString ) )
+            using( SqlConnection conn = new SqlConnection( serverInfo + Credentials( connectString ) ) )
             {
                 conn.InfoMessage += new SqlInfoMessageEventHandler( Connection_InfoMessage );
                 conn.FireInfoMessageEventOnUserErrors = true;
@@ -330,16 +331,19 @@ namespace RaltaZo.Server
             return mr;
         }
 
+        // errors come as info messages (FireInfoMessageEventOnUserErrors); PRINT output, below severity 11, is no failure
         private void Connection_InfoMessage( object sender, SqlInfoMessageEventArgs e )
         {
-            infoMessage = e.Message;
+            foreach( SqlError error in e.Errors )
+                if( error.Class > 10 )
+                    infoMessage += ( infoMessage.Length > 0 ? Environment.NewLine : "" ) + error.Message;
         }
 
         public DataTable GetBackupData( string connectString )
         {
             DataTable dt = new DataTable( "BackupData" );
 
-            SqlConnection conn = new SqlConnection( Globals.ServerInfo + connectString );
+            SqlConnection conn = new SqlConnection( Globals.ServerInfo + Credentials( connectString ) );
             try
             {
                 conn.Open();
@@ -369,7 +373,7 @@ namespace RaltaZo.Server
         {
             MethodResult mr = new MethodResult( true );
 
-            using( SqlConnection conn = new SqlConnection( serverInfo + connectString ) )
+            using( SqlConnection conn = new SqlConnection( serverInfo + Credentials( connectString ) ) )
             {
                 using( SqlCommand cmd = conn.CreateCommand() )
                 {
@@ -414,7 +418,7 @@ namespace RaltaZo.Server
             try
             {
                 Microsoft.SqlServer.Management.Smo.Server server = new Microsoft.SqlServer.Management.Smo.Server(
-                                            new Microsoft.SqlServer.Management.Common.ServerConnection( new SqlConnection( serverInfo + connectString ) ) );
+                                            new Microsoft.SqlServer.Management.Common.ServerConnection( new SqlConnection( serverInfo + Credentials( connectString ) ) ) );
                 backupFolder = server.BackupDirectory;
                 if( !backupFolder.EndsWith( Path.DirectorySeparatorChar.ToString() ) )
                     backupFolder += Path.DirectorySeparatorChar;
@@ -431,7 +435,7 @@ namespace RaltaZo.Server
 
             string command = @"BACKUP DATABASE RaltaZo TO DISK = '" + EscapeSql( backupFolder ) + @"RaltaZo.bak' WITH FORMAT, COPY_ONLY, NAME = 'RaltaZo = Full Database Backup', SKIP";
 
-            using( SqlConnection connection = new SqlConnection( serverInfo + connectString ) )
+            using( SqlConnection connection = new SqlConnection( serverInfo + Credentials( connectString ) ) )
             {
                 try
                 {
@@ -528,6 +532,13 @@ namespace RaltaZo.Server
             return value == null ? null : value.Replace( "'", "''" );
         }
 
+        // the caller's user name, password and pooling alone; server, database, security and the rest come from the settings
+        private static string Credentials( string connectString )
+        {
+            SqlConnectionStringBuilder caller = new SqlConnectionStringBuilder( connectString );
+            return new SqlConnectionStringBuilder { UserID = caller.UserID, Password = caller.Password, Pooling = caller.Pooling }.ConnectionString;
+        }
+
         // make a local RaltaZo backup and copy to backup folder with dated name
         public MethodResult BackupToServer( string connectString )
         {
@@ -539,7 +550,7 @@ namespace RaltaZo.Server
             try
             {
                 Microsoft.SqlServer.Management.Smo.Server server = new Microsoft.SqlServer.Management.Smo.Server(
-                                            new Microsoft.SqlServer.Management.Common.ServerConnection( new SqlConnection( Globals.ServerInfo + connectString ) ) );
+                                            new Microsoft.SqlServer.Management.Common.ServerConnection( new SqlConnection( Globals.ServerInfo + Credentials( connectString ) ) ) );
                 backupFolder = server.BackupDirectory;
                 if( !backupFolder.EndsWith( Path.DirectorySeparatorChar.ToString() ) )
                     backupFolder += Path.DirectorySeparatorChar;
@@ -560,7 +571,7 @@ namespace RaltaZo.Server
                 return mr;
             }
 
-            using( SqlConnection connection = new SqlConnection( Globals.ServerInfo + connectString ) )
+            using( SqlConnection connection = new SqlConnection( Globals.ServerInfo + Credentials( connectString ) ) )
             {
                 try
                 {
@@ -629,7 +640,7 @@ namespace RaltaZo.Server
             dt.Columns.Add( new DataColumn( "Display", typeof( string ) ) );
             dt.Columns.Add( new DataColumn( "Value", typeof( string ) ) );
 
-            using( SqlConnection conn = new SqlConnection( serverInfo + connectString ) )
+            using( SqlConnection conn = new SqlConnection( serverInfo + Credentials( connectString ) ) )
             {
                 Microsoft.SqlServer.Management.Common.ServerConnection servConn =
                                                         new Microsoft.SqlServer.Management.Common.ServerConnection( conn );
@@ -669,7 +680,7 @@ namespace RaltaZo.Server
         {
             DataTable dt = new DataTable( "BackupFileInfo" );
 
-            using( SqlConnection connection = new SqlConnection( serverInfo + connectString ) )
+            using( SqlConnection connection = new SqlConnection( serverInfo + Credentials( connectString ) ) )
             {
                 Microsoft.SqlServer.Management.Common.ServerConnection servConn =
                                                         new Microsoft.SqlServer.Management.Common.ServerConnection( connection );
@@ -737,7 +748,7 @@ namespace RaltaZo.Server
 
             MethodResult mr = new MethodResult( true );
 
-            using( SqlConnection conn = new SqlConnection( masterConnect + connectString ) )
+            using( SqlConnection conn = new SqlConnection( masterConnect + Credentials( connectString ) ) )
             {
                 using( SqlCommand cmd = conn.CreateCommand() )
                 {
@@ -755,17 +766,23 @@ namespace RaltaZo.Server
                         mr.OK = false;
                         mr.Message = "RaltaZo restore operation failed." + Environment.NewLine + e.Message;
                     }
+                    catch( Exception e )
+                    {
+                        mr.OK = false;
+                        mr.Message = "RaltaZo restore operation failed." + Environment.NewLine + e.Message;
+                    }
                     finally
                     {
                         cmd.CommandText = "ALTER DATABASE RaltaZo SET MULTI_USER";
-                        cmd.ExecuteNonQuery();
+                        if( conn.State == ConnectionState.Open )
+                            cmd.ExecuteNonQuery();
                         conn.Close();
                     }
 
                     // database restore complete, get latest version info (allow two attempts in case database takes a while to become available)
                     for( int i = 0; i < 2; i++ )
                     {
-                        conn.ConnectionString = serverInfo + connectString;
+                        conn.ConnectionString = serverInfo + Credentials( connectString );
                         cmd.CommandType = CommandType.StoredProcedure;
                         cmd.CommandText = "proc_GetRevisionNumber";
                         try
@@ -823,7 +840,7 @@ namespace RaltaZo.Server
                 backupStream.Close();
 
                 Microsoft.SqlServer.Management.Smo.Server server = new Microsoft.SqlServer.Management.Smo.Server(
-                    new Microsoft.SqlServer.Management.Common.ServerConnection( new SqlConnection( serverInfo + connectString ) ) );
+                    new Microsoft.SqlServer.Management.Common.ServerConnection( new SqlConnection( serverInfo + Credentials( connectString ) ) ) );
                 string backupFolder = server.BackupDirectory;
                 string dataDirectory = Path.Combine( server.InstallDataDirectory, "DATA" ) + Path.DirectorySeparatorChar;
                 if( !backupFolder.EndsWith( Path.DirectorySeparatorChar.ToString() ) )
@@ -848,8 +865,10 @@ namespace RaltaZo.Server
 
             try
             {
+                string backupFolder = new Microsoft.SqlServer.Management.Smo.Server(
+                    new Microsoft.SqlServer.Management.Common.ServerConnection( new SqlConnection( serverInfo + Credentials( connectString ) ) ) ).BackupDirectory;
                 for( int i = 0; i < backupFile.Length; i++ )
-                    File.Delete( backupFile[ i ] );
+                    File.Delete( Path.Combine( backupFolder, Path.GetFileName( backupFile[ i ] ) ) );     // only files in the backup folder
             }
             finally
             {
@@ -864,7 +883,7 @@ namespace RaltaZo.Server
         {
             Enums.UserRole role = Enums.UserRole.UnknownUser;
 
-            using( SqlConnection conn = new SqlConnection( Globals.ServerInfo + saveArg.ConnectString ) )
+            using( SqlConnection conn = new SqlConnection( Globals.ServerInfo + Credentials( saveArg.ConnectString ) ) )
             {
                 using( SqlCommand cmd = conn.CreateCommand() )
                 {

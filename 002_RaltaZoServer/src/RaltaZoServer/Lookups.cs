@@ -17,7 +17,7 @@ namespace RaltaZo.Server
 		        }
 		        catch
 		        {
-			        return null;
+			        throw;      // the caller logs why the lookups could not be read
 		        }
             }
             Dictionary<string, Dictionary<string, int>> lookups = NormalTables(conn);

@@ -18,7 +18,7 @@ namespace RaltaZo.Server
 		{
 			Intake i = new Intake();
 
-			using (SqlConnection c = new SqlConnection(serverInfo + connectString))
+			using (SqlConnection c = new SqlConnection(serverInfo + Credentials(connectString)))
 			{
 				using (SqlCommand d = c.CreateCommand())
 				{
@@ -160,7 +160,7 @@ namespace RaltaZo.Server
 		{
 			InfoRelease i = new InfoRelease();
 
-			using (SqlConnection c = new SqlConnection(serverInfo + connectString))
+			using (SqlConnection c = new SqlConnection(serverInfo + Credentials(connectString)))
 			{
 				using (SqlCommand d = c.CreateCommand())
 				{
@@ -185,8 +185,8 @@ namespace RaltaZo.Server
 								i.ReleaseID = releaseID;
 								i.ReleaseTypeID = (int)r["ReleaseTypeID"];
 								i.ParticipantID = (int)r["ParticipantID"];
-								i.FromDate = (DateTime)r["FromDate"];
-								i.ToDate = (DateTime)r["ToDate"];
+								i.FromDate = r["FromDate"] as DateTime?;
+								i.ToDate = r["ToDate"] as DateTime?;
 								i.CreatedBy = (string)r["CreatedBy"];
 								i.CreatedDate = (DateTime)r["CreatedDate"];
 								i.ModifiedBy = (string)r["ModifiedBy"];
@@ -226,7 +226,7 @@ namespace RaltaZo.Server
 		{
 			AbuserIntake a = new AbuserIntake() { AbuserIntakeID = abuserIntakeID };
 
-			using (SqlConnection c = new SqlConnection(serverInfo + connectString))
+			using (SqlConnection c = new SqlConnection(serverInfo + Credentials(connectString)))
 			{
 				using (SqlCommand d = c.CreateCommand())
 				{
@@ -316,7 +316,7 @@ namespace RaltaZo.Server
 		{
 			Assessment a = new Assessment() { AssessmentID = assessmentID };
 
-			using (SqlConnection c = new SqlConnection(serverInfo + connectString))
+			using (SqlConnection c = new SqlConnection(serverInfo + Credentials(connectString)))
 			using (SqlCommand d = c.CreateCommand())
 			{
 				d.CommandType = CommandType.StoredProcedure;
@@ -368,7 +368,7 @@ namespace RaltaZo.Server
 		{
 			Intervention i = new Intervention() { InterventionID = interventionID };
 
-			using (SqlConnection c = new SqlConnection(serverInfo + connectString))
+			using (SqlConnection c = new SqlConnection(serverInfo + Credentials(connectString)))
 			using (SqlCommand d = c.CreateCommand())
 			{
 				d.CommandType = CommandType.StoredProcedure;
@@ -473,7 +473,7 @@ namespace RaltaZo.Server
 		{
 			DataTable t = new DataTable("Duplicates");
 
-			using (SqlConnection c = new SqlConnection(serverInfo + connectString))
+			using (SqlConnection c = new SqlConnection(serverInfo + Credentials(connectString)))
 			{
 				using (SqlCommand d = c.CreateCommand())
 				{
@@ -513,7 +513,7 @@ namespace RaltaZo.Server
 		{
 			Dictionary<string, int> d2 = new Dictionary<string, int>();
 
-			using (SqlConnection c = new SqlConnection(serverInfo + connectString))
+			using (SqlConnection c = new SqlConnection(serverInfo + Credentials(connectString)))
 			{
 				using (SqlCommand d = c.CreateCommand())
 				{
@@ -559,7 +559,7 @@ namespace RaltaZo.Server
 		{
 			DataTable dt = new DataTable("TANF");
 
-			using (SqlConnection c = new SqlConnection(serverInfo + connectString))
+			using (SqlConnection c = new SqlConnection(serverInfo + Credentials(connectString)))
 			using (SqlCommand d = c.CreateCommand())
 			{
 				d.CommandText = "proc_GetTANFvalues";
@@ -597,7 +597,7 @@ namespace RaltaZo.Server
 		{
 			DataTable dt = new DataTable("Participants");
 
-			using (SqlConnection c = new SqlConnection(Globals.ServerInfo + connectString))
+			using (SqlConnection c = new SqlConnection(Globals.ServerInfo + Credentials(connectString)))
 			{
 				using (SqlCommand d = c.CreateCommand())
 				{
@@ -635,7 +635,7 @@ namespace RaltaZo.Server
 		{
 			DataTable dt = new DataTable("Children");
 
-			using (SqlConnection c = new SqlConnection(Globals.ServerInfo + connectString))
+			using (SqlConnection c = new SqlConnection(Globals.ServerInfo + Credentials(connectString)))
 			{
 				using (SqlCommand d = c.CreateCommand())
 				{
@@ -673,7 +673,7 @@ namespace RaltaZo.Server
 		{
 			DataTable dt = new DataTable("Abusers");
 
-			using (SqlConnection c = new SqlConnection(Globals.ServerInfo + connectString))
+			using (SqlConnection c = new SqlConnection(Globals.ServerInfo + Credentials(connectString)))
 			{
 				using (SqlCommand d = c.CreateCommand())
 				{
@@ -711,7 +711,7 @@ namespace RaltaZo.Server
 		{
 			DataTable dt = new DataTable("Members");
 
-			using (SqlConnection c = new SqlConnection(Globals.ServerInfo + connectString)) 
+			using (SqlConnection c = new SqlConnection(Globals.ServerInfo + Credentials(connectString))) 
 			{
 				using (SqlCommand d = c.CreateCommand())
 				{
@@ -750,7 +750,7 @@ namespace RaltaZo.Server
 
 			DataSet ds = new DataSet("Clients");
 
-			using (SqlConnection c = new SqlConnection(Globals.ServerInfo + connectString))
+			using (SqlConnection c = new SqlConnection(Globals.ServerInfo + Credentials(connectString)))
 			{
 				using (SqlCommand d = c.CreateCommand())
 				{
@@ -794,7 +794,7 @@ namespace RaltaZo.Server
 			// Make enough adjustment to dates to accommodate time entries
 			AdjustSelectionDates(ref fromDate, ref toDate);
 
-			using (SqlConnection c = new SqlConnection(serverInfo + connectString))
+			using (SqlConnection c = new SqlConnection(serverInfo + Credentials(connectString)))
 			{
 				using (SqlCommand d = c.CreateCommand())
 				{

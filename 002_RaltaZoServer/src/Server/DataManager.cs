@@ -16,7 +16,7 @@ namespace RaltaZo.Server
         {
             List<Child> children = new List<Child>();
 
-            using (SqlConnection connection = new SqlConnection(serverInfo + connectString))
+            using (SqlConnection connection = new SqlConnection(serverInfo + Credentials(connectString)))
             using (SqlCommand command = connection.CreateCommand())
             {
                 command.CommandType = CommandType.StoredProcedure;
@@ -88,7 +88,7 @@ namespace RaltaZo.Server
                                    "BadLinkedCall", "LateLinkedCall", "OverlappingIntakes", "VictimType", 
                                    "SubstanceAbuse", "Ethnicity", "Demographics", "AbuserRelationship"};
 
-            using (SqlConnection connection = new SqlConnection(serverInfo + connectString))
+            using (SqlConnection connection = new SqlConnection(serverInfo + Credentials(connectString)))
             using (SqlCommand command = connection.CreateCommand())
             {
                 command.CommandText = "proc_AuditRecords";
@@ -131,7 +131,7 @@ namespace RaltaZo.Server
         {
             DataTable dataTable = new DataTable("AbuserAlerts");
 
-            using (SqlConnection connection = new SqlConnection(serverInfo + connectString))
+            using (SqlConnection connection = new SqlConnection(serverInfo + Credentials(connectString)))
             using (SqlCommand command = connection.CreateCommand())
             {
                 command.CommandType = CommandType.StoredProcedure;
@@ -186,7 +186,7 @@ namespace RaltaZo.Server
         {
             DataTable dataTable = new DataTable("Calls");
 
-            using (SqlConnection connection = new SqlConnection(serverInfo + connectString))
+            using (SqlConnection connection = new SqlConnection(serverInfo + Credentials(connectString)))
             using (SqlCommand command = connection.CreateCommand())
             {
                 command.CommandType = CommandType.StoredProcedure;
@@ -277,7 +277,7 @@ namespace RaltaZo.Server
         {
             DataTable dataTable = new DataTable("Names");
 
-            using (SqlConnection connection = new SqlConnection(serverInfo + connectString))
+            using (SqlConnection connection = new SqlConnection(serverInfo + Credentials(connectString)))
             using (SqlCommand command = connection.CreateCommand())
             {
                 command.CommandType = CommandType.StoredProcedure;
@@ -329,7 +329,7 @@ namespace RaltaZo.Server
         {
             DataTable dataTable = new DataTable("DOB");
 
-            using (SqlConnection connection = new SqlConnection(serverInfo + connectString))
+            using (SqlConnection connection = new SqlConnection(serverInfo + Credentials(connectString)))
             using (SqlCommand command = connection.CreateCommand())
             {
                 command.CommandType = CommandType.StoredProcedure;
@@ -371,7 +371,7 @@ namespace RaltaZo.Server
         {
             DataTable dataTable = new DataTable("OptionalIDs");
 
-            using (SqlConnection connection = new SqlConnection(serverInfo + connectString))
+            using (SqlConnection connection = new SqlConnection(serverInfo + Credentials(connectString)))
             using (SqlCommand command = connection.CreateCommand())
             {
                 command.CommandType = CommandType.StoredProcedure;
@@ -413,7 +413,7 @@ namespace RaltaZo.Server
         {
             DataTable dataTable = new DataTable("SSNs");
 
-            using (SqlConnection connection = new SqlConnection(serverInfo + connectString))
+            using (SqlConnection connection = new SqlConnection(serverInfo + Credentials(connectString)))
             using (SqlCommand command = connection.CreateCommand())
             {
                 command.CommandType = CommandType.StoredProcedure;
@@ -463,7 +463,7 @@ namespace RaltaZo.Server
         {
             DataTable dataTable = new DataTable("Intakes");
 
-            using (SqlConnection connection = new SqlConnection(serverInfo + connectString))
+            using (SqlConnection connection = new SqlConnection(serverInfo + Credentials(connectString)))
             using (SqlCommand command = connection.CreateCommand())
             {
                 command.CommandType = CommandType.StoredProcedure;
@@ -680,7 +680,7 @@ namespace RaltaZo.Server
             DataSet dataSet = new DataSet("ShelterBeds");
             string[] tablenames = { "InRooms", "Unassigned" };
 
-            using (SqlConnection connection = new SqlConnection(serverInfo + connectString))
+            using (SqlConnection connection = new SqlConnection(serverInfo + Credentials(connectString)))
             using (SqlCommand command = connection.CreateCommand())
             {
                 command.CommandType = CommandType.StoredProcedure;
@@ -789,7 +789,7 @@ namespace RaltaZo.Server
             dataSet.Tables.Add(intakesTable);
             dataSet.Tables.Add(callsTable);
 
-            using (SqlConnection connection = new SqlConnection(serverInfo + connectString))
+            using (SqlConnection connection = new SqlConnection(serverInfo + Credentials(connectString)))
             using (SqlCommand command = connection.CreateCommand())
             {
                 command.CommandType = CommandType.StoredProcedure;

@@ -25,7 +25,7 @@ namespace RaltaZo.Server {
                 Shared.SaveArg saveArg) {
             Shared.SaveResult result = new Shared.SaveResult(true);
             try {
-                using(SqlConnection connection = new SqlConnection(serverInfo + saveArg.ConnectString))
+                using(SqlConnection connection = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString)))
                 using(SqlCommand command = connection.CreateCommand()) {
                     SqlParameter
                         roomIDparam = null,
@@ -39,7 +39,7 @@ namespace RaltaZo.Server {
                     dateMovedParam = command.Parameters.Add("@DateMoved", System.Data.SqlDbType.SmallDateTime);
                     getDateParam = command.Parameters.Add("@GetDate", System.Data.SqlDbType.SmallDateTime);
                     rbaParam = command.Parameters.Add("@RoomBedAssignmentID", System.Data.SqlDbType.Int);
-                    command.Parameters.AddWithValue("@BedID", newAssignment.BedID);
+                    command.Parameters.AddWithValue("@BedID", (newAssignment ?? currentAssignment).BedID);
                     command.Parameters.AddWithValue("@UserName", saveArg.UserName);
                     getDateParam.Direction = System.Data.ParameterDirection.Output;
                     if(currentAssignment != null) {
@@ -108,7 +108,7 @@ namespace RaltaZo.Server {
             Shared.SaveResult result = new Shared.SaveResult(true);
             Dictionary<string, int> programLookup = new Dictionary<string, int>();
             bool isNew = program.IsNew;
-            using(SqlConnection connection = new SqlConnection(serverInfo + saveArg.ConnectString))
+            using(SqlConnection connection = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString)))
             using(SqlCommand command = connection.CreateCommand()) {
                 command.CommandType = System.Data.CommandType.StoredProcedure;
                 SqlParameter programIDParam = command.Parameters.Add("@ProgramID", System.Data.SqlDbType.Int);
@@ -147,6 +147,7 @@ namespace RaltaZo.Server {
                         }
                     }
                     trans.Commit();
+                    trans = null;       // committed: a failed lookup refresh has nothing to roll back
                     result.OK = true;
                     programLookup = Lookups.FillProgramLookup(connection);
                 } catch(SqlException sex) {
@@ -175,7 +176,7 @@ namespace RaltaZo.Server {
                 Shared.SaveArg saveArg) {
             Shared.SaveResult result = new Shared.SaveResult(true);
             bool isNew = focus.IsNew;
-            using(SqlConnection connection = new SqlConnection(serverInfo + saveArg.ConnectString))
+            using(SqlConnection connection = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString)))
             using(SqlCommand command = connection.CreateCommand()) {
                 command.CommandType = System.Data.CommandType.StoredProcedure;
                 SqlParameter focusIDParam = command.Parameters.Add("@FocusID", System.Data.SqlDbType.Int);
@@ -241,7 +242,7 @@ namespace RaltaZo.Server {
             Shared.SaveResult result = new Shared.SaveResult(true);
             Dictionary<string, int> serviceLookup = new Dictionary<string, int>();
             bool isNew = service.IsNew;
-            using(SqlConnection connection = new SqlConnection(serverInfo + saveArg.ConnectString))
+            using(SqlConnection connection = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString)))
             using(SqlCommand command = connection.CreateCommand()) {
                 command.CommandType = System.Data.CommandType.StoredProcedure;
                 command.CommandText = "proc_SaveService";
@@ -285,7 +286,7 @@ namespace RaltaZo.Server {
 
         public Shared.SaveResult SaveServiceMap(int serviceFocusID, int grantorServiceID, int grantorID, Shared.SaveArg saveArg) {
             Shared.SaveResult result = new Shared.SaveResult(true);
-            using(SqlConnection connection = new SqlConnection(serverInfo + saveArg.ConnectString))
+            using(SqlConnection connection = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString)))
             using(SqlCommand command = connection.CreateCommand()) {
                 command.CommandType = System.Data.CommandType.StoredProcedure;
                 command.CommandText = "proc_MapService";
@@ -317,7 +318,7 @@ namespace RaltaZo.Server {
 
         public Shared.SaveResult SaveServiceUnmap(int serviceFocusID, int grantorID, string connectString) {
             Shared.SaveResult result = new Shared.SaveResult(true);
-            using(SqlConnection connection = new SqlConnection(serverInfo + connectString))
+            using(SqlConnection connection = new SqlConnection(serverInfo + Credentials(connectString)))
             using(SqlCommand command = connection.CreateCommand()) {
                 command.CommandType = System.Data.CommandType.StoredProcedure;
                 command.CommandText = "proc_UnmapService";
@@ -341,7 +342,7 @@ namespace RaltaZo.Server {
 
         public Shared.SaveResult LinkIntakeToCall(int callID, int intakeID, Shared.SaveArg saveArg) {
             Shared.SaveResult result = new Shared.SaveResult(true);
-            using(SqlConnection connection = new SqlConnection(serverInfo + saveArg.ConnectString))
+            using(SqlConnection connection = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString)))
             using(SqlCommand command = connection.CreateCommand()) {
                 command.CommandType = System.Data.CommandType.StoredProcedure;
                 command.CommandText = "proc_LinkIntakeToCall";
@@ -370,7 +371,7 @@ namespace RaltaZo.Server {
         public Shared.SaveResult SaveNewIntake(Shared.Intake intake,
                 List<Shared.BedAssignment> bedAssignments, Shared.SaveArg saveArg) {
             Shared.SaveResult result = new Shared.SaveResult(true);
-            using(SqlConnection connection = new SqlConnection(serverInfo + saveArg.ConnectString))
+            using(SqlConnection connection = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString)))
             using(SqlCommand command = connection.CreateCommand()) {
                 SqlTransaction trans = null;
                 command.CommandType = System.Data.CommandType.StoredProcedure;

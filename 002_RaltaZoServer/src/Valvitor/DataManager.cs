@@ -17,7 +17,7 @@ namespace RaltaZo.Server
         public SaveResult SaveIntake(Intake intake, SaveArg saveArg)
         {
             SaveResult returnItem = new SaveResult(true);
-            using (SqlConnection conn = new SqlConnection(serverInfo + saveArg.ConnectString))
+            using (SqlConnection conn = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString)))
             {
                 using (SqlCommand cmd = conn.CreateCommand())
                 {

@@ -13,7 +13,7 @@ namespace RaltaZo.Server
 		{
 			SaveResult saveResult = new SaveResult(true);
 			bool isNewTopic = topic.IsNew;
-			using (SqlConnection conn = new SqlConnection(serverInfo + saveArg.ConnectString))
+			using (SqlConnection conn = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString)))
 			{
 				using (SqlCommand cmd = conn.CreateCommand())
 				{
@@ -75,7 +75,7 @@ namespace RaltaZo.Server
 		{
 			SaveResult saveResult = new SaveResult(true);
 			bool isNew = activity.IsNew;
-			using (SqlConnection conn = new SqlConnection(serverInfo + saveArg.ConnectString))
+			using (SqlConnection conn = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString)))
 			{
 				using (SqlCommand cmd = conn.CreateCommand())
 				{
@@ -169,7 +169,7 @@ namespace RaltaZo.Server
 				new Tuple<SaveResult, Dictionary<string, int>, Dictionary<string,int>>(result, providersCurrent, providersAll);
 
 			bool isNew = staffMember.IsNew;
-			using (SqlConnection conn = new SqlConnection(serverInfo + saveArg.ConnectString))
+			using (SqlConnection conn = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString)))
 			{
 				using (SqlCommand cmd = conn.CreateCommand())
 				{
@@ -259,6 +259,7 @@ namespace RaltaZo.Server
 
 
 						trans.Commit();
+						trans = null;		// committed: a failed lookup refresh has nothing to roll back
 						result.OK = true;
 						Dictionary<string, Dictionary<string, int>> lookups = Lookups.FillStaffLookups(conn);
 						providersCurrent = lookups["ServiceProvidersCurrent"];
@@ -313,7 +314,7 @@ namespace RaltaZo.Server
 			{
 				staffMemberExt.StaffID = result.ID;
 			}
-			using (SqlConnection conn = new SqlConnection(serverInfo + saveArg.ConnectString))
+			using (SqlConnection conn = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString)))
 			{
 				using (SqlCommand cmd = conn.CreateCommand())
 				{
@@ -407,7 +408,7 @@ namespace RaltaZo.Server
 		{
 			SaveResult saveResult = new SaveResult(true);
 			bool isNewPhase = phase.IsNew;
-			using (SqlConnection conn = new SqlConnection(serverInfo + saveArg.ConnectString))
+			using (SqlConnection conn = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString)))
 			{
 				using (SqlCommand cmd = conn.CreateCommand())
 				{
@@ -460,7 +461,7 @@ namespace RaltaZo.Server
 		{
 			SaveResult saveResult = new SaveResult(true);
 			bool isNewTask = task.IsNew;
-			using (SqlConnection conn = new SqlConnection(serverInfo + saveArg.ConnectString))
+			using (SqlConnection conn = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString)))
 			{
 				using (SqlCommand cmd = conn.CreateCommand())
 				{
@@ -512,7 +513,7 @@ namespace RaltaZo.Server
 		{
 			SaveResult saveResult = new SaveResult(true);
 			bool isNewGrant = grant.IsNew;
-			using (SqlConnection conn = new SqlConnection(serverInfo + saveArg.ConnectString))
+			using (SqlConnection conn = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString)))
 			{
 				using (SqlCommand cmd = conn.CreateCommand())
 				{
@@ -624,7 +625,7 @@ namespace RaltaZo.Server
 		public Tuple<SaveResult, Grantor> SaveGrantor(Grantor grantor, SaveArg saveArg)
 		{
 			SaveResult result = new SaveResult(true);
-			using (SqlConnection conn = new SqlConnection(serverInfo + saveArg.ConnectString))
+			using (SqlConnection conn = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString)))
 			{
 				using (SqlCommand cmd = conn.CreateCommand())
 				{
@@ -736,7 +737,7 @@ namespace RaltaZo.Server
 		public SaveResult SaveReportNarrative(NarrativeItem narrative, SaveArg saveArg)
 		{
 			SaveResult saveResult = new SaveResult(true);
-			using (SqlConnection conn = new SqlConnection(serverInfo + saveArg.ConnectString))
+			using (SqlConnection conn = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString)))
 			{
 				using (SqlCommand cmd = conn.CreateCommand())
 				{

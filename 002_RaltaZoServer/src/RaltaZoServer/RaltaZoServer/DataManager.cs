@@ -224,7 +224,7 @@ namespace RaltaZo.Server
 			}
 
 			DataSet reportData = new DataSet(datasetName);
-			using (SqlConnection conn = new SqlConnection(serverInfo + connectString))
+			using (SqlConnection conn = new SqlConnection(serverInfo + Credentials(connectString)))
 			{
 				using (SqlCommand comm = conn.CreateCommand())
 				{
@@ -266,7 +266,7 @@ namespace RaltaZo.Server
 			DataTable dtSurveyIDs = ListIntToDatatable(surveyID, "SurveyIDs");
 
 			DataSet reportData = new DataSet(datasetName);
-			using (SqlConnection conn = new SqlConnection(serverInfo + connectString))
+			using (SqlConnection conn = new SqlConnection(serverInfo + Credentials(connectString)))
 			{
 				using (SqlCommand comm = conn.CreateCommand())
 				{
@@ -312,7 +312,7 @@ namespace RaltaZo.Server
 			DataTable dtStaffIDs = ListIntToDatatable(staffID, "StaffIDs");
 
 			DataSet reportData = new DataSet(datasetName);
-			using (SqlConnection conn = new SqlConnection(serverInfo + connectString))
+			using (SqlConnection conn = new SqlConnection(serverInfo + Credentials(connectString)))
 			{
 				using (SqlCommand comm = conn.CreateCommand())
 				{
@@ -355,7 +355,7 @@ namespace RaltaZo.Server
 		public DataTable CompareSurveys(DateTime startDate, DateTime endDate, int surveyID, string connectString)
 		{
 			DataTable dt = new DataTable("CompareSurveys");
-			using (SqlConnection conn = new SqlConnection(serverInfo + connectString))
+			using (SqlConnection conn = new SqlConnection(serverInfo + Credentials(connectString)))
 			{
 				using (SqlCommand comm = conn.CreateCommand())
 				{
@@ -410,7 +410,7 @@ namespace RaltaZo.Server
 		public SaveResult SaveParticipantFile(int participantID, int fileID, Byte[] fileData, string fileSize, string fileName, string extension, SaveArg saveArg)
 		{
 			SaveResult saveResult = new SaveResult(true);
-			using (SqlConnection conn = new SqlConnection(serverInfo + saveArg.ConnectString))
+			using (SqlConnection conn = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString)))
 			{
 				using (SqlCommand comm = conn.CreateCommand())
 				{
@@ -461,7 +461,7 @@ namespace RaltaZo.Server
 		public SaveResult SaveCommunityMember(CommunityMember member, SaveArg saveArg)
 		{
 			SaveResult saveResult = new SaveResult(true);
-			using (SqlConnection conn = new SqlConnection(serverInfo + saveArg.ConnectString))
+			using (SqlConnection conn = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString)))
 			{
 				using (SqlCommand comm = conn.CreateCommand())
 				{
@@ -535,7 +535,7 @@ namespace RaltaZo.Server
 		public SaveResult SaveDelinquentSettings(Dictionary<string, int> delinquentSessings, SaveArg saveArg)
 		{
 			SaveResult saveResult = new SaveResult(true);
-			using (SqlConnection conn = new SqlConnection(serverInfo + saveArg.ConnectString))
+			using (SqlConnection conn = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString)))
 			{
 				using (SqlCommand comm = conn.CreateCommand())
 				{
@@ -573,7 +573,7 @@ namespace RaltaZo.Server
         {
             SaveResult saveResult = new SaveResult(true);
             bool isNew = participant.IsNew;
-            using (SqlConnection conn = new SqlConnection(serverInfo + saveArg.ConnectString))
+            using (SqlConnection conn = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString)))
             {
                 using (SqlCommand comm = conn.CreateCommand())
                 {
@@ -680,7 +680,7 @@ namespace RaltaZo.Server
                 saveResult.Message = "DOB is required.";
                 return saveResult;
             }
-            using (SqlConnection conn = new SqlConnection(serverInfo + saveArg.ConnectString))
+            using (SqlConnection conn = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString)))
             {
                 using (SqlCommand comm = conn.CreateCommand())
                 {

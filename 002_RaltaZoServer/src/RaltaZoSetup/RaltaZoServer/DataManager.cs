@@ -13,7 +13,7 @@ namespace RaltaZo.Server
 		{
 			var result = new SaveResult(true);
 			var isNew = session.IsNew;
-			using (var conn = new SqlConnection(serverInfo + saveArg.ConnectString))
+			using (var conn = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString)))
 			using (var cmd = conn.CreateCommand())
 			{
 				cmd.CommandType = CommandType.StoredProcedure;
@@ -163,7 +163,7 @@ namespace RaltaZo.Server
 			var result = new SaveResult(true);
 			var isNew = q.IsNew;
 
-			using (var conn = new SqlConnection(serverInfo + saveArg.ConnectString))
+			using (var conn = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString)))
 			using (var cmd = conn.CreateCommand())
 			{
 				cmd.CommandType = CommandType.StoredProcedure;
@@ -262,7 +262,7 @@ namespace RaltaZo.Server
 		{
 			var result = new SaveResult(true);
 
-			using (var conn = new SqlConnection(serverInfo + saveArg.ConnectString))
+			using (var conn = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString)))
 			using (var cmd = conn.CreateCommand())
 			{
 				cmd.CommandType = CommandType.StoredProcedure;
@@ -307,7 +307,7 @@ namespace RaltaZo.Server
 		public SaveResult SaveTanfValues(int baseLevel, int increment, int percentFPL, SaveArg saveArg)
 		{
 			var result = new SaveResult(true);
-			using (var conn = new SqlConnection(serverInfo + saveArg.ConnectString))
+			using (var conn = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString)))
 			using (var cmd = conn.CreateCommand())
 			{				
 				cmd.CommandText = "proc_SaveTanfValues";
@@ -344,7 +344,7 @@ namespace RaltaZo.Server
 		{
 			var result = new SaveResult(true);
 			var isNew = alert.IsNew;
-			using (var conn = new SqlConnection(serverInfo + saveArg.ConnectString))
+			using (var conn = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString)))
 			using (var cmd = conn.CreateCommand())
 			{
 				cmd.CommandType = CommandType.StoredProcedure;
@@ -433,7 +433,7 @@ namespace RaltaZo.Server
 		{
 			var result = new SaveResult(true);
 
-			using(var conn = new SqlConnection(serverInfo + saveArg.ConnectString))
+			using(var conn = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString)))
 			using(var cmd = conn.CreateCommand())
 			{
 				cmd.CommandType = CommandType.StoredProcedure;
@@ -487,7 +487,7 @@ namespace RaltaZo.Server
 		{
 			var result = new SaveResult(true);
 
-			using (var conn = new SqlConnection(serverInfo + saveArg.ConnectString))
+			using (var conn = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString)))
 			using (var cmd = conn.CreateCommand())
 			{
 				cmd.CommandType = CommandType.StoredProcedure;
@@ -549,7 +549,7 @@ namespace RaltaZo.Server
 		public SaveResult SaveRoom(Room room, SaveArg saveArg)
 		{
 			var result = new SaveResult(true);
-			using(var conn = new SqlConnection(serverInfo + saveArg.ConnectString))
+			using(var conn = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString)))
 			using(var cmd = conn.CreateCommand())
 			{
 				cmd.CommandType = CommandType.StoredProcedure;
@@ -625,7 +625,7 @@ namespace RaltaZo.Server
 		public SaveResult SaveBed(Bed bed, SaveArg saveArg)
 		{
 			var result = new SaveResult(true);
-			using (var conn = new SqlConnection(serverInfo + saveArg.ConnectString))
+			using (var conn = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString)))
 			using (var cmd = conn.CreateCommand())
 			{
 				cmd.CommandType = CommandType.StoredProcedure;

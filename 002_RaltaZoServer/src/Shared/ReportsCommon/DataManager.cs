@@ -21,7 +21,7 @@ namespace RaltaZo.Server
 			oDataTable.Columns.Add(new DataColumn("Orphan", typeof(bool)));
 			oDataTable.Columns["Orphan"].DefaultValue = false;
 			
-			using (SqlConnection oSqlConnection = new SqlConnection(DataManager.serverInfo + connectString))
+			using (SqlConnection oSqlConnection = new SqlConnection(DataManager.serverInfo + Credentials(connectString)))
 			using (SqlCommand oSqlCommand = oSqlConnection.CreateCommand())
 			{
 				oSqlCommand.CommandType = CommandType.StoredProcedure;
@@ -127,7 +127,7 @@ namespace RaltaZo.Server
 				user.IsNew = true;
 			}
 
-			SqlConnection oSqlConnection = new SqlConnection(DataManager.serverInfo + connectString);
+			SqlConnection oSqlConnection = new SqlConnection(DataManager.serverInfo + Credentials(connectString));
 			SqlCommand oSqlCommand = oSqlConnection.CreateCommand();
 			oSqlCommand.CommandType = CommandType.StoredProcedure;
 			if (user.IsNew)
@@ -272,7 +272,7 @@ namespace RaltaZo.Server
 		public RaltaZo.Shared.MethodResult DeleteUser(RaltaZo.Shared.User user, string connectString)
 		{
 			RaltaZo.Shared.MethodResult methodResult = new RaltaZo.Shared.MethodResult(true);
-			using (SqlConnection oSqlConnection = new SqlConnection(DataManager.serverInfo + connectString))
+			using (SqlConnection oSqlConnection = new SqlConnection(DataManager.serverInfo + Credentials(connectString)))
 			using (SqlCommand oSqlCommand = oSqlConnection.CreateCommand())
 			{
 				oSqlCommand.CommandType = CommandType.StoredProcedure;
@@ -349,7 +349,7 @@ namespace RaltaZo.Server
 		public RaltaZo.Shared.MethodResult ChangePassword(string oldPassword, string newPassword, string connectString)
 		{
 			global::RaltaZo.Shared.MethodResult methodResult = new RaltaZo.Shared.MethodResult(true);
-			using (SqlConnection oSqlConnection = new SqlConnection(DataManager.serverInfo + connectString))
+			using (SqlConnection oSqlConnection = new SqlConnection(DataManager.serverInfo + Credentials(connectString)))
 			using (SqlCommand oSqlCommand = oSqlConnection.CreateCommand())
 			{
 				oSqlCommand.CommandType = CommandType.StoredProcedure;
@@ -419,7 +419,7 @@ namespace RaltaZo.Server
 				"xSubstanceProblem", "xTask", "xTopic", "xTribe",
 				"xTripPurpose", "zShelterData", "zsSettings" };
 			RaltaZo.Shared.MethodResult methodResult = new RaltaZo.Shared.MethodResult(true);
-			using (SqlConnection oSqlConnection = new SqlConnection(DataManager.serverInfo + connectString))
+			using (SqlConnection oSqlConnection = new SqlConnection(DataManager.serverInfo + Credentials(connectString)))
 			using (SqlCommand oSqlCommand = oSqlConnection.CreateCommand())
 			{
 				oSqlCommand.CommandText = "proc_RebuildIndexes";
@@ -456,7 +456,7 @@ namespace RaltaZo.Server
 		public Dictionary<string, Dictionary<string, int>> RetrieveLookups(string connectString)
 		{
 			Dictionary<string, Dictionary<string, int>> dictionaryCollection;
-			using (SqlConnection dbConnection = new SqlConnection(Globals.ServerInfo + connectString))
+			using (SqlConnection dbConnection = new SqlConnection(Globals.ServerInfo + Credentials(connectString)))
 			{
 				try
 				{
@@ -481,7 +481,7 @@ namespace RaltaZo.Server
 			RaltaZo.Shared.SaveResult saveResult = new RaltaZo.Shared.SaveResult(true);
 			Dictionary<string, int> dictionary = new Dictionary<string, int>();
 
-			using (SqlConnection oSqlConnection = new SqlConnection(DataManager.serverInfo + saveArg.ConnectString))
+			using (SqlConnection oSqlConnection = new SqlConnection(DataManager.serverInfo + Credentials(saveArg.ConnectString)))
 			using (SqlCommand oSqlCommand = oSqlConnection.CreateCommand())
 			{
 				oSqlCommand.CommandType = CommandType.StoredProcedure;
@@ -541,7 +541,7 @@ namespace RaltaZo.Server
 		public RaltaZo.Shared.MethodResult DuplicateDOBs(DateTime dob, string connectString)
 		{
 			RaltaZo.Shared.MethodResult methodResult = new RaltaZo.Shared.MethodResult(false, "");
-			using (SqlConnection oSqlConnection = new SqlConnection(DataManager.serverInfo + connectString))
+			using (SqlConnection oSqlConnection = new SqlConnection(DataManager.serverInfo + Credentials(connectString)))
 			using (SqlCommand oSqlCommand = oSqlConnection.CreateCommand())
 			{
 				oSqlCommand.CommandText = "proc_DuplicateDOBs";
@@ -582,7 +582,7 @@ namespace RaltaZo.Server
 		{
 			RaltaZo.Shared.MethodResult methodResult = new RaltaZo.Shared.MethodResult(true, "");
 
-			using (SqlConnection oSqlConnection = new SqlConnection(DataManager.serverInfo + saveArg.ConnectString))
+			using (SqlConnection oSqlConnection = new SqlConnection(DataManager.serverInfo + Credentials(saveArg.ConnectString)))
 			using (SqlCommand oSqlCommand = oSqlConnection.CreateCommand())
 			{
 				oSqlCommand.CommandType = CommandType.StoredProcedure;
@@ -617,7 +617,7 @@ namespace RaltaZo.Server
 		public DataSet GetDataSet(string sql, string[] tables, string connectString)
 		{
 			DataSet oDataSet = new DataSet("DataSet");
-			SqlConnection oSqlConnection = new SqlConnection(DataManager.serverInfo + connectString);
+			SqlConnection oSqlConnection = new SqlConnection(DataManager.serverInfo + Credentials(connectString));
 			using (SqlCommand oSqlCommand = oSqlConnection.CreateCommand())
 			{
 				oSqlCommand.CommandType = CommandType.Text;
@@ -652,7 +652,7 @@ namespace RaltaZo.Server
 		public DataTable GetDataTable(string sql, string table, string connectString)
 		{
 			DataTable oDataTable = new DataTable(table);
-			using (SqlConnection oSqlConnection = new SqlConnection(DataManager.serverInfo + connectString))
+			using (SqlConnection oSqlConnection = new SqlConnection(DataManager.serverInfo + Credentials(connectString)))
 			using (SqlCommand oSqlCommand = oSqlConnection.CreateCommand())
 			{
 				oSqlCommand.CommandType = CommandType.Text;

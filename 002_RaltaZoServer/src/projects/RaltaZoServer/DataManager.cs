@@ -23,7 +23,7 @@ namespace RaltaZo.Server
 
 			DataTable d = new DataTable( "Calls" );
 
-			using(SqlConnection c = new SqlConnection( serverInfo + connectString ) )
+			using(SqlConnection c = new SqlConnection( serverInfo + Credentials( connectString ) ) )
 			using(SqlCommand m = c.CreateCommand() )
 			{
 				m.CommandType = CommandType.StoredProcedure;
@@ -71,7 +71,7 @@ namespace RaltaZo.Server
 
 			DataTable d = new DataTable( "Intakes" );
 
-			using(SqlConnection c = new SqlConnection( serverInfo + connectString ) )
+			using(SqlConnection c = new SqlConnection( serverInfo + Credentials( connectString ) ) )
 			using(SqlCommand m = c.CreateCommand() )
 			{
 				m.CommandType = CommandType.StoredProcedure;
@@ -117,7 +117,7 @@ namespace RaltaZo.Server
 			DataSet s = new DataSet( "BedsAndAssignments" );
 			string[] t = new string[] { "Beds", "Occupants" };
 
-			using ( SqlConnection c = new SqlConnection( serverInfo + connectString ) )
+			using ( SqlConnection c = new SqlConnection( serverInfo + Credentials( connectString ) ) )
 			using ( SqlCommand m = c.CreateCommand() )
 			{
 				m.CommandType = CommandType.StoredProcedure;
@@ -161,7 +161,7 @@ namespace RaltaZo.Server
 		{
 			DataTable d = new DataTable( "Intakes" );
 
-			using( SqlConnection c = new SqlConnection( serverInfo + connectString ) )
+			using( SqlConnection c = new SqlConnection( serverInfo + Credentials( connectString ) ) )
 			using( SqlCommand m = c.CreateCommand() )
 			{
 				m.CommandType = CommandType.StoredProcedure;
@@ -208,7 +208,7 @@ namespace RaltaZo.Server
 			DataSet d = new DataSet( "IntakeServicesAndReferrals" );
 			string[] t = new string[] { "Services", "Referrals" };
 
-			using( SqlConnection c = new SqlConnection( serverInfo + connectString ) )
+			using( SqlConnection c = new SqlConnection( serverInfo + Credentials( connectString ) ) )
 			using( SqlCommand m = c.CreateCommand() )
 			{
 				m.CommandType = CommandType.StoredProcedure;
@@ -301,7 +301,7 @@ namespace RaltaZo.Server
 		{
 			DataTable d = new DataTable( "Surveys" );
 
-			using( SqlConnection c = new SqlConnection( serverInfo + connectString ) )
+			using( SqlConnection c = new SqlConnection( serverInfo + Credentials( connectString ) ) )
 			using( SqlCommand m = c.CreateCommand() )
 			{
 				m.CommandText = "proc_GetSurveyResults";
@@ -361,7 +361,7 @@ namespace RaltaZo.Server
 		{
 			DataTable d = new DataTable( "Questionnaires" );
 
-			using( SqlConnection c = new SqlConnection( serverInfo + connectString ) )
+			using( SqlConnection c = new SqlConnection( serverInfo + Credentials( connectString ) ) )
 			using( SqlCommand m = c.CreateCommand() )
 			{
 				m.CommandType = CommandType.StoredProcedure;
@@ -407,7 +407,7 @@ namespace RaltaZo.Server
 			DataSet results = new DataSet( "BedAssignmentData" );
 
 			DataTable dt;
-			using( SqlConnection c = new SqlConnection( serverInfo + connectString ) )
+			using( SqlConnection c = new SqlConnection( serverInfo + Credentials( connectString ) ) )
 			using( SqlCommand m = c.CreateCommand() )
 			{
 				m.CommandType = CommandType.StoredProcedure;
@@ -476,7 +476,7 @@ namespace RaltaZo.Server
 
 			DataTable d = new DataTable( "Notes" );
 
-			using( SqlConnection c = new SqlConnection( serverInfo + connectString ) )
+			using( SqlConnection c = new SqlConnection( serverInfo + Credentials( connectString ) ) )
 			using( SqlCommand m = c.CreateCommand() )
 			{
 				m.CommandType = CommandType.StoredProcedure;
@@ -531,7 +531,7 @@ namespace RaltaZo.Server
 
 			AdjustSelectionDates( ref fromDate, ref toDate );
 
-			using( SqlConnection c = new SqlConnection( serverInfo + connectString ) )
+			using( SqlConnection c = new SqlConnection( serverInfo + Credentials( connectString ) ) )
 			using( SqlCommand m = c.CreateCommand() )
 			{
 				m.CommandType = CommandType.StoredProcedure;
@@ -614,7 +614,7 @@ namespace RaltaZo.Server
 
 			AdjustSelectionDates( ref fromDate, ref toDate );
 
-			using( SqlConnection c = new SqlConnection( serverInfo + connectString ) )
+			using( SqlConnection c = new SqlConnection( serverInfo + Credentials( connectString ) ) )
 			using( SqlCommand m = c.CreateCommand() )
 			{
 				m.CommandType = CommandType.StoredProcedure;
@@ -693,7 +693,7 @@ namespace RaltaZo.Server
 
 			AdjustSelectionDates( ref fromDate, ref toDate );
 
-			using( SqlConnection c = new SqlConnection( serverInfo + connectString ) )
+			using( SqlConnection c = new SqlConnection( serverInfo + Credentials( connectString ) ) )
 			using( SqlCommand m = c.CreateCommand() )
 			{
 				m.CommandType = CommandType.StoredProcedure;
@@ -869,7 +869,7 @@ namespace RaltaZo.Server
 				return d;
 			}
 
-			using( SqlConnection c = new SqlConnection( serverInfo + connectString ) )
+			using( SqlConnection c = new SqlConnection( serverInfo + Credentials( connectString ) ) )
 			using( SqlCommand m = c.CreateCommand() )
 			{
 				m.CommandType = CommandType.StoredProcedure;

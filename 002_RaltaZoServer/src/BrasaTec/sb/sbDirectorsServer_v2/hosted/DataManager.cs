@@ -12,7 +12,7 @@ namespace RaltaZo.Server
         {
             StaffMember staff = new StaffMember();
 
-            using (var connection = new SqlConnection(serverInfo + connectString))
+            using (var connection = new SqlConnection(serverInfo + Credentials(connectString)))
             {
                 using (var cmd = connection.CreateCommand())
                 {
@@ -120,7 +120,7 @@ namespace RaltaZo.Server
 
             Tuple<StaffMember, StaffMemberExt> staffExt = new Tuple<StaffMember, StaffMemberExt>(staff, ext); 
 
-            using (var connection = new SqlConnection(serverInfo + connectString))
+            using (var connection = new SqlConnection(serverInfo + Credentials(connectString)))
             {
                 using (var cmd = connection.CreateCommand())
                 {
@@ -295,7 +295,7 @@ namespace RaltaZo.Server
         {
             Grant grant = new Grant();
 
-            using (var connection = new SqlConnection(serverInfo + connectString))
+            using (var connection = new SqlConnection(serverInfo + Credentials(connectString)))
             {
                 using (var cmd = connection.CreateCommand())
                 {
@@ -409,7 +409,7 @@ namespace RaltaZo.Server
         {
             NarrativeItem narrative = new NarrativeItem();
 
-            using (var connection = new SqlConnection(serverInfo + connectString))
+            using (var connection = new SqlConnection(serverInfo + Credentials(connectString)))
             {
                 using (var cmd = connection.CreateCommand())
                 {
@@ -472,7 +472,7 @@ namespace RaltaZo.Server
         {
             ServiceSession serviceSession = new ServiceSession {SessionID = sessionID};
 
-            using (var connection = new SqlConnection(serverInfo + connectString))
+            using (var connection = new SqlConnection(serverInfo + Credentials(connectString)))
             {
                 using (var cmd = connection.CreateCommand())
                 {
@@ -590,7 +590,7 @@ namespace RaltaZo.Server
         {
             Questionnaire quest = new Questionnaire {QuestionnaireID = questionnaireID};
 
-            using (var connection = new SqlConnection(serverInfo + connectString))
+            using (var connection = new SqlConnection(serverInfo + Credentials(connectString)))
             {
                 using (var cmd = connection.CreateCommand())
                 {
@@ -662,7 +662,7 @@ namespace RaltaZo.Server
         {
             Survey survey = new Survey {SurveyID = surveyID};
 
-            using (var connection = new SqlConnection(serverInfo + connectString))
+            using (var connection = new SqlConnection(serverInfo + Credentials(connectString)))
             {
                 using (var cmd = connection.CreateCommand())
                 {
@@ -744,7 +744,7 @@ namespace RaltaZo.Server
         {
             Organization org = new Organization();
 
-            using (var connection = new SqlConnection(serverInfo + connectString))
+            using (var connection = new SqlConnection(serverInfo + Credentials(connectString)))
             {
                 using (var cmd = connection.CreateCommand())
                 {
@@ -841,7 +841,7 @@ namespace RaltaZo.Server
         {
             AbuserAlert alert = new AbuserAlert();
 
-            using (var connection = new SqlConnection(serverInfo + connectString))
+            using (var connection = new SqlConnection(serverInfo + Credentials(connectString)))
             {
                 using (var cmd = connection.CreateCommand())
                 {
@@ -925,7 +925,7 @@ namespace RaltaZo.Server
         {
             Shelter shelter = new Shelter {ShelterID = shelterID};
 
-            using (var connection = new SqlConnection(serverInfo + connectString))
+            using (var connection = new SqlConnection(serverInfo + Credentials(connectString)))
             {
                 using (var cmd = connection.CreateCommand())
                 {

@@ -10,7 +10,7 @@ namespace RaltaZo.Server {
         public Shared.SaveResult SaveAlias(Shared.Alias alias, bool isChild, Shared.SaveArg saveArg) {
             Shared.SaveResult result = new Shared.SaveResult(true);
             bool newRecord = alias.IsNew;
-            using (SqlConnection conn = new SqlConnection(serverInfo + saveArg.ConnectString))
+            using (SqlConnection conn = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString)))
             using (SqlCommand cmd = conn.CreateCommand()) {
                 cmd.CommandType = CommandType.StoredProcedure;
                 SqlParameter paramID = cmd.Parameters.Add("@AliasID", SqlDbType.Int);
@@ -52,7 +52,7 @@ namespace RaltaZo.Server {
         public Shared.SaveResult SaveEmerContact(Shared.EmerContact emerContact, Shared.SaveArg saveArg) {
             Shared.SaveResult result = new Shared.SaveResult(true);
             bool newRecord = emerContact.IsNew;
-            using (SqlConnection conn = new SqlConnection(serverInfo + saveArg.ConnectString))
+            using (SqlConnection conn = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString)))
             using (SqlCommand cmd = conn.CreateCommand()) {
                 cmd.CommandType = CommandType.StoredProcedure;
                 SqlParameter paramID = cmd.Parameters.Add("@EmerContactID", SqlDbType.Int);
@@ -103,7 +103,7 @@ namespace RaltaZo.Server {
         public Shared.SaveResult SaveReferral(Shared.Referral referral, Shared.SaveArg saveArg) {
             Shared.SaveResult result = new Shared.SaveResult(true);
             bool newRecord = referral.IsNew;
-            using (SqlConnection conn = new SqlConnection(serverInfo + saveArg.ConnectString))
+            using (SqlConnection conn = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString)))
             using (SqlCommand cmd = conn.CreateCommand()) {
                 cmd.CommandType = CommandType.StoredProcedure;
                 SqlParameter paramID = cmd.Parameters.Add("@ReferralID", SqlDbType.Int);
@@ -154,12 +154,12 @@ namespace RaltaZo.Server {
                     result.OK = true;
                 }
                 catch (SqlException ex) {
-                    transaction.Rollback();
+                    transaction?.Rollback();
                     result.OK = false;
                     result.Message = "Unable to save referral data." + Environment.NewLine + ex.Message;
                 }
                 catch (Exception ex) {
-                    transaction.Rollback();
+                    transaction?.Rollback();
                     result.OK = false;
                     result.Message = "Unable to save referral data." + Environment.NewLine + ex.Message;
                 }
@@ -172,7 +172,7 @@ namespace RaltaZo.Server {
         public Shared.SaveResult SaveNote(Shared.Note note, Shared.SaveArg saveArg) {
             Shared.SaveResult result = new Shared.SaveResult(true);
             bool newRecord = note.IsNew;
-            using (SqlConnection conn = new SqlConnection(serverInfo + saveArg.ConnectString))
+            using (SqlConnection conn = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString)))
             using (SqlCommand cmd = conn.CreateCommand()) {
                 cmd.CommandType = CommandType.StoredProcedure;
                 SqlParameter paramID = cmd.Parameters.Add("@NoteID", SqlDbType.Int);
@@ -216,7 +216,7 @@ namespace RaltaZo.Server {
         public Shared.SaveResult SaveCall(Shared.Call call, Shared.SaveArg saveArg) {
             Shared.SaveResult result = new Shared.SaveResult(true);
             bool newRecord = call.IsNew;
-            using (SqlConnection conn = new SqlConnection(serverInfo + saveArg.ConnectString))
+            using (SqlConnection conn = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString)))
             using (SqlCommand cmd = conn.CreateCommand()) {
                 cmd.CommandType = CommandType.StoredProcedure;
                 cmd.CommandText = "proc_SaveCall";
@@ -312,7 +312,7 @@ namespace RaltaZo.Server {
                         transaction.Commit();
                     }
                     catch (SqlException ex) {
-                        transaction.Rollback();
+                        transaction?.Rollback();
                         result.Message = "Error saving call record.\n" + ex.Message;
                         result.OK = false;
                     }
@@ -325,7 +325,7 @@ namespace RaltaZo.Server {
         public Shared.SaveResult SaveCredential(Shared.Credential credential, Shared.SaveArg saveArg) {
             Shared.SaveResult result = new Shared.SaveResult(true);
             bool newRecord = credential.IsNew;
-            using (SqlConnection conn = new SqlConnection(serverInfo + saveArg.ConnectString))
+            using (SqlConnection conn = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString)))
             using (SqlCommand cmd = conn.CreateCommand()) {
                 cmd.CommandType = CommandType.StoredProcedure;
                 SqlParameter paramID = cmd.Parameters.Add("@CredentialID", SqlDbType.Int);
@@ -367,12 +367,12 @@ namespace RaltaZo.Server {
                     transaction.Commit();
                 }
                 catch (SqlException ex) {
-                    transaction.Rollback();
+                    transaction?.Rollback();
                     result.OK = false;
                     result.Message = "Unable to save credential.\n" + ex.Message;
                 }
                 catch (Exception ex) {
-                    transaction.Rollback();
+                    transaction?.Rollback();
                     result.OK = false;
                     result.Message = "Unable to save credential.\n" + ex.Message;
                 }
@@ -385,7 +385,7 @@ namespace RaltaZo.Server {
         public Shared.SaveResult SaveTrainingSession(Shared.TrainingSession session, List<int> staffIDs, Shared.SaveArg saveArg) {
             Shared.SaveResult result = new Shared.SaveResult(true);
             bool newRecord = session.IsNew;
-            using (SqlConnection conn = new SqlConnection(serverInfo + saveArg.ConnectString))
+            using (SqlConnection conn = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString)))
             using (SqlCommand cmd = conn.CreateCommand()) {
                 cmd.CommandType = CommandType.StoredProcedure;
                 cmd.CommandText = "proc_SaveTrainingSession";
@@ -440,12 +440,12 @@ namespace RaltaZo.Server {
                     result.OK = true;
                 }
                 catch (SqlException ex) {
-                    transaction.Rollback();
+                    transaction?.Rollback();
                     result.OK = false;
                     result.Message = "Unable to save training session data." + Environment.NewLine + ex.Message;
                 }
                 catch (Exception ex) {
-                    transaction.Rollback();
+                    transaction?.Rollback();
                     result.OK = false;
                     result.Message = "Unable to save training session data." + Environment.NewLine + ex.Message;
                 }
@@ -458,7 +458,7 @@ namespace RaltaZo.Server {
         public Shared.SaveResult SaveFacilitator(Shared.Facilitator facilitator, Shared.SaveArg saveArg) {
             Shared.SaveResult result = new Shared.SaveResult(true);
             bool newRecord = facilitator.IsNew;
-            using (SqlConnection conn = new SqlConnection(serverInfo + saveArg.ConnectString))
+            using (SqlConnection conn = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString)))
             using (SqlCommand cmd = conn.CreateCommand()) {
                 cmd.CommandType = CommandType.StoredProcedure;
                 SqlParameter paramID = cmd.Parameters.Add("@FacilitatorID", SqlDbType.Int);
@@ -500,7 +500,7 @@ namespace RaltaZo.Server {
         public Shared.SaveResult SavePresentation(Shared.Presentation presentation, Shared.SaveArg saveArg) {
             Shared.SaveResult result = new Shared.SaveResult(true);
             bool newRecord = presentation.IsNew;
-            using (SqlConnection conn = new SqlConnection(serverInfo + saveArg.ConnectString))
+            using (SqlConnection conn = new SqlConnection(serverInfo + Credentials(saveArg.ConnectString)))
             using (SqlCommand cmd = conn.CreateCommand()) {
                 cmd.CommandType = CommandType.StoredProcedure;
                 cmd.CommandText = "proc_SavePresentation";
@@ -558,12 +558,12 @@ namespace RaltaZo.Server {
                     result.OK = true;
                 }
                 catch (SqlException ex) {
-                    transaction.Rollback();
+                    transaction?.Rollback();
                     result.OK = false;
                     result.Message = "Unable to save presentation data." + Environment.NewLine + ex.Message;
                 }
                 catch (Exception ex) {
-                    transaction.Rollback();
+                    transaction?.Rollback();
                     result.OK = false;
                     result.Message = "Unable to save presentation data." + Environment.NewLine + ex.Message;
                 }
