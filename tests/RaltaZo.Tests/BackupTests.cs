@@ -74,7 +74,7 @@ namespace RaltaZo.Tests
         [Fact]
         public void RestoreWithAFailedLoginAnswersItsError()
         {
-            MethodResult restored = service.Client.RestoreDB("RaltaZo.bak", "", "User ID=sa;Password=wrong;");
+            MethodResult restored = service.Client.RestoreDB("RaltaZo.bak", "", service.WrongPasswordArg.ConnectString);
             Assert.False(restored.OK);
             Assert.StartsWith("RaltaZo restore operation failed.", restored.Message);
         }

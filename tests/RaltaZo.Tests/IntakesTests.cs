@@ -385,7 +385,7 @@ namespace RaltaZo.Tests
         [Fact]
         public void CallWithAFailedLoginAnswersItsError()
         {
-            SaveResult call = service.Client.SaveCall(NewCall(new DateTime(2037, 2, 2, 8, 0, 0), Unique("Failed"), false), new SaveArg { UserName = "sa", ConnectString = "User ID=sa;Password=wrong;" });
+            SaveResult call = service.Client.SaveCall(NewCall(new DateTime(2037, 2, 2, 8, 0, 0), Unique("Failed"), false), service.WrongPasswordArg);
             Assert.False(call.OK);
             Assert.StartsWith("Error saving call record.", call.Message);
         }

@@ -22,6 +22,7 @@ namespace RaltaZo.Tests
 
         public string ConnectString { get { return "User ID=" + Login + ";Password=" + Password + ";"; } }
         public SaveArg Arg { get { return new SaveArg { UserName = Login, ConnectString = ConnectString }; } }
+        public SaveArg WrongPasswordArg { get { return new SaveArg { UserName = Login, ConnectString = "User ID=" + Login + ";Password=wrong;" }; } }
         public string DataFolder { get; private set; }
         public int SqlPort { get; private set; }
         public IDataManager Client { get; private set; }

@@ -341,8 +341,7 @@ namespace RaltaZo.Tests
         [Fact]
         public void ReferralWithAFailedLoginAnswersItsError()
         {
-            SaveArg wrongPassword = new SaveArg { UserName = "sa", ConnectString = "User ID=sa;Password=wrong;" };
-            SaveResult referral = service.Client.SaveReferral(new Referral { IsNew = true, ClientID = 1, ClientTypeID = ClientType.Participant, Agency = "Clinic" }, wrongPassword);
+            SaveResult referral = service.Client.SaveReferral(new Referral { IsNew = true, ClientID = 1, ClientTypeID = ClientType.Participant, Agency = "Clinic" }, service.WrongPasswordArg);
             Assert.False(referral.OK);
             Assert.StartsWith("Unable to save referral data.", referral.Message);
         }

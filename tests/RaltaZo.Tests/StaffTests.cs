@@ -400,12 +400,11 @@ namespace RaltaZo.Tests
         [Fact]
         public void SavesWithAFailedLoginAnswerTheirErrors()
         {
-            SaveArg wrongPassword = new SaveArg { UserName = "sa", ConnectString = "User ID=sa;Password=wrong;" };
-            SaveResult credential = service.Client.SaveCredential(new Credential { CredentialName = Unique("CPR"), IsNew = true }, wrongPassword);
+            SaveResult credential = service.Client.SaveCredential(new Credential { CredentialName = Unique("CPR"), IsNew = true }, service.WrongPasswordArg);
             Assert.StartsWith("Unable to save credential.", credential.Message);
-            SaveResult training = service.Client.SaveTrainingSession(new TrainingSession { SubjectID = 1, SessionDate = new DateTime(2031, 1, 1), IsNew = true }, new List<int>(), wrongPassword);
+            SaveResult training = service.Client.SaveTrainingSession(new TrainingSession { SubjectID = 1, SessionDate = new DateTime(2031, 1, 1), IsNew = true }, new List<int>(), service.WrongPasswordArg);
             Assert.StartsWith("Unable to save training session data.", training.Message);
-            SaveResult presentation = service.Client.SavePresentation(new Presentation { PresentationDate = new DateTime(2031, 1, 1), IsNew = true }, wrongPassword);
+            SaveResult presentation = service.Client.SavePresentation(new Presentation { PresentationDate = new DateTime(2031, 1, 1), IsNew = true }, service.WrongPasswordArg);
             Assert.StartsWith("Unable to save presentation data.", presentation.Message);
             Assert.False(credential.OK || training.OK || presentation.OK);
         }
