@@ -10,7 +10,7 @@ namespace RaltaZo.Shared
     [ServiceContract]
     public interface IDataManager
     {
-        // RaltaZoServer/DataManager.cs: log, connection, start-up, backups, user role
+        // DataManager.cs: log, connection, start-up, backups, user role
         [OperationContract]
         string GetLog();
         [OperationContract]
@@ -46,7 +46,7 @@ namespace RaltaZo.Shared
         [OperationContract]
         Enums.UserRole UserRole(SaveArg saveArg);
 
-        // RaltaZoServer/DataManager.2.cs: bed assignments, goals, questions, surveys, abusers, info releases, entries, assessments, goods, intake tasks
+        // DataManager.SaveSurveysAbusersAndAssessments.cs: bed assignments, goals, questions, surveys, abusers, info releases, entries, assessments, goods, intake tasks
         [OperationContract]
         SaveResult SaveBedAssignments(List<BedAssignment> assignments, SaveArg saveArg);
         [OperationContract]
@@ -70,7 +70,7 @@ namespace RaltaZo.Shared
         [OperationContract]
         SaveResult SaveIntakeTask(IntakeTask it, string connectString);
 
-        // RaltaZoServer/DataManager.3.cs: intake phases, interventions, participant files, credentials, community members, participants, children
+        // DataManager.ParticipantsAndChildren.cs: intake phases, interventions, participant files, credentials, community members, participants, children
         [OperationContract]
         SaveResult SaveIntakePhase(IntakePhase ip, string connectString);
         [OperationContract]
@@ -90,7 +90,7 @@ namespace RaltaZo.Shared
         [OperationContract]
         Tuple<Child, DataSet> GetChildData(int childID, string connectString);
 
-        // RaltaZoServer/DataManager.4.cs: abusers, children, contacts, aliases, calls, referrals, notes, training, presentations, volunteer activities
+        // DataManager.GetAbusersCallsAndTraining.cs: abusers, children, contacts, aliases, calls, referrals, notes, training, presentations, volunteer activities
         [OperationContract]
         Tuple<Abuser, DataSet> GetAbuserData(int abuserID, string connectString);
         [OperationContract]
@@ -114,7 +114,7 @@ namespace RaltaZo.Shared
         [OperationContract]
         VolunteerActivity GetVolunteeryActivity(int activityID, string connectString);
 
-        // RaltaZoServer/DataManager.5.cs: deletes, merges, eradication, restores, TANF values, delinquent and start-up data
+        // DataManager.DeletesMergesAndRestores.cs: deletes, merges, eradication, restores, TANF values, delinquent and start-up data
         [OperationContract]
         MethodResult DeleteRecord(Enums.RecordType recordType, int objectID, SaveArg saveArg);
         [OperationContract]
@@ -142,7 +142,7 @@ namespace RaltaZo.Shared
         [OperationContract]
         DataSet GetStartupData(string connectString);
 
-        // RaltaZoServer/RaltaZoServer/DataManager.cs: report data, participant files, community members, delinquent settings, participants, children
+        // DataManager.ReportsAndParticipantSaves.cs: report data, participant files, community members, delinquent settings, participants, children
         [OperationContract]
         DataSet GetReportData(DateTime startDate, DateTime endDate, string[] tableNames, string datasetName, ReportsCommon.Reports reportNumber, string connectString);
         [OperationContract]
@@ -162,7 +162,7 @@ namespace RaltaZo.Shared
         [OperationContract]
         SaveResult SaveChild(Child child, SaveArg saveArg);
 
-        // RaltaZoServer/RaltaZoServer/DataManager.2.cs: topics, volunteer activities, staff, phases, tasks, grants, grantors, report narratives
+        // DataManager.SaveStaffAndGrants.cs: topics, volunteer activities, staff, phases, tasks, grants, grantors, report narratives
         [OperationContract]
         SaveResult SaveTopic(Topic topic, SaveArg saveArg);
         [OperationContract]
@@ -182,7 +182,7 @@ namespace RaltaZo.Shared
         [OperationContract]
         SaveResult SaveReportNarrative(NarrativeItem narrative, SaveArg saveArg);
 
-        // Server_2.8.8.0_Source/DataManager.cs: room/bed assignments, programs, focuses, services, service maps, call links, new intakes
+        // DataManager.SaveProgramsAndServices.cs: room/bed assignments, programs, focuses, services, service maps, call links, new intakes
         [OperationContract]
         SaveResult SaveRoomBedAssignments(RoomBedAssignment currentAssignment, RoomBedAssignment newAssignment, SaveArg saveArg);
         [OperationContract]
@@ -200,7 +200,7 @@ namespace RaltaZo.Shared
         [OperationContract]
         SaveResult SaveNewIntake(Intake intake, List<BedAssignment> bedAssignments, SaveArg saveArg);
 
-        // Server/DataManager.cs: children, audits, abuser alerts, searches, shelter collections and beds, service lists, unlinked lists
+        // DataManager.SearchesAndLists.cs: children, audits, abuser alerts, searches, shelter collections and beds, service lists, unlinked lists
         [OperationContract]
         List<Child> GetParticipantsChildren(int participantID, string connectString);
         [OperationContract]
@@ -230,7 +230,7 @@ namespace RaltaZo.Shared
         [OperationContract]
         DataSet GetUnlinkedIntakesAndCalls(DateTime entryDate, DateTime endDate, DateTime firstCall, DateTime lastCall, string connectString);
 
-        // projects/RaltaZoServer/DataManager.cs: unlinked lists, beds, client intakes, surveys, questionnaires, report lists, deleted records
+        // DataManager.IntakeAndSurveyLists.cs: unlinked lists, beds, client intakes, surveys, questionnaires, report lists, deleted records
         [OperationContract]
         DataTable GetUnlinkedCalls(DateTime fromDate, DateTime toDate, string connectString);
         [OperationContract]
@@ -262,11 +262,11 @@ namespace RaltaZo.Shared
         [OperationContract]
         DataTable GetDeletedRecords(Enums.RecordType recordType, string connectString);
 
-        // Valvitor/DataManager.cs: intakes
+        // DataManager.SaveIntake.cs: intakes
         [OperationContract]
         SaveResult SaveIntake(Intake intake, SaveArg saveArg);
 
-        // BrasaTec/sb/sbDirectorsServer_v2/hosted/DataManager.cs: staff, grants, narratives, service sessions, questionnaires, surveys, organization, abuser alerts, shelters
+        // DataManager.GetStaffGrantsAndSurveys.cs: staff, grants, narratives, service sessions, questionnaires, surveys, organization, abuser alerts, shelters
         [OperationContract]
         StaffMember GetStaffMember(int staffID, string connectString);
         [OperationContract]
@@ -288,7 +288,7 @@ namespace RaltaZo.Shared
         [OperationContract]
         Shelter GetShelter(int shelterID, string connectString);
 
-        // SBServer/DataManager.cs: origin intakes, info releases, abuser intakes, assessments, interventions, client lists, referral lists
+        // DataManager.GetIntakeRecordsAndClientLists.cs: origin intakes, info releases, abuser intakes, assessments, interventions, client lists, referral lists
         [OperationContract]
         Intake GetOriginIntakeData(int originIntakeID, string connectString);
         [OperationContract]
@@ -318,7 +318,7 @@ namespace RaltaZo.Shared
         [OperationContract]
         DataSet GetReferralLists(DateTime fromDate, DateTime toDate, bool haveAllClients, bool byReferralDate, string connectString);
 
-        // CSV-Export/domainServer/classes/RaltaZo.Server/DataManager.cs: aliases, contacts, referrals, notes, calls, credentials, training, facilitators, presentations
+        // DataManager.SaveContactsCallsAndTraining.cs: aliases, contacts, referrals, notes, calls, credentials, training, facilitators, presentations
         [OperationContract]
         SaveResult SaveAlias(Alias alias, bool isChild, SaveArg saveArg);
         [OperationContract]
@@ -338,7 +338,7 @@ namespace RaltaZo.Shared
         [OperationContract]
         SaveResult SavePresentation(Presentation presentation, SaveArg saveArg);
 
-        // Shared/ReportsCommon/DataManager.cs: users, indexes, lookups, duplicate DOBs, no-shows, ad-hoc SQL, report lists
+        // DataManager.UsersAndLookups.cs: users, indexes, lookups, duplicate DOBs, no-shows, ad-hoc SQL, report lists
         [OperationContract]
         DataTable GetUsers(string connectString);
         [OperationContract]
@@ -364,7 +364,7 @@ namespace RaltaZo.Shared
         [OperationContract]
         DataSet GetReportLists(string connectString);
 
-        // ClientServer/DataManager.cs: client lists, calls, credentials, training, presentations, volunteers, staff, phases, tasks, grantors, interventions
+        // DataManager.ClientAndStaffLists.cs: client lists, calls, credentials, training, presentations, volunteers, staff, phases, tasks, grantors, interventions
         [OperationContract]
         DataTable GetClientServiceSessions(int clientID, Enums.ClientType clientType, string connectString);
         [OperationContract]
@@ -414,7 +414,7 @@ namespace RaltaZo.Shared
         [OperationContract]
         DataSet GetQuestionnaireLists(DateTime fromDate, DateTime toDate, bool startUp, bool haveAllClients, bool byEditDate, string connectString);
 
-        // RaltaZoSetup/RaltaZoServer/DataManager.cs: service sessions, questionnaires, organization, TANF values, abuser alerts, campuses, shelters, rooms, beds
+        // DataManager.SaveSessionsAndShelters.cs: service sessions, questionnaires, organization, TANF values, abuser alerts, campuses, shelters, rooms, beds
         [OperationContract]
         SaveResult SaveServiceSession(ServiceSession session, SaveArg saveArg);
         [OperationContract]
@@ -434,7 +434,7 @@ namespace RaltaZo.Shared
         [OperationContract]
         SaveResult SaveBed(Bed bed, SaveArg saveArg);
 
-        // RaltaZo.Server/DataManager.cs: rooms, beds, room/bed assignments, intakes
+        // DataManager.GetRoomsBedsAndIntakes.cs: rooms, beds, room/bed assignments, intakes
         [OperationContract]
         Room GetRoom(int roomID, string connectString);
         [OperationContract]
