@@ -424,7 +424,7 @@ namespace RaltaZo.Server {
                             ctIDparam.Value = ba.ClientTypeID;
                             bedIDparam.Value = ba.BedID;
                             dateInParam.Value = intake.EntryDate;
-                            if(ba.ClientTypeID == 1) {
+                            if(ba.ClientTypeID == (int)Enums.ClientType.Participant) {
                                 intakeIDparam.Value = intake.IntakeID;
                             } else {
                                 intakeIDparam.Value = childIntakeIDs[ba.ClientID];

@@ -833,7 +833,7 @@ namespace RaltaZo.Server
                     cmd.Parameters.AddWithValue("@IsNew", it.IsNew);
                     cmd.Parameters.AddWithValue("@TaskID", it.TaskID);
                     cmd.Parameters.AddWithValue("@IntakeID", it.IntakeID);
-                    cmd.Parameters.AddWithValue("@CompletedDate", it.CompletedDate.HasValue ? (object)it.CompletedDate.Value : DBNull.Value);
+                    cmd.Parameters.AddWithValue("@CompletedDate", it.CompletedDate.HasValue ? it.CompletedDate.Value : DBNull.Value);
                     try
                     {
                         cnn.Open();

@@ -58,7 +58,7 @@ namespace RaltaZo.Server
                 }
                 else
                 {
-                    XmlDictionaryReaderQuotas readscheme = new XmlDictionaryReaderQuotas()
+                    XmlDictionaryReaderQuotas readerQuotas = new XmlDictionaryReaderQuotas()
                     { MaxStringContentLength = int.MaxValue, MaxArrayLength = int.MaxValue, MaxBytesPerRead = int.MaxValue };
                     host = new ServiceHost(typeof(DataManager));
                     #region IPC
@@ -66,7 +66,7 @@ namespace RaltaZo.Server
                     {
                         NetNamedPipeBinding binding
                             = new NetNamedPipeBinding(NetNamedPipeSecurityMode.Transport)
-                            { ReaderQuotas = readscheme };
+                            { ReaderQuotas = readerQuotas };
                         binding.ReaderQuotas.MaxArrayLength = int.MaxValue;
                         binding.MaxReceivedMessageSize = int.MaxValue;
                         binding.ReceiveTimeout = TimeSpan.MaxValue;
@@ -92,7 +92,7 @@ namespace RaltaZo.Server
                         {
                             binding = new NetTcpBinding(SecurityMode.None);
                         }
-                        binding.ReaderQuotas = readscheme;
+                        binding.ReaderQuotas = readerQuotas;
                         binding.ReceiveTimeout = TimeSpan.MaxValue;
                         binding.OpenTimeout = TimeSpan.MaxValue;
                         binding.MaxBufferPoolSize = int.MaxValue;
