@@ -18,120 +18,120 @@ namespace RaltaZo.Server
 		{
 			Intake i = new Intake();
 
-			using (SqlConnection c = new SqlConnection(serverInfo + Credentials(connectString)))
+			using (SqlConnection conn = new SqlConnection(serverInfo + Credentials(connectString)))
 			{
-				using (SqlCommand d = c.CreateCommand())
+				using (SqlCommand cmd = conn.CreateCommand())
 				{
-					d.CommandText = "proc_GetOriginIntakeData";
-					d.CommandType = CommandType.StoredProcedure;
+					cmd.CommandText = "proc_GetOriginIntakeData";
+					cmd.CommandType = CommandType.StoredProcedure;
 
-					d.Parameters.AddWithValue("@IntakeID", originIntakeID);
+					cmd.Parameters.AddWithValue("@IntakeID", originIntakeID);
 
 					try
 					{
-						c.Open();
-						using (SqlDataReader r = d.ExecuteReader())
+						conn.Open();
+						using (SqlDataReader reader = cmd.ExecuteReader())
 						{
-							if (!r.HasRows)
+							if (!reader.HasRows)
 							{
 								AppendLog("Origin intake data not found.");
 								i = null;
 							}
 							else
 							{
-								r.Read();
+								reader.Read();
 
-								i.DVArrestClient = (bool)r["DVArrestClient"];
-								i.DVArrestBatterer = (bool)r["DVArrestBatterer"];
-								i.PreviousArrestClient = (bool)r["PreviousArrestClient"];
-								i.PreviousArrestBatterer = (bool)r["PreviousArrestBatterer"];
-								i.EmergencyMedClient = (bool)r["EmergencyMedClient"];
-								i.EmergencyMedBatterer = (bool)r["EmergencyMedBatterer"];
-								i.PreviousReport = (bool)r["PreviousReport"];
-								i.PoliceReport = (bool)r["PoliceReport"];
-								i.ProtectionOrder = (bool)r["ProtectionOrder"];
-								i.PreviousProtectionOrder = (bool)r["PreviousProtectionOrder"];
-								if (r["LastAbuseDate"] == DBNull.Value)
+								i.DVArrestClient = (bool)reader["DVArrestClient"];
+								i.DVArrestBatterer = (bool)reader["DVArrestBatterer"];
+								i.PreviousArrestClient = (bool)reader["PreviousArrestClient"];
+								i.PreviousArrestBatterer = (bool)reader["PreviousArrestBatterer"];
+								i.EmergencyMedClient = (bool)reader["EmergencyMedClient"];
+								i.EmergencyMedBatterer = (bool)reader["EmergencyMedBatterer"];
+								i.PreviousReport = (bool)reader["PreviousReport"];
+								i.PoliceReport = (bool)reader["PoliceReport"];
+								i.ProtectionOrder = (bool)reader["ProtectionOrder"];
+								i.PreviousProtectionOrder = (bool)reader["PreviousProtectionOrder"];
+								if (reader["LastAbuseDate"] == DBNull.Value)
 									i.LastAbuseDate = null;
 								else
-									i.LastAbuseDate = (DateTime)r["LastAbuseDate"];
-								i.AbuserRelationshipID = (int)r["AbuserRelationshipID"];
-								i.AbuseEconomic = (bool)r["AbuseEconomic"];
-								i.AbusePhysical = (bool)r["AbusePhysical"];
-								i.AbuseSexual = (bool)r["AbuseSexual"];
-								i.AbuseVerbalPsychological = (bool)r["AbuseVerbalPsychological"];
-								i.AbuseWitness = (bool)r["AbuseWitness"];
-								i.AbuseAsChild = (bool)r["AbusedAsChild"];
-								i.PregnantDuringDV = (bool)r["PregnantDuringDV"];
-								i.MiscarriageDuringDV = (bool)r["MiscarriageDuringDV"];
+									i.LastAbuseDate = (DateTime)reader["LastAbuseDate"];
+								i.AbuserRelationshipID = (int)reader["AbuserRelationshipID"];
+								i.AbuseEconomic = (bool)reader["AbuseEconomic"];
+								i.AbusePhysical = (bool)reader["AbusePhysical"];
+								i.AbuseSexual = (bool)reader["AbuseSexual"];
+								i.AbuseVerbalPsychological = (bool)reader["AbuseVerbalPsychological"];
+								i.AbuseWitness = (bool)reader["AbuseWitness"];
+								i.AbuseAsChild = (bool)reader["AbusedAsChild"];
+								i.PregnantDuringDV = (bool)reader["PregnantDuringDV"];
+								i.MiscarriageDuringDV = (bool)reader["MiscarriageDuringDV"];
 
-								i.LanguageID = (int)r["LanguageID"];
-								i.CitizenshipID = (int)r["CitizenshipID"];
-								i.MaritalStatusID = (int)r["MaritalStatusID"];
-								i.ReligionID = (int)r["ReligionID"];
+								i.LanguageID = (int)reader["LanguageID"];
+								i.CitizenshipID = (int)reader["CitizenshipID"];
+								i.MaritalStatusID = (int)reader["MaritalStatusID"];
+								i.ReligionID = (int)reader["ReligionID"];
 
-								if (r["YearsSchooling"] == DBNull.Value)
+								if (reader["YearsSchooling"] == DBNull.Value)
 									i.YearsSchooling = null;
 								else
-									i.YearsSchooling = (int)r["YearsSchooling"];
-								if (r["NumberChildren"] == DBNull.Value)
+									i.YearsSchooling = (int)reader["YearsSchooling"];
+								if (reader["NumberChildren"] == DBNull.Value)
 									i.NumberChildren = null;
 								else
-									i.NumberChildren = (int)r["NumberChildren"];
+									i.NumberChildren = (int)reader["NumberChildren"];
 
-								i.Address = (string)r["Address"];
-								i.City = (string)r["City"];
-								i.State = (string)r["State"];
-								i.Zip = (string)r["Zip"];
-								i.Phone = (string)r["Phone"];
-								i.CountyID = (int)r["CountyID"];
-								i.LocationID = (int)r["LocationID"];
-								i.ReservationID = (int)r["ReservationID"];
+								i.Address = (string)reader["Address"];
+								i.City = (string)reader["City"];
+								i.State = (string)reader["State"];
+								i.Zip = (string)reader["Zip"];
+								i.Phone = (string)reader["Phone"];
+								i.CountyID = (int)reader["CountyID"];
+								i.LocationID = (int)reader["LocationID"];
+								i.ReservationID = (int)reader["ReservationID"];
 
-								i.HealthStatus = (string)r["HealthStatus"];
-								i.PreviousMedDiscussion = (bool)r["PreviousMedDiscussion"];
-								i.MentalIllness = (bool)r["MentalIllness"];
-								i.HIVAIDS = (bool)r["HIVAIDS"];
-								i.DevDisability = (bool)r["DevDisability"];
-								i.PhysDisability = (bool)r["PhysDisability"];
-								i.Allergies = (bool)r["Allergies"];
-								i.Pregnant = (bool)r["Pregnant"];
-								i.ChronicHealthCondition = (bool)r["ChronicHealthCondition"];
-								i.Medication = (bool)r["Medication"];
-								i.SubstanceAbuseID = (int)r["SubstanceAbuseID"];
-								i.SubstanceTreatmentID = (int)r["SubstanceTreatmentID"];
-								i.HealthComments = (string)r["HealthComments"];
-								i.EmploymentID = (int)r["EmploymentID"];
+								i.HealthStatus = (string)reader["HealthStatus"];
+								i.PreviousMedDiscussion = (bool)reader["PreviousMedDiscussion"];
+								i.MentalIllness = (bool)reader["MentalIllness"];
+								i.HIVAIDS = (bool)reader["HIVAIDS"];
+								i.DevDisability = (bool)reader["DevDisability"];
+								i.PhysDisability = (bool)reader["PhysDisability"];
+								i.Allergies = (bool)reader["Allergies"];
+								i.Pregnant = (bool)reader["Pregnant"];
+								i.ChronicHealthCondition = (bool)reader["ChronicHealthCondition"];
+								i.Medication = (bool)reader["Medication"];
+								i.SubstanceAbuseID = (int)reader["SubstanceAbuseID"];
+								i.SubstanceTreatmentID = (int)reader["SubstanceTreatmentID"];
+								i.HealthComments = (string)reader["HealthComments"];
+								i.EmploymentID = (int)reader["EmploymentID"];
 
-								if (r["IncomeEntry"] == DBNull.Value)
+								if (reader["IncomeEntry"] == DBNull.Value)
 									i.IncomeEntry = null;
 								else
-									i.IncomeEntry = (int)r["IncomeEntry"];
-								i.SS = (bool)r["SS"];
-								i.SSI = (bool)r["SSI"];
-								i.SSDI = (bool)r["SSDI"];
-								i.TANF = (bool)r["TANF"];
-								i.GenPubAssistance = (bool)r["GenPubAssistance"];
-								i.WIC = (bool)r["WIC"];
-								i.AHCCCS = (bool)r["AHCCCS"];
-								i.Medicare = (bool)r["Medicare"];
-								i.Medicaid = (bool)r["Medicaid"];
-								i.UnemploymentBenefits = (bool)r["UnemploymentBenefits"];
-								i.EmploymentIncome = (bool)r["EmploymentIncome"];
-								i.VetBenefits = (bool)r["VetBenefits"];
-								i.ChildSupport = (bool)r["ChildSupport"];
-								i.KidsCare = (bool)r["KidsCare"];
-								i.LowIncomeHousing = (bool)r["LowIncomeHousing"];
-								i.FoodStamps = (bool)r["FoodStamps"];
-								i.CashAssistance = (bool)r["CashAssistance"];
-								i.NoFinancialResources = (bool)r["NoFinancialResources"];
-								i.TANF_Eligible = (bool)r["TANF_Eligible"];
-								i.IncomeOther = (string)r["IncomeOther"];
+									i.IncomeEntry = (int)reader["IncomeEntry"];
+								i.SS = (bool)reader["SS"];
+								i.SSI = (bool)reader["SSI"];
+								i.SSDI = (bool)reader["SSDI"];
+								i.TANF = (bool)reader["TANF"];
+								i.GenPubAssistance = (bool)reader["GenPubAssistance"];
+								i.WIC = (bool)reader["WIC"];
+								i.AHCCCS = (bool)reader["AHCCCS"];
+								i.Medicare = (bool)reader["Medicare"];
+								i.Medicaid = (bool)reader["Medicaid"];
+								i.UnemploymentBenefits = (bool)reader["UnemploymentBenefits"];
+								i.EmploymentIncome = (bool)reader["EmploymentIncome"];
+								i.VetBenefits = (bool)reader["VetBenefits"];
+								i.ChildSupport = (bool)reader["ChildSupport"];
+								i.KidsCare = (bool)reader["KidsCare"];
+								i.LowIncomeHousing = (bool)reader["LowIncomeHousing"];
+								i.FoodStamps = (bool)reader["FoodStamps"];
+								i.CashAssistance = (bool)reader["CashAssistance"];
+								i.NoFinancialResources = (bool)reader["NoFinancialResources"];
+								i.TANF_Eligible = (bool)reader["TANF_Eligible"];
+								i.IncomeOther = (string)reader["IncomeOther"];
 
-								r.NextResult();
-								while (r.Read())
-									i.VictimTypeID.Add((int)r["VictimTypeID"]);
-								r.Close();
+								reader.NextResult();
+								while (reader.Read())
+									i.VictimTypeID.Add((int)reader["VictimTypeID"]);
+								reader.Close();
 							}
 						}
 					}
@@ -147,7 +147,7 @@ namespace RaltaZo.Server
 					}
 					finally
 					{
-						c.Close();
+						conn.Close();
 					}
 				}
 			}
@@ -160,43 +160,43 @@ namespace RaltaZo.Server
 		{
 			InfoRelease i = new InfoRelease();
 
-			using (SqlConnection c = new SqlConnection(serverInfo + Credentials(connectString)))
+			using (SqlConnection conn = new SqlConnection(serverInfo + Credentials(connectString)))
 			{
-				using (SqlCommand d = c.CreateCommand())
+				using (SqlCommand cmd = conn.CreateCommand())
 				{
-					d.CommandType = CommandType.StoredProcedure;
-					d.CommandText = "proc_GetInfoRelease";
+					cmd.CommandType = CommandType.StoredProcedure;
+					cmd.CommandText = "proc_GetInfoRelease";
 
-					d.Parameters.AddWithValue("@ReleaseID", releaseID);
+					cmd.Parameters.AddWithValue("@ReleaseID", releaseID);
 
 					try
 					{
-						c.Open();
-						using (SqlDataReader r = d.ExecuteReader())
+						conn.Open();
+						using (SqlDataReader reader = cmd.ExecuteReader())
 						{
-							if (r == null || !r.HasRows)
+							if (reader == null || !reader.HasRows)
 							{
 								i = null;
 							}
 							else
 							{
-								r.Read();
+								reader.Read();
 
 								i.ReleaseID = releaseID;
-								i.ReleaseTypeID = (int)r["ReleaseTypeID"];
-								i.ParticipantID = (int)r["ParticipantID"];
-								i.FromDate = r["FromDate"] as DateTime?;
-								i.ToDate = r["ToDate"] as DateTime?;
-								i.CreatedBy = (string)r["CreatedBy"];
-								i.CreatedDate = (DateTime)r["CreatedDate"];
-								i.ModifiedBy = (string)r["ModifiedBy"];
-								i.ModifiedDate = (DateTime)r["ModifiedDate"];
+								i.ReleaseTypeID = (int)reader["ReleaseTypeID"];
+								i.ParticipantID = (int)reader["ParticipantID"];
+								i.FromDate = reader["FromDate"] as DateTime?;
+								i.ToDate = reader["ToDate"] as DateTime?;
+								i.CreatedBy = (string)reader["CreatedBy"];
+								i.CreatedDate = (DateTime)reader["CreatedDate"];
+								i.ModifiedBy = (string)reader["ModifiedBy"];
+								i.ModifiedDate = (DateTime)reader["ModifiedDate"];
 
-								i.ReleaseEntities.Add((int)r["EntityID"]);
-								while (r.Read())
-									i.ReleaseEntities.Add((int)r["EntityID"]);
+								i.ReleaseEntities.Add((int)reader["EntityID"]);
+								while (reader.Read())
+									i.ReleaseEntities.Add((int)reader["EntityID"]);
 
-								r.Close();
+								reader.Close();
 								i.IsNew = false;
 								i.IsChanged = false;
 							}
@@ -214,7 +214,7 @@ namespace RaltaZo.Server
 					}
 					finally
 					{
-						c.Close();
+						conn.Close();
 					}
 				}
 			}
@@ -226,70 +226,70 @@ namespace RaltaZo.Server
 		{
 			AbuserIntake a = new AbuserIntake() { AbuserIntakeID = abuserIntakeID };
 
-			using (SqlConnection c = new SqlConnection(serverInfo + Credentials(connectString)))
+			using (SqlConnection conn = new SqlConnection(serverInfo + Credentials(connectString)))
 			{
-				using (SqlCommand d = c.CreateCommand())
+				using (SqlCommand cmd = conn.CreateCommand())
 				{
-					d.CommandType = CommandType.StoredProcedure;
-					d.CommandText = "proc_GetAbuserIntake";
+					cmd.CommandType = CommandType.StoredProcedure;
+					cmd.CommandText = "proc_GetAbuserIntake";
 
-					d.Parameters.AddWithValue("@AbuserIntakeID", abuserIntakeID);
+					cmd.Parameters.AddWithValue("@AbuserIntakeID", abuserIntakeID);
 
 					try
 					{
-						c.Open();
-						using (SqlDataReader r = d.ExecuteReader())
+						conn.Open();
+						using (SqlDataReader reader = cmd.ExecuteReader())
 						{
-							if (r == null || !r.HasRows)
+							if (reader == null || !reader.HasRows)
 							{
 								a = null;
 							}
 							else
 							{
-								r.Read();
+								reader.Read();
 
-								a.AbuserID = (int)r["AbuserID"];
-								a.ProgramID = (int)r["ProgramID"];
-								a.VictimRelationshipID = (int)r["VictimRelationshipID"];
-								a.SubstanceAbuseID = (int)r["SubstanceAbuseID"];
-								a.SubstanceTreatmentID = (int)r["SubstanceTreatmentID"];
-								a.CounselingStatusID = (int)r["CounselingStatusID"];
-								a.CounselingResultID = (int)r["CounselingResultID"];
-								a.EntryDate = (DateTime)r["EntryDate"];
-								if (r["ExitDate"] == DBNull.Value)
+								a.AbuserID = (int)reader["AbuserID"];
+								a.ProgramID = (int)reader["ProgramID"];
+								a.VictimRelationshipID = (int)reader["VictimRelationshipID"];
+								a.SubstanceAbuseID = (int)reader["SubstanceAbuseID"];
+								a.SubstanceTreatmentID = (int)reader["SubstanceTreatmentID"];
+								a.CounselingStatusID = (int)reader["CounselingStatusID"];
+								a.CounselingResultID = (int)reader["CounselingResultID"];
+								a.EntryDate = (DateTime)reader["EntryDate"];
+								if (reader["ExitDate"] == DBNull.Value)
 									a.ExitDate = null;
 								else
-									a.ExitDate = (DateTime)r["ExitDate"];
+									a.ExitDate = (DateTime)reader["ExitDate"];
 
-								a.TANF = (bool)r["TANF"];
-								a.WIC = (bool)r["WIC"];
-								a.SSI = (bool)r["SSI"];
-								a.SSDI = (bool)r["SSDI"];
-								a.FoodStamps = (bool)r["FoodStamps"];
-								a.LowIncomeHousing = (bool)r["LowIncomeHousing"];
-								a.AHCCCS = (bool)r["AHCCCS"];
-								a.CashAssistance = (bool)r["CashAssistance"];
-								if (r["Income"] == DBNull.Value)
+								a.TANF = (bool)reader["TANF"];
+								a.WIC = (bool)reader["WIC"];
+								a.SSI = (bool)reader["SSI"];
+								a.SSDI = (bool)reader["SSDI"];
+								a.FoodStamps = (bool)reader["FoodStamps"];
+								a.LowIncomeHousing = (bool)reader["LowIncomeHousing"];
+								a.AHCCCS = (bool)reader["AHCCCS"];
+								a.CashAssistance = (bool)reader["CashAssistance"];
+								if (reader["Income"] == DBNull.Value)
 									a.Income = null;
 								else
-									a.Income = (int)r["Income"];
+									a.Income = (int)reader["Income"];
 
-								a.AbusePhysical = (bool)r["AbusePhysical"];
-								a.AbuseSexual = (bool)r["AbuseSexual"];
-								a.AbuseVerbalPsychological = (bool)r["AbuseVerbalPsychological"];
-								a.AbuseEconomic = (bool)r["AbuseEconomic"];
-								a.AbusedAsChild = (bool)r["AbusedAsChild"];
-								a.AbuseWitness = (bool)r["AbuseWitness"];
+								a.AbusePhysical = (bool)reader["AbusePhysical"];
+								a.AbuseSexual = (bool)reader["AbuseSexual"];
+								a.AbuseVerbalPsychological = (bool)reader["AbuseVerbalPsychological"];
+								a.AbuseEconomic = (bool)reader["AbuseEconomic"];
+								a.AbusedAsChild = (bool)reader["AbusedAsChild"];
+								a.AbuseWitness = (bool)reader["AbuseWitness"];
 
-								a.CreatedDate = (DateTime)r["CreatedDate"];
-								a.CreatedBy = (string)r["CreatedBy"];
-								a.ModifiedBy = (string)r["ModifiedBy"];
-								a.ModifiedDate = (DateTime)r["ModifiedDate"];
+								a.CreatedDate = (DateTime)reader["CreatedDate"];
+								a.CreatedBy = (string)reader["CreatedBy"];
+								a.ModifiedBy = (string)reader["ModifiedBy"];
+								a.ModifiedDate = (DateTime)reader["ModifiedDate"];
 
 								a.IsNew = false;
 								a.IsChanged = false;
 							}
-							r.Close();
+							reader.Close();
 						}
 					}
 					catch (SqlException ex)
@@ -304,7 +304,7 @@ namespace RaltaZo.Server
 					}
 					finally
 					{
-						c.Close();
+						conn.Close();
 					}
 				}
 			}
@@ -316,30 +316,30 @@ namespace RaltaZo.Server
 		{
 			Assessment a = new Assessment() { AssessmentID = assessmentID };
 
-			using (SqlConnection c = new SqlConnection(serverInfo + Credentials(connectString)))
-			using (SqlCommand d = c.CreateCommand())
+			using (SqlConnection conn = new SqlConnection(serverInfo + Credentials(connectString)))
+			using (SqlCommand cmd = conn.CreateCommand())
 			{
-				d.CommandType = CommandType.StoredProcedure;
-				d.CommandText = "proc_GetAssessment";
+				cmd.CommandType = CommandType.StoredProcedure;
+				cmd.CommandText = "proc_GetAssessment";
 
-				d.Parameters.AddWithValue("@AssessmentID", assessmentID);
+				cmd.Parameters.AddWithValue("@AssessmentID", assessmentID);
 
 				try
 				{
-					c.Open();
-					using (SqlDataReader r = d.ExecuteReader())
+					conn.Open();
+					using (SqlDataReader reader = cmd.ExecuteReader())
 					{
-						r.Read();
-						a.IntakeID = (int)r["IntakeID"];
-						a.AssessmentDate = (DateTime)r["AssessmentDate"];
-						a.CreatedBy = (string)r["CreatedBy"];
-						a.CreatedDate = (DateTime)r["CreatedDate"];
-						a.ModifiedBy = (string)r["ModifiedBy"];
-						a.ModifiedDate = (DateTime)r["ModifiedDate"];
+						reader.Read();
+						a.IntakeID = (int)reader["IntakeID"];
+						a.AssessmentDate = (DateTime)reader["AssessmentDate"];
+						a.CreatedBy = (string)reader["CreatedBy"];
+						a.CreatedDate = (DateTime)reader["CreatedDate"];
+						a.ModifiedBy = (string)reader["ModifiedBy"];
+						a.ModifiedDate = (DateTime)reader["ModifiedDate"];
 
-						r.NextResult();
-						while (r.Read())
-							a.AssessmentItems.Add((int)r["DomainID"], (int)r["StatusID"]);
+						reader.NextResult();
+						while (reader.Read())
+							a.AssessmentItems.Add((int)reader["DomainID"], (int)reader["StatusID"]);
 
 						a.IsNew = false;
 						a.IsChanged = false;
@@ -357,7 +357,7 @@ namespace RaltaZo.Server
 				}
 				finally
 				{
-					c.Close();
+					conn.Close();
 				}
 
 				return a;
@@ -368,82 +368,82 @@ namespace RaltaZo.Server
 		{
 			Intervention i = new Intervention() { InterventionID = interventionID };
 
-			using (SqlConnection c = new SqlConnection(serverInfo + Credentials(connectString)))
-			using (SqlCommand d = c.CreateCommand())
+			using (SqlConnection conn = new SqlConnection(serverInfo + Credentials(connectString)))
+			using (SqlCommand cmd = conn.CreateCommand())
 			{
-				d.CommandType = CommandType.StoredProcedure;
-				d.CommandText = "proc_GetIntervention";
+				cmd.CommandType = CommandType.StoredProcedure;
+				cmd.CommandText = "proc_GetIntervention";
 
-				d.Parameters.AddWithValue("@InterventionID", interventionID);
+				cmd.Parameters.AddWithValue("@InterventionID", interventionID);
 
 				try
 				{
-					c.Open();
-					using (SqlDataReader r = d.ExecuteReader())
+					conn.Open();
+					using (SqlDataReader reader = cmd.ExecuteReader())
 					{
-						r.Read();
+						reader.Read();
 
-						i.ClientID = (int)r["ClientID"];
-						i.ClientType = (Enums.ClientType)r["ClientTypeID"];
-						i.IntakeID = (int)r["IntakeID"];
+						i.ClientID = (int)reader["ClientID"];
+						i.ClientType = (Enums.ClientType)reader["ClientTypeID"];
+						i.IntakeID = (int)reader["IntakeID"];
 
 						if (i.ClientType == Enums.ClientType.Participant)
-							i.ClientName = (string)r["ParticipantName"];
+							i.ClientName = (string)reader["ParticipantName"];
 						else
-							i.ClientName = (string)r["MemberName"];
+							i.ClientName = (string)reader["MemberName"];
 
-						if (r["EntryDate"] != DBNull.Value)
-							i.EntryDate = (DateTime)r["EntryDate"];
+						if (reader["EntryDate"] != DBNull.Value)
+							i.EntryDate = (DateTime)reader["EntryDate"];
 
-						i.PoliceReport = (bool)r["PoliceReport"];
-						i.PreviousReport = (bool)r["PreviousReport"];
-						i.DVArrestClient = (bool)r["DVArrestClient"];
-						i.DVArrestBatterer = (bool)r["DVArrestBatterer"];
-						i.PreviousArrestClient = (bool)r["PreviousArrestClient"];
-						i.PreviousArrestBatterer = (bool)r["PreviousArrestBatterer"];
-						i.CurrentProtectionOrder = (bool)r["CurrentProtectionOrder"];
-						i.PreviousProtectionOrder = (bool)r["PreviousProtectionOrder"];
-						i.EmergencyMedClient = (bool)r["EmergencyMedClient"];
-						i.EmergencyMedBatterer = (bool)r["EmergencyMedBatterer"];
+						i.PoliceReport = (bool)reader["PoliceReport"];
+						i.PreviousReport = (bool)reader["PreviousReport"];
+						i.DVArrestClient = (bool)reader["DVArrestClient"];
+						i.DVArrestBatterer = (bool)reader["DVArrestBatterer"];
+						i.PreviousArrestClient = (bool)reader["PreviousArrestClient"];
+						i.PreviousArrestBatterer = (bool)reader["PreviousArrestBatterer"];
+						i.CurrentProtectionOrder = (bool)reader["CurrentProtectionOrder"];
+						i.PreviousProtectionOrder = (bool)reader["PreviousProtectionOrder"];
+						i.EmergencyMedClient = (bool)reader["EmergencyMedClient"];
+						i.EmergencyMedBatterer = (bool)reader["EmergencyMedBatterer"];
 
-						i.LawAgencyID = (int)r["LawAgencyID"];
-						i.Abuser = (string)r["Abuser"];
-						i.AbuserRelationshipID = (int)r["AbuserRelationshipID"];
+						i.LawAgencyID = (int)reader["LawAgencyID"];
+						i.Abuser = (string)reader["Abuser"];
+						i.AbuserRelationshipID = (int)reader["AbuserRelationshipID"];
 
-						i.Address = (string)r["Address"];
-						i.City = (string)r["City"];
-						i.State = (string)r["State"];
-						i.Zip = (string)r["Zip"];
-						i.Phone = (string)r["Phone"];
-						i.CountyID = (int)r["CountyID"];
-						i.LocationID = (int)r["LocationID"];
-						i.ReservationID = (int)r["ReservationID"];
+						i.Address = (string)reader["Address"];
+						i.City = (string)reader["City"];
+						i.State = (string)reader["State"];
+						i.Zip = (string)reader["Zip"];
+						i.Phone = (string)reader["Phone"];
+						i.CountyID = (int)reader["CountyID"];
+						i.LocationID = (int)reader["LocationID"];
+						i.ReservationID = (int)reader["ReservationID"];
 
-						i.Advocacy = (string)r["Advocacy"];
+						i.Advocacy = (string)reader["Advocacy"];
 
-						i.ModifiedBy = (string)r["ModifiedBy"];
-						i.ModifiedDate = (DateTime)r["ModifiedDate"];
-						i.CreatedBy = (string)r["CreatedBy"];
-						i.CreatedDate = (DateTime)r["CreatedDate"];
+						i.ModifiedBy = (string)reader["ModifiedBy"];
+						i.ModifiedDate = (DateTime)reader["ModifiedDate"];
+						i.CreatedBy = (string)reader["CreatedBy"];
+						i.CreatedDate = (DateTime)reader["CreatedDate"];
 
 						ServiceSession s = new ServiceSession()
 						{
-							SessionID = (int)r["SessionID"],
-							SessionDate = (DateTime)r["SessionDate"],
-							SessionHours = (double)r["SessionHours"],
-							ServiceID = (int)r["ServiceID"],
-							ProgramID = (int)r["ProgramID"],
-							NumberStaff = (int)r["NumberStaff"]
+							SessionID = (int)reader["SessionID"],
+							SessionDate = (DateTime)reader["SessionDate"],
+							SessionHours = (double)reader["SessionHours"],
+							ServiceID = (int)reader["ServiceID"],
+							ProgramID = (int)reader["ProgramID"],
+							NumberStaff = (int)reader["NumberStaff"]
 						};
 
-						if (r["StaffID"] != DBNull.Value)
+						if (reader["StaffID"] != DBNull.Value)
 						{
-							s.StaffID.Add((int)r["StaffID"]);
-							while (r.Read())
-								s.StaffID.Add((int)r["StaffID"]);
+							s.StaffID.Add((int)reader["StaffID"]);
+							while (reader.Read())
+								s.StaffID.Add((int)reader["StaffID"]);
 						}
 
-						r.Close();
+						reader.Close();
 
 						i.Session = s;
 						i.IsNew = false;
@@ -462,7 +462,7 @@ namespace RaltaZo.Server
 				}
 				finally
 				{
-					c.Close();
+					conn.Close();
 				}
 			}
 
@@ -471,107 +471,107 @@ namespace RaltaZo.Server
 
 		public DataTable GetDuplicateDOBs(string connectString)
 		{
-			DataTable t = new DataTable("Duplicates");
+			DataTable dt = new DataTable("Duplicates");
 
-			using (SqlConnection c = new SqlConnection(serverInfo + Credentials(connectString)))
+			using (SqlConnection conn = new SqlConnection(serverInfo + Credentials(connectString)))
 			{
-				using (SqlCommand d = c.CreateCommand())
+				using (SqlCommand cmd = conn.CreateCommand())
 				{
-					d.CommandType = CommandType.StoredProcedure;
-					d.CommandText = "proc_DuplicatedParticipants";
+					cmd.CommandType = CommandType.StoredProcedure;
+					cmd.CommandText = "proc_DuplicatedParticipants";
 
 					try
 					{
-						c.Open();
-						using (SqlDataReader r = d.ExecuteReader())
+						conn.Open();
+						using (SqlDataReader reader = cmd.ExecuteReader())
 						{
-							t.Load(r);
-							r.Close();
+							dt.Load(reader);
+							reader.Close();
 						}
 					}
 					catch (SqlException ex)
 					{
-						t = null;
+						dt = null;
 						AppendLog("Error retrieving duplicated participants: " + ex.Message);
 					}
 					catch (Exception ex)
 					{
-						t = null;
+						dt = null;
 						AppendLog("Error retrieving duplicated participants: " + ex.Message);
 					}
 					finally
 					{
-						c.Close();
+						conn.Close();
 					}
 				}
 			}
 
-			return t;
+			return dt;
 		}
 
 		public Dictionary<string, int> GetDelinquentSettings(string connectString)
 		{
-			Dictionary<string, int> d2 = new Dictionary<string, int>();
+			Dictionary<string, int> settings = new Dictionary<string, int>();
 
-			using (SqlConnection c = new SqlConnection(serverInfo + Credentials(connectString)))
+			using (SqlConnection conn = new SqlConnection(serverInfo + Credentials(connectString)))
 			{
-				using (SqlCommand d = c.CreateCommand())
+				using (SqlCommand cmd = conn.CreateCommand())
 				{
-					d.CommandType = CommandType.StoredProcedure;
-					d.CommandText = "proc_GetPrompts";
+					cmd.CommandType = CommandType.StoredProcedure;
+					cmd.CommandText = "proc_GetPrompts";
 
 					try
 					{
-						c.Open();
-						using (SqlDataReader r = d.ExecuteReader())
+						conn.Open();
+						using (SqlDataReader reader = cmd.ExecuteReader())
 						{
-							if (r.HasRows)
+							if (reader.HasRows)
 							{
-								r.Read();
-								d2.Add(r.GetName(0), r.GetInt32(0));
-								d2.Add(r.GetName(1), r.GetInt32(1));
-								d2.Add(r.GetName(2), r.GetInt32(2));
+								reader.Read();
+								settings.Add(reader.GetName(0), reader.GetInt32(0));
+								settings.Add(reader.GetName(1), reader.GetInt32(1));
+								settings.Add(reader.GetName(2), reader.GetInt32(2));
 							}
-							r.Close();
+							reader.Close();
 						}
 					}
 					catch (SqlException ex)
 					{
-						d2 = null;
+						settings = null;
 						AppendLog("Error retrieving delinquent settings: " + ex.Message);
 					}
 					catch (Exception ex)
 					{
-						d2 = null;
+						settings = null;
 						AppendLog("Error retrieving delinquent settings: " + ex.Message);
 					}
 					finally
 					{
-						c.Close();
+						conn.Close();
 					}
 				}
 			}
 
-			return d2;
+			return settings;
 		}
 
 		public DataTable GetTanfValues(string connectString)
 		{
 			DataTable dt = new DataTable("TANF");
 
-			using (SqlConnection c = new SqlConnection(serverInfo + Credentials(connectString)))
-			using (SqlCommand d = c.CreateCommand())
+			using (SqlConnection conn = new SqlConnection(serverInfo + Credentials(connectString)))
+			using (SqlCommand cmd = conn.CreateCommand())
 			{
-				d.CommandText = "proc_GetTANFvalues";
-				d.CommandType = CommandType.StoredProcedure;
+				cmd.CommandText = "proc_GetTANFvalues";
+				cmd.CommandType = CommandType.StoredProcedure;
 
 				try
 				{
-					c.Open();
-					using (SqlDataReader r = d.ExecuteReader())
+					conn.Open();
+					using (SqlDataReader reader = cmd.ExecuteReader())
 					{
-						dt.Load(r);
-						r.Close();
+						dt.Load(reader);
+						reader.Close();
 					}
 				}
 				catch (SqlException ex)
@@ -586,7 +586,7 @@ namespace RaltaZo.Server
 				}
 				finally
 				{
-					c.Close();
+					conn.Close();
 				}
 			}
 
@@ -597,23 +597,23 @@ namespace RaltaZo.Server
 		{
 			DataTable dt = new DataTable("Participants");
 
-			using (SqlConnection c = new SqlConnection(Globals.ServerInfo + Credentials(connectString)))
+			using (SqlConnection conn = new SqlConnection(Globals.ServerInfo + Credentials(connectString)))
 			{
-				using (SqlCommand d = c.CreateCommand())
+				using (SqlCommand cmd = conn.CreateCommand())
 				{
-					d.CommandType = CommandType.StoredProcedure;
+					cmd.CommandType = CommandType.StoredProcedure;
 					if (allParticipants)
-						d.CommandText = "proc_AllParticipants";
+						cmd.CommandText = "proc_AllParticipants";
 					else
-						d.CommandText = "proc_CurrentParticipants";
+						cmd.CommandText = "proc_CurrentParticipants";
 
 					try
 					{
-						c.Open();
-						using (SqlDataReader r = d.ExecuteReader())
+						conn.Open();
+						using (SqlDataReader reader = cmd.ExecuteReader())
 						{
-							dt.Load(r);
-							r.Close();
+							dt.Load(reader);
+							reader.Close();
 						}
 					}
 					catch (Exception ex)
@@ -623,7 +623,7 @@ namespace RaltaZo.Server
 					}
 					finally
 					{
-						c.Close();
+						conn.Close();
 					}
 				}
 			}
@@ -635,23 +635,23 @@ namespace RaltaZo.Server
 		{
 			DataTable dt = new DataTable("Children");
 
-			using (SqlConnection c = new SqlConnection(Globals.ServerInfo + Credentials(connectString)))
+			using (SqlConnection conn = new SqlConnection(Globals.ServerInfo + Credentials(connectString)))
 			{
-				using (SqlCommand d = c.CreateCommand())
+				using (SqlCommand cmd = conn.CreateCommand())
 				{
-					d.CommandType = CommandType.StoredProcedure;
+					cmd.CommandType = CommandType.StoredProcedure;
 					if (allChildren)
-						d.CommandText = "proc_AllChildren";
+						cmd.CommandText = "proc_AllChildren";
 					else
-						d.CommandText = "proc_CurrentChildren";
+						cmd.CommandText = "proc_CurrentChildren";
 
 					try
 					{
-						c.Open();
-						using (SqlDataReader r = d.ExecuteReader())
+						conn.Open();
+						using (SqlDataReader reader = cmd.ExecuteReader())
 						{
-							dt.Load(r);
-							r.Close();
+							dt.Load(reader);
+							reader.Close();
 						}
 					}
 					catch (Exception ex)
@@ -661,7 +661,7 @@ namespace RaltaZo.Server
 					}
 					finally
 					{
-						c.Close();
+						conn.Close();
 					}
 				}
 			}
@@ -673,23 +673,23 @@ namespace RaltaZo.Server
 		{
 			DataTable dt = new DataTable("Abusers");
 
-			using (SqlConnection c = new SqlConnection(Globals.ServerInfo + Credentials(connectString)))
+			using (SqlConnection conn = new SqlConnection(Globals.ServerInfo + Credentials(connectString)))
 			{
-				using (SqlCommand d = c.CreateCommand())
+				using (SqlCommand cmd = conn.CreateCommand())
 				{
-					d.CommandType = CommandType.StoredProcedure;
+					cmd.CommandType = CommandType.StoredProcedure;
 					if (allAbusers)
-						d.CommandText = "proc_AllAbusers";
+						cmd.CommandText = "proc_AllAbusers";
 					else
-						d.CommandText = "proc_CurrentAbusers";
+						cmd.CommandText = "proc_CurrentAbusers";
 
 					try
 					{
-						c.Open();
-						using (SqlDataReader r = d.ExecuteReader())
+						conn.Open();
+						using (SqlDataReader reader = cmd.ExecuteReader())
 						{
-							dt.Load(r);
-							r.Close();
+							dt.Load(reader);
+							reader.Close();
 						}
 					}
 					catch (Exception ex)
@@ -699,7 +699,7 @@ namespace RaltaZo.Server
 					}
 					finally
 					{
-						c.Close();
+						conn.Close();
 					}
 				}
 			}
@@ -711,22 +711,22 @@ namespace RaltaZo.Server
 		{
 			DataTable dt = new DataTable("Members");
 
-			using (SqlConnection c = new SqlConnection(Globals.ServerInfo + Credentials(connectString))) 
+			using (SqlConnection conn = new SqlConnection(Globals.ServerInfo + Credentials(connectString))) 
 			{
-				using (SqlCommand d = c.CreateCommand())
+				using (SqlCommand cmd = conn.CreateCommand())
 				{
-					d.CommandType = CommandType.StoredProcedure;
-					d.CommandText = "proc_GetCommunityMembers";
+					cmd.CommandType = CommandType.StoredProcedure;
+					cmd.CommandText = "proc_GetCommunityMembers";
 
-					d.Parameters.AddWithValue("@AllMembers", allMembers);
+					cmd.Parameters.AddWithValue("@AllMembers", allMembers);
 
 					try
 					{
-						c.Open();
-						using (SqlDataReader r = d.ExecuteReader())
+						conn.Open();
+						using (SqlDataReader reader = cmd.ExecuteReader())
 						{
-							dt.Load(r);
-							r.Close();
+							dt.Load(reader);
+							reader.Close();
 						}
 					}
 					catch (Exception ex)
@@ -736,7 +736,7 @@ namespace RaltaZo.Server
 					}
 					finally
 					{
-						c.Close();
+						conn.Close();
 					}
 				}
 			}
@@ -750,21 +750,21 @@ namespace RaltaZo.Server
 
 			DataSet ds = new DataSet("Clients");
 
-			using (SqlConnection c = new SqlConnection(Globals.ServerInfo + Credentials(connectString)))
+			using (SqlConnection conn = new SqlConnection(Globals.ServerInfo + Credentials(connectString)))
 			{
-				using (SqlCommand d = c.CreateCommand())
+				using (SqlCommand cmd = conn.CreateCommand())
 				{
-					d.CommandText = "proc_GetClients";
-					d.CommandType = CommandType.StoredProcedure;
-					d.Parameters.AddWithValue("@All", all);
+					cmd.CommandText = "proc_GetClients";
+					cmd.CommandType = CommandType.StoredProcedure;
+					cmd.Parameters.AddWithValue("@All", all);
 
 					try
 					{
-						c.Open();
-						using (SqlDataReader r = d.ExecuteReader())
+						conn.Open();
+						using (SqlDataReader reader = cmd.ExecuteReader())
 						{
-							ds.Load(r, LoadOption.OverwriteChanges, tables);
-							r.Close();
+							ds.Load(reader, LoadOption.OverwriteChanges, tables);
+							reader.Close();
 						}
 					}
 					catch (SqlException ex)
@@ -779,7 +779,7 @@ namespace RaltaZo.Server
 					}
 					finally
 					{
-						c.Close();
+						conn.Close();
 					}
 				}
 			}
@@ -794,42 +794,42 @@ namespace RaltaZo.Server
 			// Make enough adjustment to dates to accommodate time entries
 			AdjustSelectionDates(ref fromDate, ref toDate);
 
-			using (SqlConnection c = new SqlConnection(serverInfo + Credentials(connectString)))
+			using (SqlConnection conn = new SqlConnection(serverInfo + Credentials(connectString)))
 			{
-				using (SqlCommand d = c.CreateCommand())
+				using (SqlCommand cmd = conn.CreateCommand())
 				{
-					d.CommandType = CommandType.StoredProcedure;
+					cmd.CommandType = CommandType.StoredProcedure;
 
-					d.Parameters.AddWithValue("@FromDate", fromDate);
-					d.Parameters.AddWithValue("@ToDate", toDate);
+					cmd.Parameters.AddWithValue("@FromDate", fromDate);
+					cmd.Parameters.AddWithValue("@ToDate", toDate);
 
 					try
 					{
-						c.Open();
+						conn.Open();
 						if (!haveAllClients)
 						{
 							if (byReferralDate)
-								d.CommandText = "proc_GetActivityClients";
+								cmd.CommandText = "proc_GetActivityClients";
 							else
-								d.CommandText = "proc_GetActivityClientsByEditDate";
+								cmd.CommandText = "proc_GetActivityClientsByEditDate";
 							string[] tables = { "Participants", "OptionalIDs", "Children", "Abusers", "Community", "IntakeData" };
 
-							using (SqlDataReader r = d.ExecuteReader())
+							using (SqlDataReader reader = cmd.ExecuteReader())
 							{
-								ds.Load(r, LoadOption.OverwriteChanges, tables);
-								r.Close();
+								ds.Load(reader, LoadOption.OverwriteChanges, tables);
+								reader.Close();
 							}
 						}
 
-						d.CommandText = "proc_GetReferrals";
-						d.Parameters.AddWithValue("@ByReferralDate", byReferralDate);
+						cmd.CommandText = "proc_GetReferrals";
+						cmd.Parameters.AddWithValue("@ByReferralDate", byReferralDate);
 
 						DataTable dt = new DataTable("Referrals");
 
-						using (SqlDataReader r = d.ExecuteReader())
+						using (SqlDataReader reader = cmd.ExecuteReader())
 						{
-							dt.Load(r);
-							r.Close();
+							dt.Load(reader);
+							reader.Close();
 
 							ds.Tables.Add(dt);
 						}
@@ -846,7 +846,7 @@ namespace RaltaZo.Server
 					}
 					finally
 					{
-						c.Close();
+						conn.Close();
 					}
 				}
 			}

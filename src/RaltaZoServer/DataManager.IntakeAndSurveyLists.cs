@@ -21,42 +21,42 @@ namespace RaltaZo.Server
 		{
 			AdjustSelectionDates( ref fromDate, ref toDate );
 
-			DataTable d = new DataTable( "Calls" );
+			DataTable dt = new DataTable( "Calls" );
 
-			using(SqlConnection c = new SqlConnection( serverInfo + Credentials( connectString ) ) )
-			using(SqlCommand m = c.CreateCommand() )
+			using(SqlConnection conn = new SqlConnection( serverInfo + Credentials( connectString ) ) )
+			using(SqlCommand cmd = conn.CreateCommand() )
 			{
-				m.CommandType = CommandType.StoredProcedure;
-				m.CommandText = "proc_GetUnlinkedIntakeCalls";
-				m.Parameters.AddWithValue( "@FromDate", fromDate );
-				m.Parameters.AddWithValue( "@ToDate", toDate );
+				cmd.CommandType = CommandType.StoredProcedure;
+				cmd.CommandText = "proc_GetUnlinkedIntakeCalls";
+				cmd.Parameters.AddWithValue( "@FromDate", fromDate );
+				cmd.Parameters.AddWithValue( "@ToDate", toDate );
 
 				try
 				{
-					c.Open();
-					using( SqlDataReader r = m.ExecuteReader() )
+					conn.Open();
+					using( SqlDataReader reader = cmd.ExecuteReader() )
 					{
-						d.Load( r );
-						r.Close();
+						dt.Load( reader );
+						reader.Close();
 					}
 				}
-				catch( SqlException x )
+				catch( SqlException ex )
 				{
-					d = null;
-					AppendLog( "Error retrieving unlinked calls: " + x.Message );
+					dt = null;
+					AppendLog( "Error retrieving unlinked calls: " + ex.Message );
 				}
-				catch( Exception x )
+				catch( Exception ex )
 				{
-					d = null;
-					AppendLog( "Error retrieving unlinked calls: " + x.Message );
+					dt = null;
+					AppendLog( "Error retrieving unlinked calls: " + ex.Message );
 				}
 				finally
 				{
-					c.Close();
+					conn.Close();
 				}
 			}
 
-			return d;
+			return dt;
 		}
 
 		/// <summary>
@@ -69,42 +69,42 @@ namespace RaltaZo.Server
 		{
 			AdjustSelectionDates( ref fromDate, ref toDate );
 
-			DataTable d = new DataTable( "Intakes" );
+			DataTable dt = new DataTable( "Intakes" );
 
-			using(SqlConnection c = new SqlConnection( serverInfo + Credentials( connectString ) ) )
-			using(SqlCommand m = c.CreateCommand() )
+			using(SqlConnection conn = new SqlConnection( serverInfo + Credentials( connectString ) ) )
+			using(SqlCommand cmd = conn.CreateCommand() )
 			{
-				m.CommandType = CommandType.StoredProcedure;
-				m.CommandText = "proc_GetUnlinkedIntakes";
-				m.Parameters.AddWithValue( "@FromDate", fromDate );
-				m.Parameters.AddWithValue( "@ToDate", toDate );
+				cmd.CommandType = CommandType.StoredProcedure;
+				cmd.CommandText = "proc_GetUnlinkedIntakes";
+				cmd.Parameters.AddWithValue( "@FromDate", fromDate );
+				cmd.Parameters.AddWithValue( "@ToDate", toDate );
 
 				try
 				{
-					c.Open();
-					using( SqlDataReader r = m.ExecuteReader() )
+					conn.Open();
+					using( SqlDataReader reader = cmd.ExecuteReader() )
 					{
-						d.Load( r );
-						r.Close();
+						dt.Load( reader );
+						reader.Close();
 					}
 				}
-				catch( SqlException x )
+				catch( SqlException ex )
 				{
-					d = null;
-					AppendLog( "Error retrieving unlinked intakes: " + x.Message );
+					dt = null;
+					AppendLog( "Error retrieving unlinked intakes: " + ex.Message );
 				}
-				catch( Exception x )
+				catch( Exception ex )
 				{
-					d = null;
-					AppendLog( "Error retrieving unlinked intakes: " + x.Message );
+					dt = null;
+					AppendLog( "Error retrieving unlinked intakes: " + ex.Message );
 				}
 				finally
 				{
-					c.Close();
+					conn.Close();
 				}
 			}
 
-			return d;
+			return dt;
 		}
 
 		/// <summary>
@@ -114,42 +114,42 @@ namespace RaltaZo.Server
 		/// <param name="connectString">The database connection string.</param>
 		public DataSet GetCurrentBedsAndAssignments( DateTime entryDate, string connectString )
 		{
-			DataSet s = new DataSet( "BedsAndAssignments" );
-			string[] t = new string[] { "Beds", "Occupants" };
+			DataSet ds = new DataSet( "BedsAndAssignments" );
+			string[] tables = new string[] { "Beds", "Occupants" };
 
-			using ( SqlConnection c = new SqlConnection( serverInfo + Credentials( connectString ) ) )
-			using ( SqlCommand m = c.CreateCommand() )
+			using ( SqlConnection conn = new SqlConnection( serverInfo + Credentials( connectString ) ) )
+			using ( SqlCommand cmd = conn.CreateCommand() )
 			{
-				m.CommandType = CommandType.StoredProcedure;
-				m.CommandText = "proc_GetCurrentBedsAndAssignments";
-				m.Parameters.AddWithValue( "@EntryDate", entryDate );
+				cmd.CommandType = CommandType.StoredProcedure;
+				cmd.CommandText = "proc_GetCurrentBedsAndAssignments";
+				cmd.Parameters.AddWithValue( "@EntryDate", entryDate );
 
 				try
 				{
-					c.Open();
-					using( SqlDataReader r = m.ExecuteReader() )
+					conn.Open();
+					using( SqlDataReader reader = cmd.ExecuteReader() )
 					{
-						s.Load( r, LoadOption.OverwriteChanges, t );
-						r.Close();
+						ds.Load( reader, LoadOption.OverwriteChanges, tables );
+						reader.Close();
 					}
 				}
-				catch( SqlException x )
+				catch( SqlException ex )
 				{
-					s = null;
-					AppendLog( "Error retrieving current beds: " + x.Message );
+					ds = null;
+					AppendLog( "Error retrieving current beds: " + ex.Message );
 				}
-				catch( Exception x )
+				catch( Exception ex )
 				{
-					s = null;
-					AppendLog( "Error retrieving current beds: " + x.Message );
+					ds = null;
+					AppendLog( "Error retrieving current beds: " + ex.Message );
 				}
 				finally
 				{
-					c.Close();
+					conn.Close();
 				}
 			}
 
-			return s;
+			return ds;
 		}
 
 		/// <summary>
@@ -159,42 +159,42 @@ namespace RaltaZo.Server
 		/// <param name="connectString">The database connection string.</param>
 		public DataTable GetClientIntakes( int clientID, ClientType clientType, string connectString )
 		{
-			DataTable d = new DataTable( "Intakes" );
+			DataTable dt = new DataTable( "Intakes" );
 
-			using( SqlConnection c = new SqlConnection( serverInfo + Credentials( connectString ) ) )
-			using( SqlCommand m = c.CreateCommand() )
+			using( SqlConnection conn = new SqlConnection( serverInfo + Credentials( connectString ) ) )
+			using( SqlCommand cmd = conn.CreateCommand() )
 			{
-				m.CommandType = CommandType.StoredProcedure;
-				m.CommandText = "proc_GetClientIntakes";
-				m.Parameters.AddWithValue( "@ClientID", clientID );
-				m.Parameters.AddWithValue( "@ClientTypeID", ( int ) clientType );
+				cmd.CommandType = CommandType.StoredProcedure;
+				cmd.CommandText = "proc_GetClientIntakes";
+				cmd.Parameters.AddWithValue( "@ClientID", clientID );
+				cmd.Parameters.AddWithValue( "@ClientTypeID", ( int ) clientType );
 
 				try
 				{
-					c.Open();
-					using( SqlDataReader r = m.ExecuteReader() )
+					conn.Open();
+					using( SqlDataReader reader = cmd.ExecuteReader() )
 					{
-						d.Load( r );
-						r.Close();
+						dt.Load( reader );
+						reader.Close();
 					}
 				}
-				catch( SqlException x )
+				catch( SqlException ex )
 				{
-					d = null;
-					AppendLog( "Error retrieving intakes: " + x.Message );
+					dt = null;
+					AppendLog( "Error retrieving intakes: " + ex.Message );
 				}
-				catch( Exception x )
+				catch( Exception ex )
 				{
-					d = null;
-					AppendLog( "Error retrieving intakes: " + x.Message );
+					dt = null;
+					AppendLog( "Error retrieving intakes: " + ex.Message );
 				}
 				finally
 				{
-					c.Close();
+					conn.Close();
 				}
 			}
 
-			return d;
+			return dt;
 		}
 
 		/// <summary>
@@ -205,91 +205,91 @@ namespace RaltaZo.Server
 		/// <param name="connectString">The database connection string.</param>
 		public DataSet GetIntakeServicesAndReferrals( ClientType clientType, int intakeID, string connectString )
 		{
-			DataSet d = new DataSet( "IntakeServicesAndReferrals" );
-			string[] t = new string[] { "Services", "Referrals" };
+			DataSet ds = new DataSet( "IntakeServicesAndReferrals" );
+			string[] tables = new string[] { "Services", "Referrals" };
 
-			using( SqlConnection c = new SqlConnection( serverInfo + Credentials( connectString ) ) )
-			using( SqlCommand m = c.CreateCommand() )
+			using( SqlConnection conn = new SqlConnection( serverInfo + Credentials( connectString ) ) )
+			using( SqlCommand cmd = conn.CreateCommand() )
 			{
-				m.CommandType = CommandType.StoredProcedure;
-				m.CommandText = "proc_GetIntakeServicesAndReferrals";
-				m.Parameters.AddWithValue( "@IntakeID", intakeID );
-				m.Parameters.AddWithValue( "@ClientType", ( int ) clientType );
+				cmd.CommandType = CommandType.StoredProcedure;
+				cmd.CommandText = "proc_GetIntakeServicesAndReferrals";
+				cmd.Parameters.AddWithValue( "@IntakeID", intakeID );
+				cmd.Parameters.AddWithValue( "@ClientType", ( int ) clientType );
 
 				try
 				{
-					c.Open();
-					using( SqlDataReader r = m.ExecuteReader() )
+					conn.Open();
+					using( SqlDataReader reader = cmd.ExecuteReader() )
 					{
-						d.Load( r, LoadOption.OverwriteChanges, t );
-						r.Close();
+						ds.Load( reader, LoadOption.OverwriteChanges, tables );
+						reader.Close();
 					}
 
-					DataTable s = d.Tables["Services"];
-					DataTable s2 = s.Clone();
-					s2.TableName = "Services";
-					s2.Columns["StaffName"].ReadOnly = false;
-					s2.Columns["StaffName"].MaxLength = -1;
-					int j = 0;
-					DataRow u = s2.NewRow();
-					foreach( DataRow w in s.Rows )
+					DataTable services = ds.Tables["Services"];
+					DataTable combinedServices = services.Clone();
+					combinedServices.TableName = "Services";
+					combinedServices.Columns["StaffName"].ReadOnly = false;
+					combinedServices.Columns["StaffName"].MaxLength = -1;
+					int sessionID = 0;
+					DataRow combinedRow = combinedServices.NewRow();
+					foreach( DataRow serviceRow in services.Rows )
 					{
-						if( ( int ) w["SessionID"] != j )
+						if( ( int ) serviceRow["SessionID"] != sessionID )
 						{
-							j = ( int ) w["SessionID"];
-							u = s2.NewRow();
-							u.ItemArray = w.ItemArray;
-							s2.Rows.Add( u );
+							sessionID = ( int ) serviceRow["SessionID"];
+							combinedRow = combinedServices.NewRow();
+							combinedRow.ItemArray = serviceRow.ItemArray;
+							combinedServices.Rows.Add( combinedRow );
 						}
 						else
 						{
-							u["StaffName"] = ( string ) u["StaffName"] + "; " + ( string ) w["StaffName"];
+							combinedRow["StaffName"] = ( string ) combinedRow["StaffName"] + "; " + ( string ) serviceRow["StaffName"];
 						}
 					}
 
-					DataTable r2 = d.Tables["Referrals"];
-					DataTable r3 = r2.Clone();
-					r3.TableName = "Referrals";
-					r3.Columns["StaffName"].ReadOnly = false;
-					r3.Columns["StaffName"].MaxLength = -1;
-					int y = 0;
-					u = r3.NewRow();
-					foreach( DataRow z in r2.Rows )
+					DataTable referrals = ds.Tables["Referrals"];
+					DataTable combinedReferrals = referrals.Clone();
+					combinedReferrals.TableName = "Referrals";
+					combinedReferrals.Columns["StaffName"].ReadOnly = false;
+					combinedReferrals.Columns["StaffName"].MaxLength = -1;
+					int referralID = 0;
+					combinedRow = combinedReferrals.NewRow();
+					foreach( DataRow referralRow in referrals.Rows )
 					{
-						if( ( int ) z["ReferralID"] != y )
+						if( ( int ) referralRow["ReferralID"] != referralID )
 						{
-							y = ( int ) z["ReferralID"];
-							u = r3.NewRow();
-							u.ItemArray = z.ItemArray;
-							r3.Rows.Add( u );
+							referralID = ( int ) referralRow["ReferralID"];
+							combinedRow = combinedReferrals.NewRow();
+							combinedRow.ItemArray = referralRow.ItemArray;
+							combinedReferrals.Rows.Add( combinedRow );
 						}
 						else
 						{
-							u["StaffName"] = ( string ) u["StaffName"] + "; " + ( string ) z["StaffName"];
+							combinedRow["StaffName"] = ( string ) combinedRow["StaffName"] + "; " + ( string ) referralRow["StaffName"];
 						}
 					}
 
-					d = new DataSet( "IntakeServicesAndReferrals" );
-					d.Tables.Add( s2 );
-					d.Tables.Add( r3 );
+					ds = new DataSet( "IntakeServicesAndReferrals" );
+					ds.Tables.Add( combinedServices );
+					ds.Tables.Add( combinedReferrals );
 				}
-				catch( SqlException x )
+				catch( SqlException ex )
 				{
-					d = null;
-					AppendLog( "Error retrieving intake services/referrals: " + x.Message );
+					ds = null;
+					AppendLog( "Error retrieving intake services/referrals: " + ex.Message );
 				}
-				catch( Exception x )
+				catch( Exception ex )
 				{
-					d = null;
-					AppendLog( "Error retrieving intake services/referrals: " + x.Message );
+					ds = null;
+					AppendLog( "Error retrieving intake services/referrals: " + ex.Message );
 				}
 				finally
 				{
-					c.Close();
+					conn.Close();
 				}
 			}
 
-			return d;
+			return ds;
 		}
 
 		/// <summary>
@@ -299,41 +299,41 @@ namespace RaltaZo.Server
 		/// <param name="connectString">The database connection string.</param>
 		public DataTable GetSurveyResults( int intakeID, string connectString )
 		{
-			DataTable d = new DataTable( "Surveys" );
+			DataTable dt = new DataTable( "Surveys" );
 
-			using( SqlConnection c = new SqlConnection( serverInfo + Credentials( connectString ) ) )
-			using( SqlCommand m = c.CreateCommand() )
+			using( SqlConnection conn = new SqlConnection( serverInfo + Credentials( connectString ) ) )
+			using( SqlCommand cmd = conn.CreateCommand() )
 			{
-				m.CommandText = "proc_GetSurveyResults";
-				m.CommandType = CommandType.StoredProcedure;
-				m.Parameters.AddWithValue( "@IntakeID", intakeID );
+				cmd.CommandText = "proc_GetSurveyResults";
+				cmd.CommandType = CommandType.StoredProcedure;
+				cmd.Parameters.AddWithValue( "@IntakeID", intakeID );
 
 				try
 				{
-					c.Open();
-					using( SqlDataReader r = m.ExecuteReader() )
+					conn.Open();
+					using( SqlDataReader reader = cmd.ExecuteReader() )
 					{
-						d.Load( r );
-						r.Close();
+						dt.Load( reader );
+						reader.Close();
 					}
 				}
-				catch( SqlException x )
+				catch( SqlException ex )
 				{
-					d = null;
-					AppendLog( "Error retrieving survey results: " + x.Message );
+					dt = null;
+					AppendLog( "Error retrieving survey results: " + ex.Message );
 				}
-				catch( Exception x )
+				catch( Exception ex )
 				{
-					d = null;
-					AppendLog( "Error retrieving survey results: " + x.Message );
+					dt = null;
+					AppendLog( "Error retrieving survey results: " + ex.Message );
 				}
 				finally
 				{
-					c.Close();
+					conn.Close();
 				}
 			}
 
-			return d;
+			return dt;
 		}
 
 		/// <summary>
@@ -342,10 +342,10 @@ namespace RaltaZo.Server
 		/// <param name="connectString">The database connection string.</param>
 		public DataSet GetSurveyLists( string connectString )
 		{
-			string[] t = new string[] { "Surveys", "Grants", "Questions", "Goals", "SurveyQuestions", "SurveyNarratives", "GrantSurveys" };
+			string[] tables = new string[] { "Surveys", "Grants", "Questions", "Goals", "SurveyQuestions", "SurveyNarratives", "GrantSurveys" };
 			return GetDataSet(
 				connectString,
-				t,
+				tables,
 				"SurveyLists",
 				"proc_GetSurveyLists",
 				"Error retrieving survey lists"
@@ -359,41 +359,41 @@ namespace RaltaZo.Server
 		/// <param name="connectString">The database connection string.</param>
 		public DataTable GetIntakeQuestionnaires( int intakeID, string connectString )
 		{
-			DataTable d = new DataTable( "Questionnaires" );
+			DataTable dt = new DataTable( "Questionnaires" );
 
-			using( SqlConnection c = new SqlConnection( serverInfo + Credentials( connectString ) ) )
-			using( SqlCommand m = c.CreateCommand() )
+			using( SqlConnection conn = new SqlConnection( serverInfo + Credentials( connectString ) ) )
+			using( SqlCommand cmd = conn.CreateCommand() )
 			{
-				m.CommandType = CommandType.StoredProcedure;
-				m.CommandText = "proc_GetIntakeQuestionnaires";
-				m.Parameters.AddWithValue( "@IntakeID", intakeID );
+				cmd.CommandType = CommandType.StoredProcedure;
+				cmd.CommandText = "proc_GetIntakeQuestionnaires";
+				cmd.Parameters.AddWithValue( "@IntakeID", intakeID );
 
 				try
 				{
-					c.Open();
-					using( SqlDataReader r = m.ExecuteReader() )
+					conn.Open();
+					using( SqlDataReader reader = cmd.ExecuteReader() )
 					{
-						d.Load( r );
-						r.Close();
+						dt.Load( reader );
+						reader.Close();
 					}
 				}
-				catch( SqlException x )
+				catch( SqlException ex )
 				{
-					d = null;
-					AppendLog( "Error retrieving intake questionnaires: " + x.Message );
+					dt = null;
+					AppendLog( "Error retrieving intake questionnaires: " + ex.Message );
 				}
-				catch( Exception x )
+				catch( Exception ex )
 				{
-					d = null;
-					AppendLog( "Error retrieving intake questionnaires: " + x.Message );
+					dt = null;
+					AppendLog( "Error retrieving intake questionnaires: " + ex.Message );
 				}
 				finally
 				{
-					c.Close();
+					conn.Close();
 				}
 			}
 
-			return d;
+			return dt;
 		}
 
 		/// <summary>
@@ -407,50 +407,50 @@ namespace RaltaZo.Server
 			DataSet results = new DataSet( "BedAssignmentData" );
 
 			DataTable dt;
-			using( SqlConnection c = new SqlConnection( serverInfo + Credentials( connectString ) ) )
-			using( SqlCommand m = c.CreateCommand() )
+			using( SqlConnection conn = new SqlConnection( serverInfo + Credentials( connectString ) ) )
+			using( SqlCommand cmd = conn.CreateCommand() )
 			{
-				m.CommandType = CommandType.StoredProcedure;
+				cmd.CommandType = CommandType.StoredProcedure;
 
 				try
 				{
-					c.Open();
+					conn.Open();
 
 					if( startUp )
 					{
 						dt = new DataTable( "Beds" );
-						m.CommandText = "proc_GetAllBeds";
-						using( SqlDataReader r = m.ExecuteReader() )
+						cmd.CommandText = "proc_GetAllBeds";
+						using( SqlDataReader reader = cmd.ExecuteReader() )
 						{
-							dt.Load( r );
-							r.Close();
+							dt.Load( reader );
+							reader.Close();
 							results.Tables.Add( dt );
 						}
 					}
 
 					dt = new DataTable( "Assignments" );
-					m.CommandText = "proc_GetBedAssignments";
-					m.Parameters.AddWithValue( "@AsOfDate", asOfDate );
-					using( SqlDataReader r = m.ExecuteReader() )
+					cmd.CommandText = "proc_GetBedAssignments";
+					cmd.Parameters.AddWithValue( "@AsOfDate", asOfDate );
+					using( SqlDataReader reader = cmd.ExecuteReader() )
 					{
-						dt.Load( r );
-						r.Close();
+						dt.Load( reader );
+						reader.Close();
 						results.Tables.Add( dt );
 					}
 				}
-				catch( SqlException x )
+				catch( SqlException ex )
 				{
 					results = null;
-					AppendLog( "Error retrieving beds/assignment data: " + x.Message );
+					AppendLog( "Error retrieving beds/assignment data: " + ex.Message );
 				}
-				catch( Exception x )
+				catch( Exception ex )
 				{
 					results = null;
-					AppendLog( "Error retrieving beds/assignment data: " + x.Message );
+					AppendLog( "Error retrieving beds/assignment data: " + ex.Message );
 				}
 				finally
 				{
-					c.Close();
+					conn.Close();
 				}
 			}
 
@@ -474,46 +474,46 @@ namespace RaltaZo.Server
 		{
 			AdjustSelectionDates( ref fromDate, ref toDate );
 
-			DataTable d = new DataTable( "Notes" );
+			DataTable dt = new DataTable( "Notes" );
 
-			using( SqlConnection c = new SqlConnection( serverInfo + Credentials( connectString ) ) )
-			using( SqlCommand m = c.CreateCommand() )
+			using( SqlConnection conn = new SqlConnection( serverInfo + Credentials( connectString ) ) )
+			using( SqlCommand cmd = conn.CreateCommand() )
 			{
-				m.CommandType = CommandType.StoredProcedure;
-				m.CommandText = "proc_GetNotesIndividual";
-				m.Parameters.AddWithValue( "@ClientID", clientID );
-				m.Parameters.AddWithValue( "@ClientTypeID", ( int ) clientType );
-				m.Parameters.AddWithValue( "@ClientNotes", clientNotes );
-				m.Parameters.AddWithValue( "@SessionNotes", sessionNotes );
-				m.Parameters.AddWithValue( "@FromDate", fromDate );
-				m.Parameters.AddWithValue( "@ToDate", toDate );
+				cmd.CommandType = CommandType.StoredProcedure;
+				cmd.CommandText = "proc_GetNotesIndividual";
+				cmd.Parameters.AddWithValue( "@ClientID", clientID );
+				cmd.Parameters.AddWithValue( "@ClientTypeID", ( int ) clientType );
+				cmd.Parameters.AddWithValue( "@ClientNotes", clientNotes );
+				cmd.Parameters.AddWithValue( "@SessionNotes", sessionNotes );
+				cmd.Parameters.AddWithValue( "@FromDate", fromDate );
+				cmd.Parameters.AddWithValue( "@ToDate", toDate );
 
 				try
 				{
-					c.Open();
-					using( SqlDataReader r = m.ExecuteReader() )
+					conn.Open();
+					using( SqlDataReader reader = cmd.ExecuteReader() )
 					{
-						d.Load( r );
-						r.Close();
+						dt.Load( reader );
+						reader.Close();
 					}
 				}
-				catch( SqlException x )
+				catch( SqlException ex )
 				{
-					d = null;
-					AppendLog( "Error retrieving individual notes: " + x.Message );
+					dt = null;
+					AppendLog( "Error retrieving individual notes: " + ex.Message );
 				}
-				catch( Exception x )
+				catch( Exception ex )
 				{
-					AppendLog( "Error retrieving individual notes: " + x.Message );
-					d = null;
+					AppendLog( "Error retrieving individual notes: " + ex.Message );
+					dt = null;
 				}
 				finally
 				{
-					c.Close();
+					conn.Close();
 				}
 			}
 
-			return d;
+			return dt;
 		}
 
 		/// <summary>
@@ -527,76 +527,76 @@ namespace RaltaZo.Server
 		/// <param name="connectString">The database connection string.</param>
 		public DataSet GetInfoReleaseLists( DateTime fromDate, DateTime toDate, bool startUp, bool haveAllParticipants, bool byEditDate, string connectString )
 		{
-			DataSet s = new DataSet( "ReleaseLists" );
+			DataSet ds = new DataSet( "ReleaseLists" );
 
 			AdjustSelectionDates( ref fromDate, ref toDate );
 
-			using( SqlConnection c = new SqlConnection( serverInfo + Credentials( connectString ) ) )
-			using( SqlCommand m = c.CreateCommand() )
+			using( SqlConnection conn = new SqlConnection( serverInfo + Credentials( connectString ) ) )
+			using( SqlCommand cmd = conn.CreateCommand() )
 			{
-				m.CommandType = CommandType.StoredProcedure;
-				m.Parameters.AddWithValue( "@FromDate", fromDate );
-				m.Parameters.AddWithValue( "@ToDate", toDate );
+				cmd.CommandType = CommandType.StoredProcedure;
+				cmd.Parameters.AddWithValue( "@FromDate", fromDate );
+				cmd.Parameters.AddWithValue( "@ToDate", toDate );
 
 				try
 				{
-					c.Open();
+					conn.Open();
 
 					if( !haveAllParticipants )
 					{
-						string[] t = new string[] { "Participants", "OptionalIDs", "IntakeData" };
-						m.CommandText = ! byEditDate ?
+						string[] tables = new string[] { "Participants", "OptionalIDs", "IntakeData" };
+						cmd.CommandText = ! byEditDate ?
 							"proc_GetActivityParticipants" :
 							"proc_GetActivityParticipantsByEditDate";
-						using( SqlDataReader r = m.ExecuteReader() )
+						using( SqlDataReader reader = cmd.ExecuteReader() )
 						{
-							s.Load( r, LoadOption.OverwriteChanges, t );
-							r.Close();
-							s.Tables.Remove( s.Tables["IntakeData"] );
+							ds.Load( reader, LoadOption.OverwriteChanges, tables );
+							reader.Close();
+							ds.Tables.Remove( ds.Tables["IntakeData"] );
 						}
 					}
 
-					m.CommandText = "proc_GetInfoReleases";
-					m.Parameters.AddWithValue( "@ByEventDate", ! byEditDate );
-					DataTable t2 = new DataTable( "InfoReleases" );
-					using( SqlDataReader r = m.ExecuteReader() )
+					cmd.CommandText = "proc_GetInfoReleases";
+					cmd.Parameters.AddWithValue( "@ByEventDate", ! byEditDate );
+					DataTable dt = new DataTable( "InfoReleases" );
+					using( SqlDataReader reader = cmd.ExecuteReader() )
 					{
-						t2.Load( r );
-						r.Close();
-						s.Tables.Add( t2 );
+						dt.Load( reader );
+						reader.Close();
+						ds.Tables.Add( dt );
 					}
 
 					if( startUp )
 					{
-						string[] t = new string[] { "ReleaseTypes", "InfoEntities"};
-						m.Parameters.Clear();
-						m.CommandText = "proc_GetInfoReleaseLookups";
-						DataSet r2 = new DataSet();
-						using( SqlDataReader r = m.ExecuteReader() )
+						string[] tables = new string[] { "ReleaseTypes", "InfoEntities"};
+						cmd.Parameters.Clear();
+						cmd.CommandText = "proc_GetInfoReleaseLookups";
+						DataSet lookups = new DataSet();
+						using( SqlDataReader reader = cmd.ExecuteReader() )
 						{
-							r2.Load( r, LoadOption.OverwriteChanges, t );
-							r.Close();
+							lookups.Load( reader, LoadOption.OverwriteChanges, tables );
+							reader.Close();
 						}
-						s.Merge( r2 );
+						ds.Merge( lookups );
 					}
 				}
-				catch( SqlException x )
+				catch( SqlException ex )
 				{
-					s = null;
-					AppendLog( "Error retrieving release lists: " + x.Message );
+					ds = null;
+					AppendLog( "Error retrieving release lists: " + ex.Message );
 				}
-				catch( Exception x )
+				catch( Exception ex )
 				{
-					s = null;
-					AppendLog( "Error retrieving release lists: " + x.Message );
+					ds = null;
+					AppendLog( "Error retrieving release lists: " + ex.Message );
 				}
 				finally
 				{
-					c.Close();
+					conn.Close();
 				}
 			}
 
-			return s;
+			return ds;
 		}
 
 		/// <summary>
@@ -610,73 +610,73 @@ namespace RaltaZo.Server
 		/// <param name="connectString">The database connection string.</param>
 		public DataSet GetAssessmentLists( DateTime fromDate, DateTime toDate, bool startUp, bool haveAllClients, bool byEditDate, string connectString )
 		{
-			DataSet s = new DataSet( "AssessmentLists" );
+			DataSet ds = new DataSet( "AssessmentLists" );
 
 			AdjustSelectionDates( ref fromDate, ref toDate );
 
-			using( SqlConnection c = new SqlConnection( serverInfo + Credentials( connectString ) ) )
-			using( SqlCommand m = c.CreateCommand() )
+			using( SqlConnection conn = new SqlConnection( serverInfo + Credentials( connectString ) ) )
+			using( SqlCommand cmd = conn.CreateCommand() )
 			{
-				m.CommandType = CommandType.StoredProcedure;
-				m.Parameters.AddWithValue( "@FromDate", fromDate );
-				m.Parameters.AddWithValue( "@ToDate", toDate );
+				cmd.CommandType = CommandType.StoredProcedure;
+				cmd.Parameters.AddWithValue( "@FromDate", fromDate );
+				cmd.Parameters.AddWithValue( "@ToDate", toDate );
 
 				try
 				{
-					c.Open();
+					conn.Open();
 					if( ! haveAllClients )
 					{
-						string[] t = new string[] { "Participants", "OptionalIdentifiers", "IntakeData" };
-						m.CommandText = byEditDate ?
+						string[] tables = new string[] { "Participants", "OptionalIdentifiers", "IntakeData" };
+						cmd.CommandText = byEditDate ?
 							"proc_GetActivityParticipantsByEditDate" :
 							"proc_GetActivityParticipants";
-						using( SqlDataReader r = m.ExecuteReader() )
+						using( SqlDataReader reader = cmd.ExecuteReader() )
 						{
-							s.Load( r, LoadOption.OverwriteChanges, t );
-							r.Close();
+							ds.Load( reader, LoadOption.OverwriteChanges, tables );
+							reader.Close();
 						}
 					}
 
-					m.CommandText = "proc_GetAssessments";
-					m.Parameters.AddWithValue( "@ByEditDate", byEditDate );
-					DataTable t2 = new DataTable( "Assessments" );
-					using( SqlDataReader r = m.ExecuteReader() )
+					cmd.CommandText = "proc_GetAssessments";
+					cmd.Parameters.AddWithValue( "@ByEditDate", byEditDate );
+					DataTable dt = new DataTable( "Assessments" );
+					using( SqlDataReader reader = cmd.ExecuteReader() )
 					{
-						t2.Load( r );
-						r.Close();
-						s.Tables.Add( t2 );
+						dt.Load( reader );
+						reader.Close();
+						ds.Tables.Add( dt );
 					}
 
 					if( startUp )
 					{
-						m.Parameters.Clear();
-						m.CommandText = "proc_GetAssessmentItems";
-						t2 = new DataTable( "Items" );
-						using( SqlDataReader r = m.ExecuteReader() )
+						cmd.Parameters.Clear();
+						cmd.CommandText = "proc_GetAssessmentItems";
+						dt = new DataTable( "Items" );
+						using( SqlDataReader reader = cmd.ExecuteReader() )
 						{
-							t2.Load( r );
-							r.Close();
-							s.Tables.Add( t2 );
+							dt.Load( reader );
+							reader.Close();
+							ds.Tables.Add( dt );
 						}
 					}
 				}
-				catch( SqlException x )
+				catch( SqlException ex )
 				{
-					s = null;
-					AppendLog( "Error retrieving assessment data: " + x.Message );
+					ds = null;
+					AppendLog( "Error retrieving assessment data: " + ex.Message );
 				}
-				catch( Exception x )
+				catch( Exception ex )
 				{
-					AppendLog( "Error retrieving assessment data: " + x.Message );
-					s = null;
+					AppendLog( "Error retrieving assessment data: " + ex.Message );
+					ds = null;
 				}
 				finally
 				{
-					c.Close();
+					conn.Close();
 				}
 			}
 
-			return s;
+			return ds;
 		}
 
 		/// <summary>
@@ -689,61 +689,61 @@ namespace RaltaZo.Server
 		/// <param name="connectString">The database connection string.</param>
 		public DataSet GetNoteLists( DateTime fromDate, DateTime toDate, bool haveAllClients, bool byEditDate, string connectString )
 		{
-			DataSet s = new DataSet( "NoteLists" );
+			DataSet ds = new DataSet( "NoteLists" );
 
 			AdjustSelectionDates( ref fromDate, ref toDate );
 
-			using( SqlConnection c = new SqlConnection( serverInfo + Credentials( connectString ) ) )
-			using( SqlCommand m = c.CreateCommand() )
+			using( SqlConnection conn = new SqlConnection( serverInfo + Credentials( connectString ) ) )
+			using( SqlCommand cmd = conn.CreateCommand() )
 			{
-				m.CommandType = CommandType.StoredProcedure;
-				m.Parameters.AddWithValue( "@FromDate", fromDate );
-				m.Parameters.AddWithValue( "@ToDate", toDate );
+				cmd.CommandType = CommandType.StoredProcedure;
+				cmd.Parameters.AddWithValue( "@FromDate", fromDate );
+				cmd.Parameters.AddWithValue( "@ToDate", toDate );
 
 				try
 				{
-					c.Open();
+					conn.Open();
 					if( ! haveAllClients )
 					{
-						m.CommandText = ! byEditDate ?
+						cmd.CommandText = ! byEditDate ?
 							"proc_GetActivityClients" :
 							"proc_GetActivityClientsByEditDate";
-						string[] t = new string[] { "Participants", "OptionalIDs", "Children", "Abusers", "Community", "IntakeData" };
-						using( SqlDataReader r = m.ExecuteReader() )
+						string[] tables = new string[] { "Participants", "OptionalIDs", "Children", "Abusers", "Community", "IntakeData" };
+						using( SqlDataReader reader = cmd.ExecuteReader() )
 						{
-							s.Load( r, LoadOption.OverwriteChanges, t );
-							r.Close();
-							s.Tables.Remove( s.Tables["IntakeData"] );
+							ds.Load( reader, LoadOption.OverwriteChanges, tables );
+							reader.Close();
+							ds.Tables.Remove( ds.Tables["IntakeData"] );
 						}
 					}
 
-					m.CommandText = "proc_GetClientNotes";
-					m.Parameters.AddWithValue( "@ByNoteDate", ! byEditDate );
-					DataTable t2 = new DataTable( "Notes" );
-					using( SqlDataReader r = m.ExecuteReader() )
+					cmd.CommandText = "proc_GetClientNotes";
+					cmd.Parameters.AddWithValue( "@ByNoteDate", ! byEditDate );
+					DataTable dt = new DataTable( "Notes" );
+					using( SqlDataReader reader = cmd.ExecuteReader() )
 					{
-						t2.Load( r );
-						r.Close();
-						s.Tables.Add( t2 );
+						dt.Load( reader );
+						reader.Close();
+						ds.Tables.Add( dt );
 					}
 				}
-				catch( SqlException x )
+				catch( SqlException ex )
 				{
-					s = null;
-					AppendLog( "Error retrieving note lists: " + x.Message );
+					ds = null;
+					AppendLog( "Error retrieving note lists: " + ex.Message );
 				}
-				catch( Exception x )
+				catch( Exception ex )
 				{
-					s = null;
-					AppendLog( "Error retrieving note lists: " + x.Message );
+					ds = null;
+					AppendLog( "Error retrieving note lists: " + ex.Message );
 				}
 				finally
 				{
-					c.Close();
+					conn.Close();
 				}
 			}
 
-			return s;
+			return ds;
 		}
 
 		/// <summary>
@@ -752,10 +752,10 @@ namespace RaltaZo.Server
 		/// <param name="connectString">The database connection string.</param>
 		public DataSet GetIntakeTasksAndPhases( string connectString )
 		{
-			string[] t = new string[] { "ParticipantTasks", "ParticipantPhases", "Tasks", "Phases" };
+			string[] tables = new string[] { "ParticipantTasks", "ParticipantPhases", "Tasks", "Phases" };
 			return GetDataSet(
 				connectString,
-				t,
+				tables,
 				"TasksAndPhases",
 				"proc_GetTaskAndPhaseStatus",
 				"Error retrieving intake tasks and phases:"
@@ -769,138 +769,138 @@ namespace RaltaZo.Server
 		/// <param name="connectString">The database connection string.</param>
 		public DataTable GetDeletedRecords( RecordType recordType, string connectString )
 		{
-			DataTable d = new DataTable( recordType.ToString() );
-			string s;
+			DataTable dt = new DataTable( recordType.ToString() );
+			string proc;
 
 			switch( recordType )
 			{
 			case RecordType.Abuser:
-				s = "proc_GetDeletedAbusers";
+				proc = "proc_GetDeletedAbusers";
 				break;
 			case RecordType.AbuserAlert:
-				s = "proc_GetDeletedAbuserAlerts";
+				proc = "proc_GetDeletedAbuserAlerts";
 				break;
 			case RecordType.AbuserIntake:
-				s = "proc_GetDeletedAbuserIntakes";
+				proc = "proc_GetDeletedAbuserIntakes";
 				break;
 			case RecordType.Alias:
-				s = "proc_GetDeletedAliases";
+				proc = "proc_GetDeletedAliases";
 				break;
 			case RecordType.Call:
-				s = "proc_GetDeletedCalls";
+				proc = "proc_GetDeletedCalls";
 				break;
 			case RecordType.Child:
-				s = "proc_GetDeletedChildren";
+				proc = "proc_GetDeletedChildren";
 				break;
 			case RecordType.ChildAlias:
-				s = "proc_GetDeletedChildAliases";
+				proc = "proc_GetDeletedChildAliases";
 				break;
 			case RecordType.ChildIntake:
-				s = "proc_GetDeletedChildIntakes";
+				proc = "proc_GetDeletedChildIntakes";
 				break;
 			case RecordType.Credential:
-				s = "proc_GetDeletedCredentials";
+				proc = "proc_GetDeletedCredentials";
 				break;
 			case RecordType.EmergencyContact:
-				s = "proc_GetDeletedEmergencyContacts";
+				proc = "proc_GetDeletedEmergencyContacts";
 				break;
 			case RecordType.Grant:
-				s = "proc_GetDeletedGrants";
+				proc = "proc_GetDeletedGrants";
 				break;
 			case RecordType.Grantor:
-				s = "proc_GetDeletedGrantors";
+				proc = "proc_GetDeletedGrantors";
 				break;
 			case RecordType.InformationRelease:
-				s = "proc_GetDeletedInfoReleases";
+				proc = "proc_GetDeletedInfoReleases";
 				break;
 			case RecordType.Intake:
-				s = "proc_GetDeletedIntakes";
+				proc = "proc_GetDeletedIntakes";
 				break;
 			case RecordType.Note:
-				s = "proc_GetDeletedNotes";
+				proc = "proc_GetDeletedNotes";
 				break;
 			case RecordType.Participant:
-				s = "proc_GetDeletedParticipants";
+				proc = "proc_GetDeletedParticipants";
 				break;
 
 			case RecordType.Presentation:
-				s = "proc_GetDeletedPresentations";
+				proc = "proc_GetDeletedPresentations";
 				break;
 			case RecordType.Questionnaire:
-				s = "proc_GetDeletedQuestionnaires";
+				proc = "proc_GetDeletedQuestionnaires";
 				break;
 			case RecordType.Referral:
-				s = "proc_GetDeletedReferrals";
+				proc = "proc_GetDeletedReferrals";
 				break;
 			case RecordType.ReportNarrative:
-				s = "proc_GetDeletedReportNarratives";
+				proc = "proc_GetDeletedReportNarratives";
 				break;
 			case RecordType.ServiceSession:
-				s = "proc_GetDeletedServiceSessions";
+				proc = "proc_GetDeletedServiceSessions";
 				break;
 			case RecordType.StaffMember:
-				s = "proc_GetDeletedStaff";
+				proc = "proc_GetDeletedStaff";
 				break;
 			case RecordType.Survey:
-				s = "proc_GetDeletedSurveys";
+				proc = "proc_GetDeletedSurveys";
 				break;
 			case RecordType.TrainingSession:
-				s = "proc_GetDeletedTrainingSessions";
+				proc = "proc_GetDeletedTrainingSessions";
 				break;
 			case RecordType.VolunteerActivity:
-				s = "proc_GetDeletedVolunteerActivities";
+				proc = "proc_GetDeletedVolunteerActivities";
 				break;
 			case RecordType.Assessment:
-				s = "proc_GetDeletedAssessments";
+				proc = "proc_GetDeletedAssessments";
 				break;
 			case RecordType.CommunityMember:
-				s = "proc_GetDeletedCommunityMembers";
+				proc = "proc_GetDeletedCommunityMembers";
 				break;
 			case RecordType.Intervention:
-				s = "proc_GetDeletedInterventions";
+				proc = "proc_GetDeletedInterventions";
 				break;
 			case RecordType.ParticipantFile:
-				s = "proc_GetDeletedParticipantFiles";
+				proc = "proc_GetDeletedParticipantFiles";
 				break;
 
 			default:
-				d = null;
+				dt = null;
 				AppendLog( "Deleted record: unsupported record type '" + recordType.ToString() + "'." );
-				return d;
+				return dt;
 			}
 
-			using( SqlConnection c = new SqlConnection( serverInfo + Credentials( connectString ) ) )
-			using( SqlCommand m = c.CreateCommand() )
+			using( SqlConnection conn = new SqlConnection( serverInfo + Credentials( connectString ) ) )
+			using( SqlCommand cmd = conn.CreateCommand() )
 			{
-				m.CommandType = CommandType.StoredProcedure;
-				m.CommandText = s;
+				cmd.CommandType = CommandType.StoredProcedure;
+				cmd.CommandText = proc;
 
 				try
 				{
-					c.Open();
-					using( SqlDataReader r = m.ExecuteReader() )
+					conn.Open();
+					using( SqlDataReader reader = cmd.ExecuteReader() )
 					{
-						d.Load( r );
-						r.Close();
+						dt.Load( reader );
+						reader.Close();
 					}
 				}
-				catch( SqlException x )
+				catch( SqlException ex )
 				{
-					d = null;
-					AppendLog( "Error retrieving deleted records: " + x.Message );
+					dt = null;
+					AppendLog( "Error retrieving deleted records: " + ex.Message );
 				}
-				catch( Exception x )
+				catch( Exception ex )
 				{
-					d = null;
-					AppendLog( "Error retrieving deleted records: " + x.Message );
+					dt = null;
+					AppendLog( "Error retrieving deleted records: " + ex.Message );
 				}
 				finally
 				{
-					c.Close();
+					conn.Close();
 				}
 			}
 
-			return d;
+			return dt;
 		}
 
 		#endregion

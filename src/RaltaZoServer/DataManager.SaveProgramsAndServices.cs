@@ -77,9 +77,9 @@ namespace RaltaZo.Server {
                         }
                         trans.Commit();
                         result.OK = true;
-                    } catch(SqlException sex) {
+                    } catch(SqlException sqlEx) {
                         if(trans != null) trans.Rollback();
-                        result.Message = "Error saving room/bed assignment." + Environment.NewLine + sex.Message;
+                        result.Message = "Error saving room/bed assignment." + Environment.NewLine + sqlEx.Message;
                         result.OK = false;
                     } catch(Exception ex) {
                         if(trans != null) trans.Rollback();
@@ -150,10 +150,10 @@ namespace RaltaZo.Server {
                     trans = null;       // committed: a failed lookup refresh has nothing to roll back
                     result.OK = true;
                     programLookup = Lookups.FillProgramLookup(connection);
-                } catch(SqlException sex) {
+                } catch(SqlException sqlEx) {
                     if(trans != null) trans.Rollback();
                     result.OK = false;
-                    result.Message = "Unable to save program." + Environment.NewLine + sex.Message;
+                    result.Message = "Unable to save program." + Environment.NewLine + sqlEx.Message;
                 } catch(Exception ex) {
                     if(trans != null) trans.Rollback();
                     result.OK = false;
@@ -215,10 +215,10 @@ namespace RaltaZo.Server {
                     }
                     trans.Commit();
                     result.OK = true;
-                } catch(SqlException sex) {
+                } catch(SqlException sqlEx) {
                     if(trans != null) trans.Rollback();
                     result.OK = false;
-                    result.Message = "Unable to save focus." + Environment.NewLine + sex.Message;
+                    result.Message = "Unable to save focus." + Environment.NewLine + sqlEx.Message;
                 } catch(Exception ex) {
                     if(trans != null) trans.Rollback();
                     result.OK = false;
@@ -271,9 +271,9 @@ namespace RaltaZo.Server {
                     result.ModifiedDate = (DateTime)getDateParam.Value;
                     result.OK = true;
                     serviceLookup = Lookups.FillServiceLookup(connection);
-                } catch(SqlException sex) {
+                } catch(SqlException sqlEx) {
                     result.OK = false;
-                    result.Message = "Unable to save service." + Environment.NewLine + sex.Message;
+                    result.Message = "Unable to save service." + Environment.NewLine + sqlEx.Message;
                 } catch(Exception ex) {
                     result.OK = false;
                     result.Message = "Unable to save service." + Environment.NewLine + ex.Message;
@@ -303,9 +303,9 @@ namespace RaltaZo.Server {
                         result.Message = ("This shelter service is already mapped to a grantor service.");
                         result.OK = false;
                     }
-                } catch(SqlException sex) {
+                } catch(SqlException sqlEx) {
                     result.OK = false;
-                    result.Message = "Unable to map service." + Environment.NewLine + sex.Message;
+                    result.Message = "Unable to map service." + Environment.NewLine + sqlEx.Message;
                 } catch(Exception ex) {
                     result.OK = false;
                     result.Message = "Unable to map service." + Environment.NewLine + ex.Message;
@@ -327,9 +327,9 @@ namespace RaltaZo.Server {
                 try {
                     connection.Open();
                     command.ExecuteNonQuery();
-                } catch(SqlException sex) {
+                } catch(SqlException sqlEx) {
                     result.OK = false;
-                    result.Message = "Unable to unmap service." + Environment.NewLine + sex.Message;
+                    result.Message = "Unable to unmap service." + Environment.NewLine + sqlEx.Message;
                 } catch(Exception ex) {
                     result.OK = false;
                     result.Message = "Unable to unmap service." + Environment.NewLine + ex.Message;
@@ -355,9 +355,9 @@ namespace RaltaZo.Server {
                     connection.Open();
                     command.ExecuteNonQuery();
                     result.ModifiedDate = (DateTime)getDateParam.Value;
-                } catch(SqlException sex) {
+                } catch(SqlException sqlEx) {
                     result.OK = false;
-                    result.Message = "Unable to link intake to call." + Environment.NewLine + sex.Message;
+                    result.Message = "Unable to link intake to call." + Environment.NewLine + sqlEx.Message;
                 } catch(Exception ex) {
                     result.OK = false;
                     result.Message = "Unable to link intake to call." + Environment.NewLine + ex.Message;
@@ -433,10 +433,10 @@ namespace RaltaZo.Server {
                         }
                     }
                     trans.Commit();
-                } catch(SqlException sex) {
+                } catch(SqlException sqlEx) {
                     if(trans != null) trans.Rollback();
                     result.OK = false;
-                    result.Message = "Error saving intake record." + Environment.NewLine + sex.Message;
+                    result.Message = "Error saving intake record." + Environment.NewLine + sqlEx.Message;
                 } catch(Exception ex) {
                     if(trans != null) trans.Rollback();
                     result.OK = false;
