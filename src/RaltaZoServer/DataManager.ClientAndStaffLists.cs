@@ -579,15 +579,15 @@ namespace RaltaZo.Server {
                             results.Tables.Add(sessions);
                         };
                         if (startUp) {
-                            var trialTables = new string[] { "Services", "Programs", "Focuses", "Goods" };
+                            var serviceTables = new string[] { "Services", "Programs", "Focuses", "Goods" };
                             cmd.Parameters.Clear();
                             cmd.CommandText = "proc_GetServicesProgramsFocusesGoods";
-                            var trialData = new DataSet();
-                            using (var rdrTrial = cmd.ExecuteReader()) {
-                                trialData.Load(rdrTrial, LoadOption.OverwriteChanges, trialTables);
-                                rdrTrial.Close();
+                            var serviceData = new DataSet();
+                            using (var rdrServices = cmd.ExecuteReader()) {
+                                serviceData.Load(rdrServices, LoadOption.OverwriteChanges, serviceTables);
+                                rdrServices.Close();
                             }
-                            results.Merge(trialData);
+                            results.Merge(serviceData);
                         }
                     }
                     catch (SqlException exc) {
